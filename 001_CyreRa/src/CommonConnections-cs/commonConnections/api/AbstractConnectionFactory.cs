@@ -1,0 +1,7 @@
+namespace commonConnections.api
+{
+	public abstract class AbstractConnectionFactory
+	{
+		public abstract Connection createConnectionInstance(ConnectionType conType, ConnectionSubType conSubType);
+	}
+}

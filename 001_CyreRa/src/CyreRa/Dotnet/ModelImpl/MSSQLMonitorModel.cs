@@ -1,0 +1,10 @@
+using System;
+
+namespace CyreRa
+{
+    public interface MSSQLModel
+    {
+
+        String printResult(MSSQLModel prevModel);
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+public interface NginxModel
+{
+    String printResult();
+    void clear();
+}

@@ -1,0 +1,7 @@
+namespace CyreRa
+{
+	public interface Monitors
+    {
+        void startMonitor();
+    }
+}

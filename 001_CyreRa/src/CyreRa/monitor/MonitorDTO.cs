@@ -1,0 +1,7 @@
+namespace CyreRa
+{
+    public class MonitorDTO
+    {
+        public GenericJMXDTO Monitor { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CyreRa.tags
+{
+    public abstract class AbstractTagsResolver {
+       public abstract void initialize(String file);
+       public abstract String resolve(String key);
+    }
+}

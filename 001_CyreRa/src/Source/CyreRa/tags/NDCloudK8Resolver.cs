@@ -1,0 +1,6 @@
+namespace CyreRa.tags
+{
+    public abstract class NDCloudK8Resolver : AbstractTagsResolver
+    {
+    }
+}

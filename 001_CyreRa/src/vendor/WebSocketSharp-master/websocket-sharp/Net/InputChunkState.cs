@@ -1,0 +1,11 @@
+namespace WebSocketSharp.Net
+{
+  internal enum InputChunkState
+  {
+    None,
+    Data,
+    DataEnded,
+    Trailer,
+    End
+  }
+}

@@ -1,0 +1,10 @@
+namespace WebSocketSharp.Server
+{
+  internal enum ServerState
+  {
+    Ready,
+    Start,
+    ShuttingDown,
+    Stop
+  }
+}

@@ -1,0 +1,186 @@
+using System;
+using System.Reflection;
+using System.Diagnostics;
+using System.Net.WebSockets;
+using System.Threading;
+using Microsoft.AspNetCore.Http.Features; //already available in dll: Microsoft.AspNetCore.Http.Abstractions
+using Microsoft.AspNetCore.Http; //already available in dll: Microsoft.AspNetCore.Http
+using Microsoft.Extensions.Primitives;  // Available in file: Microsoft.Extensions.Primitives
+using ILRewriteProfilerHelper; //already available in dll :ILRewriteProfilerHelper.dll
+
+using System.Data.Common;
+using System.Runtime.CompilerServices;
+using System.Collections.Concurrent;
+using System.Net.Sockets;
+using ProfilerHelper;
+
+namespace Callouts
+{
+    public static class DbCommandCallout
+    {
+        private const string CalloutName = "DbCommandCallout";
+
+        public static object ExecuteDbDataReader(object @this, Int32 behavior, int opCode, int mdToken, Int32 functionInfo)
+        {
+            NativeHelperBase.Log(NativeHelperBase.LL_Info, "Inside the wrapper of ExecuteDbDataReader of class DBCommand");
+            DbCommand cmd = (DbCommand)@this;
+            UInt64 correlationId = 0;
+            Int64 t0 = 0;
+            DateTime beginTime = new System.DateTime(1970, 1, 1, 0, 0, 0);
+            try
+            {
+                correlationId = (UInt64)functionInfo;
+                Int64 callout = NativeMethods.isCallOut(correlationId);
+                IntPtr perThreadData = HelperThreadLocal.getTlsData();
+
+                t0 = (DateTime.UtcNow - beginTime).Ticks / 10000;
+                NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_ENTRY, "", -1, t0, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
+            }
+            catch (Exception ex)
+            {
+                if (NativeMethods.getLogLevel() >= NativeHelperBase.LL_Error)
+                {
+                    var st = new StackTrace(ex, true);
+                    var line = st.GetFrame(0).GetFileLineNumber();
+                    NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "-----line no=" + line);
+                }
+            }
+
+            // Call exit
+            try
+            {
+                // Runtime for entry callout
+                Int64 entryCPuTime = (DateTime.UtcNow - beginTime).Ticks / 10000 - t0;
+                IntPtr perThreadData = HelperThreadLocal.getTlsData();
+                if (perThreadData == IntPtr.Zero) /* Because of Run time Bypass */
+                {
+                    return null;
+                }
+
+                int cpuTimeFlag = 0;
+                NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_EXIT, "", -1, entryCPuTime, (UInt64)Thread.CurrentThread.ManagedThreadId, cpuTimeFlag, null, null, 0, 0);
+            }
+            catch (Exception ex)
+            {
+                var st = new StackTrace(ex, true);
+                var line = st.GetFrame(0).GetFileLineNumber();
+                NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "------line no=" + line);
+            }
+            return null;
+        }
+
+        public static int ExecuteNonQuery(object @this, int opCode, int mdToken, int functionInfo)
+        {
+            Type type = @this.GetType();
+            UInt64 correlationId = 0;
+            Int64 t = 0;
+            DateTime beginTime = new System.DateTime(1970, 1, 1, 0, 0, 0);
+
+            try
+            {
+                correlationId = (UInt64)functionInfo;
+                Int64 callout = NativeMethods.isCallOut(correlationId);
+                IntPtr perThreadData = HelperThreadLocal.getTlsData();
+
+                if (callout != 0)
+                {
+                    string commandText = (string)type.GetProperty("CommandText").GetValue(@this, null);
+                    if (!string.IsNullOrEmpty(commandText))
+                    {
+                        if (commandText.Length > 2048)
+                        {
+                            commandText = commandText.Substring(0, 2048);
+                        }
+                    }
+
+                    t = (DateTime.UtcNow - beginTime).Ticks / 10000;
+                    NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_ENTRY,commandText, -1, t, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (NativeMethods.getLogLevel() >= NativeHelperBase.LL_Error)
+                {
+                    var st = new StackTrace(ex, true);
+                    var line = st.GetFrame(0).GetFileLineNumber();
+                    NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "-----line no=" + line);
+                }
+            }
+
+            int r = default(int);
+            r = ((DbCommand)@this).ExecuteNonQuery();
+
+            try
+            {
+                // Runtime for entry callout
+                Int64 entryCPuTime = (DateTime.UtcNow - beginTime).Ticks / 10000 - t;
+
+                IntPtr perThreadData = HelperThreadLocal.getTlsData();
+                NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_EXIT,NativeHelperBase.ND_BE_NAME, -1, entryCPuTime, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
+            }
+            catch (Exception ex)
+            {
+                var st = new StackTrace(ex, true);
+                var line = st.GetFrame(0).GetFileLineNumber();
+                NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "------line no=" + line);
+            }
+            return r;
+        }
+
+        public static Object ExecuteScalar(object @this, int opCode, int mdToken, int functionInfo)
+        {
+            Type type = @this.GetType();
+            UInt64 correlationId = 0;
+            Int64 t = 0;
+            DateTime beginTime = new System.DateTime(1970, 1, 1, 0, 0, 0); 
+            try
+            {
+                correlationId = (UInt64)functionInfo;
+                Int64 callout = NativeMethods.isCallOut(correlationId);
+                IntPtr perThreadData = HelperThreadLocal.getTlsData();
+
+                if (callout != 0)
+                {
+                    string commandText = (string)type.GetProperty("CommandText").GetValue(@this, null);
+                    if (!string.IsNullOrEmpty(commandText))
+                    {
+                        if (commandText.Length > 2048)
+                        {
+                            commandText = commandText.Substring(0, 2048);
+                        }
+                    }
+
+                    t = (DateTime.UtcNow - beginTime).Ticks / 10000;
+                    NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_ENTRY, commandText, -1, t, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (NativeMethods.getLogLevel() >= NativeHelperBase.LL_Error)
+                {
+                    var st = new StackTrace(ex, true);
+                    var line = st.GetFrame(0).GetFileLineNumber();
+                    NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "-----line no=" + line);
+                }
+            }
+
+            object r = default(object);
+            r = ((DbCommand)@this).ExecuteScalar();
+
+            try
+            {
+                // Runtime for entry callout
+                Int64 entryCPuTime = (DateTime.UtcNow - beginTime).Ticks / 10000 - t;
+                IntPtr perThreadData = HelperThreadLocal.getTlsData();
+                NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_EXIT, NativeHelperBase.ND_BE_NAME, -1, entryCPuTime, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
+            }
+            catch (Exception ex)
+            {
+                var st = new StackTrace(ex, true);
+                var line = st.GetFrame(0).GetFileLineNumber();
+                NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "------line no=" + line);
+            }
+            return r;
+        }
+    }
+}
