@@ -1,23 +1,12 @@
 using System;
 
-using QualatraDbSupport.dbcon.oracle;
-using common;
 
 using CyreRa;
 using CyreRa.common;
 
-using CmdExecutor;
 using commonConnections.api;
 using commonConnections.impl;
-using commonDto.api;
-using commonDto.impl;
-using dbproxy.impl;
-using dbproxy.impl.rdbms.datamdl.schemagenerator;
-using dbproxy.impl.rdbms.query;
-using dbproxy.impl.unit;
-using dbproxy.impl.unit.iib;
 using log4net.Core;
-using monitoringCache;
 using Newtonsoft.Json;
 
 namespace CyreRa

@@ -1,6 +1,6 @@
 namespace CyreRa
 {
-    partial class CyreRa
+    partial class CyreRaService
     {
         private System.ComponentModel.IContainer components = null;
 

@@ -5,14 +5,14 @@ using System.Diagnostics;
 
 namespace CyreRa
 {
-    public partial class CyreRa : ServiceBase
+    public partial class CyreRaService : ServiceBase
     {
         System.Timers.Timer timer;
         private string[] ags;
         private static string className = "CyreRa";
         private CydeVo cydeVo;
 
-        public CyreRa()
+        public CyreRaService()
         {
             InitializeComponent();
         }
@@ -73,6 +73,7 @@ namespace CyreRa
             processKill("/F /IM GartaRixCmd.exe");
             processKill("/F /IM GartaRixCScript.exe");
             processKill("/F /IM CyreRa.exe");
+            Environment.Exit(0);
         }
 
         protected override void OnShutdown()

@@ -6,7 +6,6 @@ using System.Text;
 using System.Collections.Concurrent;
 using log4net.Repository.Hierarchy;
 using log4net.Core;
-using java.util.concurrent;
 
 namespace CyreRa
 {
@@ -151,7 +150,7 @@ namespace CyreRa
 
         public void setErrorDumpTime(long errorTime)
         {
-            errorTime = TimeUnit.MINUTES.toMillis(errorTime);
+            errorTime = (long)TimeSpan.FromMinutes(errorTime).TotalMilliseconds;
             errorDumpTime = errorTime;
         }
     }

@@ -51,7 +51,7 @@ namespace CyreRa.common
 
         public virtual void addConfigParam(string key, string value)
         {
-            configProp.Add(key, value);
+            configProp[key] = value;
         }
 
         public static string GetHostNameByIP(string ipAddress)

@@ -84,7 +84,7 @@ namespace CyreRa
 		this.cmonUtils = cmonUtils;
 		this.cmonConfig = cmonConfig;
 		running = true;
-		startMonTime = (long)(System.DateTime.Now - System.DateTime.MinValue).TotalMilliseconds;
+		startMonTime = CmonUtils.getCurrentMilliSeconds();
 		fromServerThread = true;
 	  }
 
@@ -333,7 +333,7 @@ namespace CyreRa
 		running=false;
 		clientSocket = null;
 		server = null;
-		endMonTime = (long)(System.DateTime.Now - System.DateTime.MinValue).TotalMilliseconds;
+		endMonTime = CmonUtils.getCurrentMilliSeconds();
 	  }
 
 	  public virtual void setHBMissCount(string strHBMissCount)

@@ -1,10 +1,8 @@
-using SharedObjects.serialization.mssql;
 using CyreRa.mssql;
 using System;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Reflection;
-using CyreRa.serialization;
 
 namespace CyreRa
 {

@@ -8,7 +8,6 @@ using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
-using GartaRix;
 using CyreRa.common;
 using CyreRa.monitor;
 using MySql.Data.MySqlClient;
