@@ -184,10 +184,15 @@ namespace CyreRa.common
             return tokens;
         }
 
-        /// Metric value as sent to NetStorm / NDC: at most 3 decimals, '.' as decimal point, negative values as 0
+        /// Metric value as sent to NetStorm / NDC: at most 3 decimals, '.' as decimal point, negative values as 0,
+        /// a missing value (NaN) as "NaN"
         public static string fmtDouble(double val)
         {
-            if (double.IsNaN(val) || double.IsInfinity(val))
+            if (double.IsNaN(val))
+            {
+                return "NaN";
+            }
+            if (double.IsInfinity(val))
             {
                 return "0";
             }
