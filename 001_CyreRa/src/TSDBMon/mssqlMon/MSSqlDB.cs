@@ -338,6 +338,7 @@ namespace CyreRa
                 {
                     closeResource();
                     closeMonitor();
+                    return;
                 }
 
                 if (debugLevel >= CmonLogger.DEEP_DEBUG)
@@ -357,6 +358,7 @@ namespace CyreRa
                         closeResource();
 
                         closeMonitor(TalvaRen.MONITOR_NOT_RETRY);
+                        return;
                     }
                     long startTime = CmonUtils.getCurrentMilliSeconds();
 

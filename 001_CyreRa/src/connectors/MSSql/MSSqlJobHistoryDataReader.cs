@@ -55,7 +55,7 @@ namespace CyreRa
                         if(executeQuery.IndexOf("servername", StringComparison.CurrentCultureIgnoreCase) > -1)
                             continue;
 
-                        if(mssqlProperty.getSqlServerVersion() != Constants.initValue && !versionWiseQuery.getMinVersion().Equals("default") && !versionWiseQuery.getMaxVersion().Equals("default")
+                        if(mssqlProperty.getSqlServerVersion() != nan && !versionWiseQuery.getMinVersion().Equals("default") && !versionWiseQuery.getMaxVersion().Equals("default")
                             && mssqlProperty.getSqlServerVersion() >= Convert.ToInt32(versionWiseQuery.getMinVersion()) && mssqlProperty.getSqlServerVersion() <= Convert.ToInt32(versionWiseQuery.getMaxVersion()))
                         {
                             queryConfig.setQueryExecIndex(i);
@@ -64,7 +64,7 @@ namespace CyreRa
                         queryConfig.setQueryExecIndex(i);
                     }
 
-                    if(executeQuery.IndexOf("servername", StringComparison.CurrentCultureIgnoreCase) <= -1 && queryConfig.getQueryExecIndex() != Constants.initValue)
+                    if(executeQuery.IndexOf("servername", StringComparison.CurrentCultureIgnoreCase) <= -1 && queryConfig.getQueryExecIndex() != nan)
                     {
                         versionWiseQuery = (MSSQLVersionInfo) verionWiseQueryList[queryConfig.getQueryExecIndex()];
                         executeQuery = HttpUtility.UrlDecode(versionWiseQuery.getQuery());
