@@ -34,9 +34,9 @@ namespace CyreRa
         {
             CmonLogger.debugLog(className, "parseMessage", "method called. Message Parameter Values map = " + parameterValuesMap + ", NDC = " + ndcServerInfo + "]");
             NDCEmptyMessage response = new NDCEmptyMessage(ndcServerInfo);
-            if (parameterValuesMap.ContainsKey(NDCHelper.RESULT_PARAMETER))
+            if (parameterValuesMap.ContainsKey(NDCRequestParameters.RESULT_PARAMETER))
             {
-                response.result = parameterValuesMap[NDCHelper.RESULT_PARAMETER];
+                response.result = parameterValuesMap[NDCRequestParameters.RESULT_PARAMETER];
             }
             CmonLogger.debugLog(className, "parseMessage", "NDC Message : " + response + ", NDC [" + ndcServerInfo + "]");
             return response;

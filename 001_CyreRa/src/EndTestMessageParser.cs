@@ -32,19 +32,19 @@ namespace CyreRa
             CmonLogger.infoLog(className, "parseMessage", "method called. Message Parameter Values map = " + parameterValuesMap + ", NDC = " + ndcServerInfo + "]");
             NDCEndTestMessage endTestMsg = new NDCEndTestMessage(ndcServerInfo);
 
-            if (parameterValuesMap.ContainsKey(NDCHelper.TERT_RUN_PARAMETER))
+            if (parameterValuesMap.ContainsKey(NDCRequestParameters.TERT_RUN_PARAMETER))
             {
-                endTestMsg.setTestRun(parameterValuesMap[NDCHelper.TERT_RUN_PARAMETER]);
+                endTestMsg.setTestRun(parameterValuesMap[NDCRequestParameters.TERT_RUN_PARAMETER]);
             }
             else
             {
                 CmonLogger.errorLog(className, "parseMessage", "Test Run in not available in NDC response message parameter map = " + parameterValuesMap + ", NDC [" + ndcServerInfo + "]");
                 return null;
             }
-            if (parameterValuesMap.ContainsKey(NDCHelper.PARTITION_PARAMETER))
+            if (parameterValuesMap.ContainsKey(NDCRequestParameters.PARTITION_PARAMETER))
             {
                 long partitionId = -1;
-                String strPartitionId = parameterValuesMap[NDCHelper.PARTITION_PARAMETER];
+                String strPartitionId = parameterValuesMap[NDCRequestParameters.PARTITION_PARAMETER];
                 try
                 {
                     partitionId = long.Parse(strPartitionId);
@@ -57,9 +57,9 @@ namespace CyreRa
                 endTestMsg.setPartitionId(partitionId);
             }
 
-            if (parameterValuesMap.ContainsKey(NDCHelper.RESULT_PARAMETER))
+            if (parameterValuesMap.ContainsKey(NDCRequestParameters.RESULT_PARAMETER))
             {
-                endTestMsg.setResult(parameterValuesMap[NDCHelper.RESULT_PARAMETER]);
+                endTestMsg.setResult(parameterValuesMap[NDCRequestParameters.RESULT_PARAMETER]);
             }
             CmonLogger.infoLog(className, "parseMessage", "NDC End Test Run Message : " + endTestMsg + ", NDC [" + ndcServerInfo + "]");
             return endTestMsg;

@@ -35,22 +35,23 @@ namespace CyreRa {
             CmonLogger.infoLog(className, "parseMessage", "method called. Message Parameter Values map = " + parameterValueMap + ", NDC = " + ndcServerInfo + "]");
 
             long partitionId;
+            long progressInterval = 0;
             String body;
 
             try {
                 partitionId = -1;
 
-                if (!parameterValueMap.ContainsKey(NDCHelper.TERT_RUN_PARAMETER)) {
+                if (!parameterValueMap.ContainsKey(NDCRequestParameters.TERT_RUN_PARAMETER)) {
                     CmonLogger.errorLog(className, "parseMessage", "Test Run in not available in NDC response message parameter map = " + parameterValueMap + ", NDC [" + ndcServerInfo + "]");
                     return null;
                 }
 
-                if (!parameterValueMap.ContainsKey(NDCHelper.PARTITION_PARAMETER)) {
+                if (!parameterValueMap.ContainsKey(NDCRequestParameters.PARTITION_PARAMETER)) {
                     CmonLogger.errorLog(className, "parseMessage", "Partition Id in not available in NDC response message parameter map = " + parameterValueMap + ", NDC [" + ndcServerInfo + "]");
                     return null;
                 }
 
-                String strPartitionId = parameterValueMap[NDCHelper.PARTITION_PARAMETER];
+                String strPartitionId = parameterValueMap[NDCRequestParameters.PARTITION_PARAMETER];
                 try {
                     partitionId = long.Parse(strPartitionId);
                 }
@@ -60,30 +61,30 @@ namespace CyreRa {
                 }
 
 
-                if (!parameterValueMap.ContainsKey(NDCHelper.BODY_PARAMETER)) {
+                if (!parameterValueMap.ContainsKey(NDCRequestParameters.BODY_PARAMETER)) {
                     CmonLogger.errorLog(className, "parseMessage", "Body should be exist in NDC [" + ndcServerInfo + "] Monitor Config Message =" + parameterValueMap);
                     return null;
                 }
 
                 String strProgressInterval = null;
-                if (parameterValueMap.ContainsKey(NDCHelper.PROGRESS_INTERVAL_PARAMETER)) {
-                    strProgressInterval = parameterValueMap[NDCHelper.PROGRESS_INTERVAL_PARAMETER];
+                if (parameterValueMap.ContainsKey(NDCRequestParameters.PROGRESS_INTERVAL_PARAMETER)) {
+                    strProgressInterval = parameterValueMap[NDCRequestParameters.PROGRESS_INTERVAL_PARAMETER];
                     try {
-                        long.Parse(strProgressInterval);
+                        progressInterval = long.Parse(strProgressInterval);
                     }
                     catch (Exception e) {
                         CmonLogger.stackTraceLog(className, "parseMessage", "Invalid progress interva; " + strProgressInterval + ", Caught exception in converting into long", e);
                     }
                 }
-                body = parameterValueMap[NDCHelper.BODY_PARAMETER];
+                body = parameterValueMap[NDCRequestParameters.BODY_PARAMETER];
                 CmonLogger.infoLog(className, "parseMessage", "Message Body ==> " + body);
 
                 /* Processing for the end_monitor*/
                 if (body.Contains("end_monitor")) {
                     NDCEndMonitorMessage endMonMsg = new NDCEndMonitorMessage(ndcServerInfo);
-                    endMonMsg.setMonitorID(parameterValueMap[NDCHelper.END_MONITOR_ID]);
+                    endMonMsg.setMonitorID(parameterValueMap[NDCRequestParameters.END_MONITOR_ID]);
                     endMonMsg.setPartitionId(partitionId);
-                    endMonMsg.setTestRun(parameterValueMap[NDCHelper.TERT_RUN_PARAMETER]);
+                    endMonMsg.setTestRun(parameterValueMap[NDCRequestParameters.TERT_RUN_PARAMETER]);
                     CmonLogger.infoLog(className, "parseMessage", "Monitor Config Message : " + endMonMsg);
                     return endMonMsg;
                 }
@@ -98,7 +99,8 @@ namespace CyreRa {
                     }
                     confmessage.setMonitorList(monitorList);
                     confmessage.setPartitionId(partitionId);
-                    confmessage.setTestRun(parameterValueMap[NDCHelper.TERT_RUN_PARAMETER]);
+                    confmessage.setProgressInterval(progressInterval);
+                    confmessage.setTestRun(parameterValueMap[NDCRequestParameters.TERT_RUN_PARAMETER]);
                     CmonLogger.infoLog(className, "parseMessage", "Monitor Config Message : " + confmessage);
                     return confmessage;
                 }

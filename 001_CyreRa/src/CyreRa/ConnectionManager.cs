@@ -72,7 +72,7 @@ namespace CyreRa
 		/// Gets a reference to commonConnection Connection Object
 		/// </summary>
 		/// <returns>connection object.</returns>
-		public commonConnections.api.Connection getConnection(){
+		public Connection getConnection(){
 			return connection;
 		}
 
@@ -217,10 +217,10 @@ namespace CyreRa
 						return Constants.BREAK_CONNECTION;
 					}
 				}
-				ndcServerInfo.getNDCAddressObjByConMode().setLastConnectTime((int) CmonUtils.getCurrentMilliSeconds());
+				ndcServerInfo.getNDCAddressObjByConMode().setLastConnectTime(CmonUtils.getCurrentMilliSeconds());
 				if(this.connect(ndcServerInfo.getConnectionInfoByConnectingMode())){
 					retryForServerConExceptions = 0;
-					ndcServerInfo.getNDCAddressObjByConMode().setLastConnectTime((int) CmonUtils.getCurrentMilliSeconds());
+					ndcServerInfo.getNDCAddressObjByConMode().setLastConnectTime(CmonUtils.getCurrentMilliSeconds());
 					string prevNDC = ndcServerInfo.getNDCAddressByConnectingMode();
 					CmonLogger.infoLog(ci, "createControlConnection", "NDC Server before connection mode " + ndcServerInfo?.ToString());
 					ndcServerInfo.setActiveNDC(ndcServerInfo.getConnectNDC());
@@ -231,7 +231,7 @@ namespace CyreRa
 					// To monitoring rerouting NDC time out
 					if(ndcServerInfo.getConnectNDC() == NDCServerInfo.CONNECT_ASSIGNED_NDC){
 						ReroutedNDCServerInfo reroutedNDCConInfo = ndcServerInfo.getReroutedNDCServerInfo();
-						reroutedNDCConInfo.setLastSucessConnectTimeStamp((int) CmonUtils.getCurrentMilliSeconds());
+						reroutedNDCConInfo.setLastSucessConnectTimeStamp(CmonUtils.getCurrentMilliSeconds());
 						reroutedNDCConInfo.setLastSucessDisConnectTimeStamp(-1);
 						reroutedNDCConInfo.setLastSucessNDCAdress(ndcServerInfo.getNDCAddressByConnectingMode());
 					}
@@ -329,7 +329,7 @@ namespace CyreRa
 			CmonLogger.infoLog(ci, "createConnection", "Connection Type =" + connectionType + ", NDC Server Info = " + ndcServerInfo?.ToString() );
 			try{
 				connection = AgentConnectionFactory.getInstance().createConnectionInstance(connectionType, connectionSubType);
-			}catch(commonConnections.impl.ConnectionException e){
+			}catch(ConnectionException e){
 				CmonLogger.stackTraceLog(ci, "createConnection", "Caught exception in creating connection object for " + connectionType + 
 				                        ", Server " + ndcServerInfo?.ToString(), e);
 				return Constants.FAIL;
@@ -352,11 +352,11 @@ namespace CyreRa
 			return Constants.FAIL;
 		}
 		
-		protected bool connect(commonConnections.impl.ConnectionInfo connectionInfo){
+		protected bool connect(ConnectionInfo connectionInfo){
 			try{
 				CmonLogger.infoLog(ci, "connect", "Going to make connection with " + connectionInfo?.ToString());
 				// setting time out for all types connection
-				((commonConnections.api.Connection)connection).setConnectionTimeOut(agentHelper.getNdcAckTimeout());
+				((Connection)connection).setConnectionTimeOut(agentHelper.getNdcAckTimeout());
 				
 				if( connection.connect(connectionInfo)== Constants.SUCCESS){
 					if(connectionSubType.Equals(ConnectionSubType.CONTROL)){
@@ -368,7 +368,7 @@ namespace CyreRa
 					}
 					return true;
 				}
-			}catch(commonConnections.impl.ConnectionException e){
+			}catch(ConnectionException e){
 				CmonLogger.errorLog(ci, "connect","Error Cause of exception  : " + e.getError() + ", Error message recieved :" + e.Message);
 			}
 			return false;

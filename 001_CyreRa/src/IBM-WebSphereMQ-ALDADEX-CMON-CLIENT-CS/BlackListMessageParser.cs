@@ -25,7 +25,7 @@ namespace CyreRa
         /// </summary>
         /// <param name="parameterValueMap">Parameter-Value Pair detail</param>
         /// <returns>NDCBacklistMessage</returns>
-        public NDCResponseMessage parseMessage(Dictionary<string, string> parameterValueMap)
+        public override NDCResponseMessage parseMessage(Dictionary<string, string> parameterValueMap)
         {
             String retryPolicy = "";
             String clusterMode = "";

@@ -264,7 +264,7 @@ public virtual int getMaxResponseTimeout()
 
         public virtual String getInstanceName()
         {
-            return "CMON";
+            return agentKeywordMap.ContainsKey(INSTANCE) ? agentKeywordMap[INSTANCE] : "CMON";
         }
         public virtual void setInstanceName(String instanceName)
         {
@@ -354,6 +354,10 @@ public virtual int getMaxResponseTimeout()
             {
                 ////1- Check Environment
                 value = Environment.GetEnvironmentVariable(key, EnvironmentVariableTarget.User);
+                if (value == null || "".Equals(value))
+                {
+                    value = Environment.GetEnvironmentVariable(key);
+                }
 
                 ////2- Check cmon.env file
                 if (value == null || "".Equals(value))
@@ -613,7 +617,7 @@ public virtual int getMaxResponseTimeout()
                     }
 
                     CmonLogger.infoLog(className, "updateAgentKeywords", "Added NS/NDE Controller Address = " + ndcHost + ":" + port);
-                    NDCServerAddress mainNS = NDCServerAddress.PRIMARY;
+                    sbyte mainNS = NDCServerAddress.PRIMARY;
                     if (isSaasUrlSet)
                     {
                         mainNS = NDCServerAddress.SAAS;
@@ -758,7 +762,7 @@ public virtual int getMaxResponseTimeout()
                     if (agentKeywordMap.ContainsKey(BACKUP_NDC_HOST) && !isSaasUrlSet)
                     {
                         String backupNdcPortStr = null;
-                        agentKeywordDefaultMap.TryGetValue(BACKUP_NDC_PORT, out backupNdcPortStr);     //Getting Default port
+                        agentKeywordMap.TryGetValue(BACKUP_NDC_PORT, out backupNdcPortStr);     //Getting user port, else Default port
 
                         backupNDCPort = Convert.ToInt32(backupNdcPortStr); ;
 

@@ -309,7 +309,7 @@ namespace CyreRa.commonConnections.impl
             }
             catch (IOException e)
             {
-                if (e.InnerException.Message.IndexOf("not properly respond after a period of time") > -1)
+                if (isReadTimeOut(e))
                 {
                     throw new ConnectionException(ConnectionError.ConnectionErrorEnum.SOCKET_TIME_OUT, "Exception in " + exceptionMessage, e);
                 }
@@ -336,7 +336,7 @@ namespace CyreRa.commonConnections.impl
         public override void sendRequest(Byte[] message, int length)
         {
             //Added to handle send request internally.
-            sendRequest(message, 0, message.Length);
+            sendRequest(message, 0, length);
         }
 
         public override void sendRequest(Byte[] message, int offset, int length)
@@ -427,6 +427,33 @@ namespace CyreRa.commonConnections.impl
         public override String tostring()
         {
             return "SocketConnection [" + connectionInfo.getHost() + ":" + connectionInfo.getPort() + "]";
+        }
+
+        /// <summary>
+        /// A read time-out is reported by a SocketException TimedOut on Windows (message "... did not properly respond after a period of time ...")
+        /// and WouldBlock (EAGAIN) under Mono: the connection is still up.
+        /// </summary>
+        private static bool isReadTimeOut(IOException e)
+        {
+            SocketException se = e.InnerException as SocketException;
+            if (se != null && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
+            {
+                return true;
+            }
+            return e.InnerException != null && e.InnerException.Message.IndexOf("not properly respond after a period of time") > -1;
+        }
+
+        // TCP file transfer reads the file from the stream (readResponse), so the WebSocket file properties are not used.
+        public override void setFileProperties(ref FileStream fileStream, long fileSize)
+        {
+            CmonLogger.infoLog(className, "setFileProperties", "This method is not supported");
+            throw new ConnectionException(ConnectionError.ConnectionErrorEnum.UNSUPPORTED_METHOD_EXCEPTION, "This method setFileProperties() is not supported");
+        }
+
+        public override bool getFTPStatus()
+        {
+            CmonLogger.infoLog(className, "getFTPStatus", "This method is not supported");
+            throw new ConnectionException(ConnectionError.ConnectionErrorEnum.UNSUPPORTED_METHOD_EXCEPTION, "This method getFTPStatus() is not supported");
         }
     }
 

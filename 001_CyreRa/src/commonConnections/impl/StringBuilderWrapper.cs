@@ -41,12 +41,12 @@ namespace CyreRa.commonConnections.impl
             {
                 if (length > strBuilder.Length)
                 {
-                    strBuilder.CopyTo(0, dst, 0, strBuilder.Length);
+                    strBuilder.CopyTo(0, dst, offset, strBuilder.Length);
                     noOfChars = strBuilder.Length; ;
                 }
                 else
                 {
-                    strBuilder.CopyTo(0, dst, 0, length);
+                    strBuilder.CopyTo(0, dst, offset, length);
                     noOfChars = length;
                 }
                 strBuilder.Remove(0, noOfChars);

@@ -249,7 +249,7 @@ namespace CyreRa
 			{
 				CmonLogger.debugLog(className, "parseNDControlMessage", "method called. Message = " + message + ", NDC [" + ndcServerInfo.getActiveNDCAddress() + "]");
 			}
-			string[] parameters = message.Split(new char[]{':'});
+			string[] parameters = message.Split(new char[]{':'}, 2);
 			if (parameters.Length < 2)
 			{
 				CmonLogger.errorLog(className, "parseNDControlMessage", "Message does not cantains any response values. Message = " + message);

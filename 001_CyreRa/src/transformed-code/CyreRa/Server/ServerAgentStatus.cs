@@ -12,6 +12,10 @@ namespace CyreRa
 		public const int maxDataConnectTime = 5 * 60 * 1000;
 		public const int retryInterval = 10 * 1000;
 
+		// RESULT OF HANDLING A CONTROLLER MESSAGE OR A CONNECTION STEP
+		public const sbyte COMPLETED = 1;
+		public const sbyte CONNECTION_RETRY = -1;
+
 		public static sbyte REROUTE_CONNECTION = 4;
 		public static sbyte CURRENT_NDC_VERSION_NOT_FOUND = -1;
 		public static sbyte CURRENT_CMON_VERSION_NOT_FOUND = -2;

@@ -50,7 +50,7 @@ namespace CyreRa
 		}
 		
 		
-		public void setLastConnectTime(int lastConnectTime)
+		public void setLastConnectTime(long lastConnectTime)
 		{
 			this.lastConnectTime = lastConnectTime;
 		}

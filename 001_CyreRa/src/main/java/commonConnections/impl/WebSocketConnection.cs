@@ -7,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using commonConnections.api;
+using commonConnections.impl;
 using CyreRa.common;
 using CyreRa.commonConnections.impl;
 using WebSocketSharp;
@@ -62,7 +63,7 @@ namespace CyreRa.commonConnections.impl
         {
             if (ws != null)
             {
-                ws.closeForcefully();
+                ws.CloseAsync();
                 CmonLogger.errorLog(className, "closeConnectionForcefully", "Control Connection closed Successfully with NDC URL : " + connectionInfo.getUrl());
             }
 
@@ -651,6 +652,7 @@ namespace CyreRa.commonConnections.impl
                 Thread thread = new Thread(monitor.CheckStatus);
                 thread.Start();
 
+                registerCallbackForRead();
                 ws.Connect();
 
                 if (ws.ReadyState == WebSocketState.Open)
@@ -676,7 +678,6 @@ namespace CyreRa.commonConnections.impl
                 {
                     CmonLogger.errorLog(className, "createConnection", "====Inside taskCon else check =====");
                 }
-                registerCallbackForRead();
             }
             catch (WebSocketException we)
             {
