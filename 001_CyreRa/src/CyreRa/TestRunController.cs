@@ -166,7 +166,7 @@ namespace CyreRa
 				{
 					if (monitorId.Equals(monParameters.getMonitorId()))
 					{
-						MonitorExecutor monitorExecutor = runningMonitorMap[monitorId];
+						runningMonitorMap.TryGetValue(monitorId, out MonitorExecutor monitorExecutor);
 						if (monitorExecutor == null)
 						{
 							WindowPerfMonExecutor winMonExec = null;

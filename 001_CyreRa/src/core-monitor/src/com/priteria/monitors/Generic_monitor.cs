@@ -488,7 +488,7 @@ namespace CyreRa
                         string seqID = (string)mapKeyIte.Current;
                         seqDataModelMap.TryGetValue(seqID, out dataModel);
 
-                        if (!windowMonArgs.getIsInBound())
+                        if (windowMonArgs != null && !windowMonArgs.getIsInBound())
                         {
                             if (monId == null)
                             {
@@ -532,7 +532,7 @@ namespace CyreRa
                             if (delBB == null)
                             {
                                 delBB = new NIOByteBuffer(1048576);
-                                if (!windowMonArgs.getIsInBound())
+                                if (windowMonArgs != null && !windowMonArgs.getIsInBound())
                                 {
                                     delBB.put(monId, 0, monParameters.getMonitorId().Length + 1);
                                 }
@@ -550,7 +550,7 @@ namespace CyreRa
                         {
                             dataModel.reset(monParameters.getNumSamples(), true);
                         }
-                        short len = short.Parse(bb.position() + "");
+                        int len = bb.position();
                         byte[] bbData = bb.getBuffer();
                         if (debugLevel >= CmonLogger.DEEP_DEBUG)
                         {
@@ -566,7 +566,7 @@ namespace CyreRa
                     if (delBB != null)
                     {
                         delBB.put(newLineArr, 0, newLineArr.Length);
-                        short len = short.Parse(delBB.position() + "");
+                        int len = delBB.position();
                         byte[] bbData = delBB.getBuffer();
                         if (debugLevel >= CmonLogger.DEEP_DEBUG)
                         {
