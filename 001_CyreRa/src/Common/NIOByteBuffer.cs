@@ -200,9 +200,11 @@ namespace CyreRa
             Int32 maxTries = 100, sleepMilliSec = 100, curTries = 0;
             for ( ; curTries < maxTries; curTries++)
             {
-              if (sendDataToNDC() <= 0)
+              int ret = sendDataToNDC();
+              if (ret <= 0)
               {
-                CmonLogger.errorLog(className, fn, "Error in Flushing data");
+                if (ret < 0)
+                  CmonLogger.errorLog(className, fn, "Error in Flushing data");
                 break;
               }
               try
