@@ -366,7 +366,7 @@ namespace CyreRa
                 if(fliterTyep.Equals("positive",StringComparison.InvariantCultureIgnoreCase)
                    || fliterTyep.Equals("negative",StringComparison.InvariantCultureIgnoreCase))
                 {
-                    String[] patternsArr = posNegfilter.filterType.Split(',');
+                    String[] patternsArr = posNegfilter.filterStr.Split(',');
                     for (int count = 0; count < patternsArr.Length; count++)
                     {
                         if (vectorName.IndexOf(patternsArr[count]) != -1)
@@ -664,7 +664,7 @@ namespace CyreRa
                             {
                               dataVoList.AddRange(responseList);
                             }
-                            dataMap.TryAdd(vectorName, dataVoList);
+                            dataMap[vectorName] = dataVoList;
                             
                         }
                     }

@@ -1,5 +1,3 @@
-using java.io;
-using java.util;
 using javax.management;
 using javax.management.remote;
 

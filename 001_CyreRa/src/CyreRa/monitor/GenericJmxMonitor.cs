@@ -70,6 +70,8 @@ namespace CyreRa.monitor
             this.ce = "GenericJmxMonitor";
             this.windowMonArgs = windowMonArgs;
             this.monParameters = monParameters;
+            this.monParam = monParameters;
+            this.cmonConfig = monParameters.cmonConfig;
             this.cmonUtils = cmonUtils;
             this.dataContainer = dataContainer;
 
@@ -502,6 +504,7 @@ namespace CyreRa.monitor
                 {
                     cmonLogger.monitorErrorLog(ce, "runOnce", "Error in making connection with Server [" + hostName + ":" + port + "].");
                     closeResources();
+                    return;
                 }
 
                 try
@@ -512,6 +515,7 @@ namespace CyreRa.monitor
                 {
                     cmonLogger.monitorErrorLog(ce, "runOnce", "Exception in parseStartMonitorMsg(). Error = " + e.Message);
                     closeResources();
+                    return;
                 }
 
                 cMbeanMonitorObj = cMbeanMonitorManagerObj.cMbeanMonitorObj;
@@ -764,7 +768,7 @@ namespace CyreRa.monitor
                                 graphIndex++;
                             }
                         }
-                        if (dataVO.value.GetType().ToString().ToLower().Contains("long") || dataVO.value.GetType().ToString().ToLower().Contains("double") )
+                        if (dataVO.value is long || dataVO.value is int || dataVO.value is short || dataVO.value is float || dataVO.value is double)
                         {
                             sb.Append(fmtDouble(double.Parse(dataVO.value.ToString())));
                             if (debugLevel > CmonLogger.DEBUG) {
