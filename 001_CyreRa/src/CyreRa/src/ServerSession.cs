@@ -10,6 +10,7 @@ using System.Web;
 using System.Net;
 using CyreRa.common;
 using CyreRa.mongodb;
+using commonConnections.api;
 using commonConnections.impl;
 
 namespace CyreRa
@@ -1591,7 +1592,7 @@ namespace CyreRa
 
                 fos = new FileStream(file.FullName, FileMode.Append);
 
-                if (server != null || executor.getConnectionMngr().getConnectionType() == ConnectionManager.ConnectionTypeEnum.INBOUND)
+                if (server != null || executor.getConnectionMngr().getConnectionType() == ConnectionType.SOCKET)
                 {
                     byte[] buffer = new byte[65536];
                     int numBytesRead = 0;

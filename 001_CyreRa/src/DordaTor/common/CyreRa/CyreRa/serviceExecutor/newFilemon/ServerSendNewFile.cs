@@ -1,4 +1,6 @@
 using CyreRa.common;
+using DordatorUtils = CyreRa.common.CmonUtils;
+using DordatorLogger = CyreRa.CmonLogger;
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
