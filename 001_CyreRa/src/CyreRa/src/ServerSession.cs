@@ -1166,7 +1166,7 @@ namespace CyreRa
             }
             catch (Exception e)
             {
-                if (e.InnerException != null && e.InnerException.Message.IndexOf ("not properly respond after a period of time") > -1)
+                if (e.InnerException is SocketException se && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
                 {
                     currentTimeoutRetry++;
                     if (CmonLogger.debugLevel >= CmonLogger.DEBUG)
@@ -1707,7 +1707,7 @@ namespace CyreRa
             }
             catch (Exception e)
             {
-                if (e.InnerException != null && e.InnerException.Message.IndexOf ("not properly respond after a period of time") > -1)
+                if (e.InnerException is SocketException se && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
                 {
                     CmonLogger.infoLog(className, "readInputStream", "Time-out Exception in reading input stream from = " + getSocketAddress());
                     return 0;

@@ -416,7 +416,7 @@ namespace CyreRa
                 { // Absolute Path
                     if (Directory.Exists(filePath))
                     {
-                        pattern = pattern.Replace("*", "[a-zA-z0-9\\s\\W.]*");
+                        pattern = "^" + Regex.Escape(pattern).Replace("\\*", ".*") + "$";
                         files = dirObj.GetFiles().Where(s => Regex.IsMatch(s.Name, pattern)).ToArray();
                         DordatorLogger.debugLog(className, methodName, "Directory containse following files = " + files);
                         existFileList = new List<string>();
@@ -511,7 +511,7 @@ namespace CyreRa
                             DordatorLogger.debugLog(className, methodName, "filePattern = " + filePattern);
                         }
 
-                        String regexPattern = filePattern.Replace("*", "[a-zA-z0-9\\s\\W.]*");
+                        String regexPattern = "^" + Regex.Escape(filePattern).Replace("\\*", ".*") + "$";
                         files = dirObj.GetFiles().Where(s => Regex.IsMatch(s.Name, regexPattern)).ToArray();
                         if (DordatorLogger.debugLevel >= 1)
                         {

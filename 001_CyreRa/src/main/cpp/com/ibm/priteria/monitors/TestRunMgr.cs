@@ -529,7 +529,7 @@ namespace CyreRa
                 testrun = testrun.Trim();
                 WindowPerfMonExecutor windowExecutor = null;
                 ConcurrentDictionary<int, WindowPerfMonExecutor> winExecutorMap = null;
-                String testRunKey = (testrun + "_" + partitionID).Trim();
+                String testRunKey = (partitionID > 0 ? testrun + "_" + partitionID : testrun).Trim();
 				
                 if (!windowPerfMonTRThreadMap.TryGetValue(testRunKey, out winExecutorMap))
                 {
@@ -560,7 +560,7 @@ namespace CyreRa
                     {
                         CmonLogger.debugLog(className, "getWindowPerfMonExecutor", "WindowPerfMonitor thread is running. TR=" + testrun + "_" + partitionID);
                     }
-                    winExecutorMap = windowPerfMonTRThreadMap[testrun + "_" + partitionID];
+                    winExecutorMap = windowPerfMonTRThreadMap[testRunKey];
 
                     if (!winExecutorMap.TryGetValue(monFrequency, out windowExecutor))
                     {
@@ -901,6 +901,12 @@ namespace CyreRa
 					
 					stremObj.ReadTimeout = 10;
 					int bytesRead = stremObj.Read(messageBytes, 0, messageBytes.Length);
+					if (bytesRead == 0)
+					{
+						CmonLogger.infoLog(className, "readHeartBeatOnDC", "Connection closed by NS. MonParameters Info = " + monParameters.getCmdArgs());
+						monParameters.getClientSocket().Close();
+						return;
+					}
 					
 					if (CmonLogger.debugLevel >= CmonLogger.DEBUG)
 					{
@@ -919,7 +925,7 @@ namespace CyreRa
 			{
 				if (CmonLogger.debugLevel >= CmonLogger.DEBUG)
 				{
-					if (e.InnerException != null && e.InnerException.Message.IndexOf("not properly respond after a period of time") > - 1)
+					if (e.InnerException is SocketException se && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
 					{
 						CmonLogger.infoLog(className, "readHeartBeatOnDC", "Timeout from NDC");
 					}
