@@ -10,6 +10,7 @@ using System.Web;
 using System.Net;
 using CyreRa.common;
 using CyreRa.mongodb;
+using commonConnections.api;
 using commonConnections.impl;
 
 namespace CyreRa
@@ -1165,7 +1166,7 @@ namespace CyreRa
             }
             catch (Exception e)
             {
-                if (e.InnerException != null && e.InnerException.Message.IndexOf ("not properly respond after a period of time") > -1)
+                if (e.InnerException is SocketException se && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
                 {
                     currentTimeoutRetry++;
                     if (CmonLogger.debugLevel >= CmonLogger.DEBUG)
@@ -1591,7 +1592,7 @@ namespace CyreRa
 
                 fos = new FileStream(file.FullName, FileMode.Append);
 
-                if (server != null || executor.getConnectionMngr().getConnectionType() == ConnectionManager.ConnectionTypeEnum.INBOUND)
+                if (server != null || executor.getConnectionMngr().getConnectionType() == ConnectionType.SOCKET)
                 {
                     byte[] buffer = new byte[65536];
                     int numBytesRead = 0;
@@ -1706,7 +1707,7 @@ namespace CyreRa
             }
             catch (Exception e)
             {
-                if (e.InnerException != null && e.InnerException.Message.IndexOf ("not properly respond after a period of time") > -1)
+                if (e.InnerException is SocketException se && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
                 {
                     CmonLogger.infoLog(className, "readInputStream", "Time-out Exception in reading input stream from = " + getSocketAddress());
                     return 0;
