@@ -15,7 +15,7 @@ namespace CyreRa.monitor
 		private string replaceToken;
 		private string prefix;
 		private string matchKey = "Name";
-		private string monitorType = null;
+		private string monitorType = "";
 		private string winCommand;
 		private string wmiQuery;
 		private string[] vectorKey;

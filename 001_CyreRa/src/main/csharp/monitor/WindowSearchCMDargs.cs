@@ -63,7 +63,7 @@ namespace CyreRa.monitor
                 }
                 CmonLogger.infoLog(className, "setInstanceWithCmdArgs", "Total time taken to get process with command args : " + (CmonUtils.getCurrentMilliSeconds() - pidStart));
 
-                var inputDataList1 = perfCounterCatagory.ReadCategory();
+                var inputDataList1 = PerfCounterCategory.readCategory(perfCounterCatagory);
                 var arrKey = inputDataList1.Keys;
                 String[] strKeys = new String[arrKey.Count];
                 arrKey.CopyTo(strKeys, 0);

@@ -65,9 +65,9 @@ namespace CyreRa.monitor
             else
             {
                 if(windowMonArgs.getRemoteServer()!=null && !windowMonArgs.getRemoteServer().Equals(""))
-                    perfCounterCatagory = new PerformanceCounterCategory(catagoryName,windowMonArgs.getRemoteServer());
+                    perfCounterCatagory = new PerformanceCounterCategory(catagoryName,PerfCounterCategory.getMachineName(windowMonArgs.getRemoteServer()));
                 else
-                    perfCounterCatagory = new PerformanceCounterCategory(catagoryName,monParam.getGartaRixServerName());
+                    perfCounterCatagory = new PerformanceCounterCategory(catagoryName,PerfCounterCategory.getMachineName(monParam.getGartaRixServerName()));
             }
             cmonLogger.monitorDebugLog(ce,"WindowInstanceCounter", "catagoryName = "+ catagoryName + ", monParam.getGartaRixServerName() = " + monParam.getGartaRixServerName());
             instanelist = perfCounterCatagory.GetInstanceNames();
@@ -453,7 +453,7 @@ namespace CyreRa.monitor
                 {
                     StringBuilder instance = new StringBuilder();
                     instance.Append(arrTemp[currentInstanceIndex]);
-                    searchArg = null;
+                    searchArg = getVectorName(arrTemp[currentInstanceIndex]);
                     if (!searchArg.Equals(TalvaRen.SKIP_SEARCH_ARGS))
                     {
                         if (windowMonArgs.getPrinitLevel() == 1)
@@ -639,7 +639,7 @@ namespace CyreRa.monitor
                 }
                 if (windowMonArgs.getPrinitLevel() == 0)
                 {
-                    InstanceDataCollectionCollection lodiCollCollection = perfCounterCatagory.ReadCategory();
+                    InstanceDataCollectionCollection lodiCollCollection = PerfCounterCategory.readCategory(perfCounterCatagory);
 
                     System.Collections.ICollection icKeys = lodiCollCollection.Keys;
                     string[] arrKeysArray = new string[icKeys.Count];
