@@ -128,9 +128,6 @@ namespace CyreRa
                             Monitor.PulseAll(winMonList);
                         }
                         WindowPerfMontior perfMon = new WindowPerfMontior();
-                        perfMon.setMonParam(monParameters);
-                        perfMon.setWindowMonArgs(wMonArgs);
-                        perfMon.setSocket(socket);
                         perfMon.setWindowInstanceCounter((WindowInstanceCounter)monitor);
                         perfMonList.Add(perfMon);
                     }
@@ -187,7 +184,7 @@ namespace CyreRa
                     if (cmonUtils.isTestOver(testRun, partitionID) == 1)
                     {
                         CmonLogger.infoLog(className, "run", "Test Run (" + testRun + "_" + partitionID + ") is over, stopping window monitors.");
-                        stopMonitors(getMonitors(null), TalvaRen.MONITOR_NOT_RETRY);
+                        stopMonitors(getMonitors(monitor => true), TalvaRen.MONITOR_NOT_RETRY);
                         break;
                     }
 
@@ -235,13 +232,13 @@ namespace CyreRa
             return monitor.isMonitorClosed() || (monParameters.isFromServerThread() && (server == null || server.tcpRecv() == Server.CONNECTION_CLOSED));
         }
 
-        // Takes the monitors that match (all when match is null) out of this executor.
+        // Takes the monitors that match out of this executor.
         private List<Generic_monitor> getMonitors(Predicate<Generic_monitor> match)
         {
             List<Generic_monitor> monitors;
             lock (winMonList)
             {
-                monitors = match == null ? new List<Generic_monitor>(winMonList) : winMonList.FindAll(match);
+                monitors = winMonList.FindAll(match);
                 foreach (Generic_monitor monitor in monitors)
                 {
                     winMonList.Remove(monitor);
@@ -294,7 +291,7 @@ namespace CyreRa
         {
             CmonLogger.infoLog(className, "endMonitorThread", "Ending window executor. Test Run = " + testRun + "_" + partitionID);
             isEndMonitorThread = true;
-            stopMonitors(getMonitors(null), TalvaRen.MONITOR_NOT_RETRY);
+            stopMonitors(getMonitors(monitor => true), TalvaRen.MONITOR_NOT_RETRY);
             lock (winMonList)
             {
                 Monitor.PulseAll(winMonList);
