@@ -224,7 +224,6 @@ namespace CyreRa
                         {
                              cmonLogger.monitorDebugLog(ce, "parseOption", "Argument Proxy Username = " + proxyUserName);
                         }
-                        isPrintLevelFound = true;
                         i++;
                     }
 
@@ -277,7 +276,6 @@ namespace CyreRa
                         {
                             cmonLogger.monitorDebugLog(ce, "parseOption", "Argument version = " + version);
                         }
-                        i++;
                     }
 
                 }
@@ -315,7 +313,7 @@ namespace CyreRa
 
                 if (isPrintLevelFound)
                 {
-                    if (nginxType.Equals("nginx", StringComparison.CurrentCultureIgnoreCase) || nginxType.Equals("serverplus", StringComparison.CurrentCultureIgnoreCase))
+                    if (nginxType.Equals("nginx", StringComparison.CurrentCultureIgnoreCase) || statsType.Equals("serverplus", StringComparison.CurrentCultureIgnoreCase))
                     {
                         cmonLogger.monitorErrorLog(ce, "parseOption", "printLevel can not be used while nginx type is = " + nginxType + " or stats type = " + statsType);
                         return false;
@@ -508,6 +506,7 @@ namespace CyreRa
                                     double droppedConn = diffAccepted - diffHandled;
                                     double timeIntervalInSec = interval / 1000d;
                                     nginxServerModel.setDroppedConnections(droppedConn / timeIntervalInSec);
+                                    nginxServerModel.setRequestPerSec(CmonUtils.getPositiveDifferenceValue(nginxServerModel.getRequestCount(), previousNginxServerModel.getRequestCount()) / timeIntervalInSec);
                                     if (version && Convert.ToDouble(nginxServerModel.getActiveConnections()) > 0)
                                     {
                                         nginxServerModel.setWaitingIdleConnPct(Convert.ToDouble(nginxServerModel.getIdleConnection()) / Convert.ToDouble(nginxServerModel.getActiveConnections()) * 100);
@@ -592,11 +591,11 @@ namespace CyreRa
                     nginxServerModel.setActiveConnections(Convert.ToInt64(tokens[2]));
                     nginxServerModel.setAcceptedConnection(Convert.ToDouble(tokens[7]));
                     nginxServerModel.setHandledConnection(Convert.ToDouble(tokens[8]));
-                    nginxServerModel.setRequestPerSec(Convert.ToDouble(tokens[9]));
+                    nginxServerModel.setRequestCount(Convert.ToDouble(tokens[9]));
                     nginxServerModel.setRequestReading(Convert.ToInt64(tokens[11]));
                     nginxServerModel.setRequestWritting(Convert.ToInt64(tokens[13]));
                     nginxServerModel.setRequestWaiting(Convert.ToInt64(tokens[15]));
-                    double reqPerConn = nginxServerModel.getRequestPerSec() / nginxServerModel.getAcceptedConnection();
+                    double reqPerConn = nginxServerModel.getRequestCount() / nginxServerModel.getAcceptedConnection();
                     nginxServerModel.setRequestPerConnection(reqPerConn);
                     long idleConn = nginxServerModel.getActiveConnections() - (nginxServerModel.getRequestReading() + nginxServerModel.getRequestWritting());
                     nginxServerModel.setIdleConnection(idleConn);
@@ -727,7 +726,7 @@ namespace CyreRa
 
                             try
                             {
-                                if (tmpCurrentReqToProccessVal != 0 || tmpCurrentReqToProccessVal != long.MinValue)
+                                if (tmpCurrentReqToProccessVal != 0 && tmpCurrentReqToProccessVal != long.MinValue)
                                 {
                                     reqPerConnection = tmpTotalReqToProccessVal / tmpCurrentReqToProccessVal;
                                 }
@@ -999,7 +998,7 @@ namespace CyreRa
                 NginxUpstreamModel nginxUpstreamModel = null;
                 foreach (KeyValuePair<string, JToken> zoneObj in respJson)
                 {
-                    foreach (KeyValuePair<string, JToken> upstreamZoneObj in respJson)
+                    KeyValuePair<string, JToken> upstreamZoneObj = zoneObj;
                     {
                         foreach (KeyValuePair<string, JToken> attributeObj in (JObject)upstreamZoneObj.Value)
                         {
@@ -1092,7 +1091,6 @@ namespace CyreRa
                                         {
                                             foreach (KeyValuePair<string, JToken> technicalObj in (JObject)fieldObj.Value)
                                             {
-                                                Console.WriteLine(technicalObj.Key);
                                                 if (technicalObj.Key.Equals("1xx", StringComparison.CurrentCultureIgnoreCase))
                                                 {
                                                     nginxUpstreamModel.setResponse1XXPerSec(Convert.ToDouble(technicalObj.Value));
