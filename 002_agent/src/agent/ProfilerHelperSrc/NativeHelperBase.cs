@@ -21,6 +21,9 @@ namespace ILRewriteProfilerHelper
         public const string ND_TX_DATA = "ND_TX_Data";
         public const string ND_ORIG_REQUEST = "ND_ORIG_REQUEST";
         public static int logLevel = -1;
+        public enum LogLevel { Critical = 0, Severe = 1, Information = 2 }
+        public const int LL_Error = (int)LogLevel.Severe;
+        public const int LL_Info = (int)LogLevel.Information;
 
         public static Dictionary<UInt32, Int32> calloutMap32 = new Dictionary<UInt32, Int32>();
         public static Dictionary<UInt32, string> methodNameMap32 = new Dictionary<UInt32, string>();
@@ -58,6 +61,10 @@ namespace ILRewriteProfilerHelper
             {
                 NativeMethods.Log(level, logStr, file.Substring(file.LastIndexOf("\\") + 1), line, funcName);
             }
+        }
+        internal static void Log(LogLevel level, string logStr, [CallerFilePath] string file = "", [CallerLineNumber] int line = 0, [CallerMemberName] string funcName = "")
+        {
+            Log((int)level, logStr, file, line, funcName);
         }
 
 
@@ -822,7 +829,7 @@ namespace ILRewriteProfilerHelper
         [SecuritySafeCritical]
         public static void NativeCallForMethods(ref IntPtr tlsData, UInt64 finfoPtr, int type, string url,
             int statuscode, long methodWallTime, int isCallOutDone, string RequestNotificationPhase, string DBQueryParam,
-            long methodStartTime, string backendname, ref int inandout, int callout, int hashCode)
+            long methodStartTime, string backendname, ref int inandout, int callout = 0, int hashCode = 0)
         {
             strspan = Marshal.PtrToStringAnsi(NativeMethods.SendToNDC_Bridge(tlsData, finfoPtr, type, url,
             statuscode, methodWallTime, (ulong)Thread.CurrentThread.ManagedThreadId, isCallOutDone,

@@ -50,7 +50,7 @@ namespace Callouts
             }
             catch (Exception e)
             {
-                if (getLogLevel() >= 0)
+                if (ILRewriteProfilerHelper.NativeHelperBase.getLogLevel() >= 0)
                 {
 
                     int nLines = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
@@ -161,7 +161,7 @@ namespace Callouts
             }
             catch (Exception e)
             {
-                if (getLogLevel() >= 0)
+                if (ILRewriteProfilerHelper.NativeHelperBase.getLogLevel() >= 0)
                 {
 
                     int nLines = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();

@@ -60,7 +60,7 @@ namespace Callouts
             }
             catch (Exception e)
             {
-                if (getLogLevel() >= 0)
+                if (ILRewriteProfilerHelper.NativeHelperBase.getLogLevel() >= 0)
                 {
                     int nLines = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                     Log(0, "Exception in : " + e.Message + "-----line no=" + nLines);
@@ -142,7 +142,7 @@ namespace Callouts
             }
             catch (Exception e)
             {
-                if (getLogLevel() >= 0)
+                if (ILRewriteProfilerHelper.NativeHelperBase.getLogLevel() >= 0)
                 {
                     int nLines = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                     Log(0, "Exception in : " + e.Message + "-----line no=" + nLines);

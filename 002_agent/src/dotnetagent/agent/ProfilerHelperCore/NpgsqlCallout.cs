@@ -37,7 +37,7 @@ namespace Callouts
             }
             catch (Exception e)
             {
-                if (getLogLevel() >= 0)
+                if (NativeHelperBase.getLogLevel() >= 0)
                 {
 
                     int nLines = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();

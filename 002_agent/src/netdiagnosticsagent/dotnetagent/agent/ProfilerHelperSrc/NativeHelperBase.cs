@@ -116,6 +116,22 @@ namespace ILRewriteProfilerHelper
             }
         }
         [SecuritySafeCritical]
+        public static void reduceHelperDepth()
+        {
+            try
+            {
+                IntPtr depth = (IntPtr)Thread.GetData(helperDepthSlot);
+                depth = new IntPtr(depth.ToInt32() - 1);
+                Thread.SetData(helperDepthSlot, depth);
+            }
+            catch (Exception ex)
+            {
+                int rethrow = new StackTrace(ex, true).GetFrame(0).GetFileLineNumber();
+                NativeHelperBase.Log(0, "Exception Occurred: for thread id: [" + Thread.CurrentThread.ManagedThreadId
+                    + "] " + ex.Message + "---line no=" + rethrow.ToString());
+            }
+        }
+        [SecuritySafeCritical]
         public static IntPtr getTlsData()
         {
             IntPtr v_tlsData = IntPtr.Zero;
@@ -155,6 +171,33 @@ namespace ILRewriteProfilerHelper
                     + Thread.CurrentThread.ManagedThreadId
                     + "] " + ex.Message + "---line no=" + rethrow.ToString());
                 return v_tlsData;
+            }
+            return v_tlsData;
+        }
+        // Starts the web transaction of a request and keeps it where the exit handlers look for it.
+        [SecuritySafeCritical]
+        public static IntPtr getTlsData(Microsoft.AspNetCore.Http.HttpContext context, string cookie, string url, object hostingContext, ref int rfpFlag)
+        {
+            IntPtr v_tlsData = IntPtr.Zero;
+            try
+            {
+                long startTime = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).Ticks / 10; // Microseconds
+                NativeMethods.startFP_Bridge(cookie, url, "btStr", context.Request.QueryString.Value, context.Request.Method,
+                    context.Request.Host.Value, 0, startTime, null, ref rfpFlag);
+                v_tlsData = getTlsData();
+                if (v_tlsData != IntPtr.Zero)
+                {
+                    context.Items[NativeHelperBase.ND_ORIG_REQUEST] = hostingContext;
+                    context.Items[NativeHelperBase.ND_TX_DATA] = v_tlsData;
+                    CallContext.SetData("TLSDATA", v_tlsData);
+                }
+            }
+            catch (Exception ex)
+            {
+                int rethrow = new StackTrace(ex, true).GetFrame(0).GetFileLineNumber();
+                NativeHelperBase.Log(0, "Exception Occurred: returning v_tlsData as: [" + v_tlsData.ToString("X") + "] for thread id: ["
+                    + Thread.CurrentThread.ManagedThreadId
+                    + "] " + url + " " + ex.Message + "---line no=" + rethrow.ToString());
             }
             return v_tlsData;
         }
