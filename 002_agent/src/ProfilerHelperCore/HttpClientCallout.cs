@@ -57,6 +57,7 @@ namespace Callouts
             NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Before target method call of GetAsync");
 
             HttpResponseMessage response = null;
+            Exception targetException = null;
             try
             {
                 response = await httpClient.GetAsync(requestUriObj).ConfigureAwait(false);
@@ -68,6 +69,7 @@ namespace Callouts
                 StackFrame frame = st.GetFrame(0);
                 int line = frame.GetFileLineNumber();
                 NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Exception in target method for GetAsync: " + ex.Message + "------line no=" + line.ToString());
+                targetException = ex;
 
                 if (ex.InnerException != null)
                 {
@@ -107,6 +109,8 @@ namespace Callouts
                 NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Exception in : " + ex.Message + "------line no=" + line.ToString());
             }
 
+            if (targetException != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetException).Throw();
             return response;
         }
 
@@ -158,6 +162,7 @@ namespace Callouts
             NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Before target method call of SendAsync");
 
             HttpResponseMessage response = null;
+            Exception targetException = null;
             try
             {
                 response = await httpClient.SendAsync(httpRequest, (HttpCompletionOption)completionOption, (CancellationToken)cancellationToken).ConfigureAwait(false); 
@@ -169,6 +174,7 @@ namespace Callouts
                 StackFrame frame = st.GetFrame(0);
                 int line = frame.GetFileLineNumber();
                 NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Exception in target method for SendAsync: " + ex.Message + "------line no=" + line.ToString());
+                targetException = ex;
             }
             NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "After target method call of SendAsync");
 
@@ -202,6 +208,8 @@ namespace Callouts
                 NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Exception in : " + ex.Message + "------line no=" + line.ToString());
             }
 
+            if (targetException != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetException).Throw();
             return response;
         }
 
@@ -252,6 +260,7 @@ namespace Callouts
             NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Before target method call of SendAsync");
 
             HttpResponseMessage response = null;
+            Exception targetException = null;
             try
             {
                 response = await httpClient.SendAsync(httpRequest).ConfigureAwait(false);
@@ -263,6 +272,7 @@ namespace Callouts
                 StackFrame frame = st.GetFrame(0);
                 int line = frame.GetFileLineNumber();
                 NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Exception in target method for SendAsync: " + ex.Message + "------line no=" + line.ToString());
+                targetException = ex;
             }
             NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "After target method call of SendAsync");
             try
@@ -295,6 +305,8 @@ namespace Callouts
                 int line = frame.GetFileLineNumber();
                 NativeHelperBase.Log(NativeHelperBase.LogLevel.Critical, "Exception in : " + ex.Message + "------line no=" + line.ToString());
             }
+            if (targetException != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetException).Throw();
             return response;
         }
 

@@ -877,7 +877,7 @@ namespace ILRewriteProfilerHelper
                     threadLocalData.Value.responseObject = args0;
                     threadLocalData.Value.responseType = 8;
 
-                    NativeHelperBase.NativeCallForMethods(ref tlsData, finfoPtr, 0, query, -1, startTime, 0, null, paramValue, startTime, paramValue, ref rfp_flag, 1, (int)x);
+                    NativeHelperBase.NativeCallForMethods(ref tlsData, finfoPtr, 0, query, -1, startTime, 0, null, paramValue, startTime, NativeHelperBase.ND_BE_NAME, ref rfp_flag, 1, (int)x);
 
 
                 }

@@ -46,6 +46,8 @@ namespace Callouts
                 }
             }
 
+            object r = typeof(DbCommand).GetMethod("ExecuteDbDataReader", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cmd, BindingFlags.DoNotWrapExceptions, null, new object[] { (System.Data.CommandBehavior)behavior }, null);
+
             // Call exit
             try
             {
@@ -54,7 +56,7 @@ namespace Callouts
                 IntPtr perThreadData = HelperThreadLocal.getTlsData();
                 if (perThreadData == IntPtr.Zero) /* Because of Run time Bypass */
                 {
-                    return null;
+                    return r;
                 }
 
                 int cpuTimeFlag = 0;
@@ -66,7 +68,7 @@ namespace Callouts
                 var line = st.GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "------line no=" + line);
             }
-            return null;
+            return r;
         }
 
         public static int ExecuteNonQuery(object @this, int opCode, int mdToken, int functionInfo)

@@ -190,7 +190,7 @@ namespace ILRewriteProfilerHelper
             }
 
             String name, path = "";
-            string host = hreq.RequestUri.Host;
+            string host = hreq.RequestUri.Authority;
             string proto = "NA";
             proto = urlstring.Substring(urlstring.IndexOf("//") + 2);
 
@@ -256,7 +256,7 @@ namespace ILRewriteProfilerHelper
 
             String name = "", path;
 
-            string host = hreq.Address.Host;
+            string host = hreq.Address.Authority;
             string proto = "NA";
 
             proto = urlstring.Substring(urlstring.IndexOf("//") + 2);

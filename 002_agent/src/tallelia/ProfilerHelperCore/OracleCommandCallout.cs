@@ -58,7 +58,7 @@ namespace Callouts
 
             Object result = null;
 
-            MethodInfo currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
 
             if (currMethod != null)
             {

@@ -59,7 +59,7 @@ namespace Callouts
 
             Object result = null;
 
-            MethodInfo currMethod = type.GetMethod("RunExecuteReader", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo currMethod = Array.Find(type.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic), m => m.Name == "RunExecuteReader" && m.GetParameters().Length == 4);
 
             if (currMethod != null)
             {
@@ -143,7 +143,7 @@ namespace Callouts
 
             Object result = null;
 
-            MethodInfo currMethod = type.GetMethod("ExecuteScalar", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo currMethod = type.GetMethod("ExecuteScalar", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
 
             if (currMethod != null)
             {
@@ -216,7 +216,7 @@ namespace Callouts
 
             Object result = null;
 
-            MethodInfo currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
 
             if (currMethod != null)
             {
@@ -284,6 +284,8 @@ namespace Callouts
             }
 
             Object result = null;
+            MethodInfo currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(CommandBehavior) }, null);
+            result = currMethod.Invoke(__this, new object[] { (CommandBehavior)cmdBehavior });
 
             try
             {
@@ -349,7 +351,7 @@ namespace Callouts
             NativeHelperBase.Log(LogLevel.Information, "Before target method call of ExecuteNonQuery");
 
             int result = 0;
-            MethodInfo currMethod = type.GetMethod("ExecuteNonQuery", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo currMethod = type.GetMethod("ExecuteNonQuery", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
             if (currMethod != null)
             {
                 NativeHelperBase.Log(LogLevel.Information, "currMethod not null.");

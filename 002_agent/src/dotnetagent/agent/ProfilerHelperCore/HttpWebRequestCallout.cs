@@ -58,6 +58,7 @@ namespace Callouts
                 }
             }
             response = null;
+            Exception targetException = null;
             try
             {
                 response = httpReq.GetResponse();
@@ -66,6 +67,7 @@ namespace Callouts
             {
                 int nLines = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                 Log(0, "Exception in target method for getResponse: " + e.Message + "------line no=" + nLines);
+                targetException = e;
             }
 
             try
@@ -99,6 +101,8 @@ namespace Callouts
                 Log(0, "Exception in : " + e.Message + "------line no=" + nLines);
             }
 
+            if (targetException != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetException).Throw();
             return response;
 
         }
@@ -169,6 +173,7 @@ namespace Callouts
                 }
             }
             stream = null;
+            Exception targetException = null;
             try
             {
                 stream = httpReq.GetRequestStream();
@@ -178,6 +183,7 @@ namespace Callouts
 
                 int nLines = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                 Log(0, "Exception in target method for GetRequestStream: " + e.Message + "------line no=" + nLines);
+                targetException = e;
             }
 
             try
@@ -211,6 +217,8 @@ namespace Callouts
                 Log(0, "Exception in : " + e.Message + "------line no=" + nLines);
             }
 
+            if (targetException != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetException).Throw();
             return stream;
 
         }

@@ -53,10 +53,10 @@ namespace Callouts
             try
             {
                 currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.Public| BindingFlags.DeclaredOnly, null,
-                                           new Type[0], null);
+                                           new Type[] { typeof(System.Data.CommandBehavior) }, null);
                 if (currMethod != null)
                 {
-                    returnValue = currMethod.Invoke(@this, new object[] { });
+                    returnValue = currMethod.Invoke(@this, new object[] { System.Data.CommandBehavior.Default });
                 }
                 else
                 {
