@@ -25,7 +25,7 @@ namespace ILRewriteProfilerHelper.Tests
             HttpClientSend = 4, HttpWebRequestGetResponse = 6, NpgsqlExecuteReader = 10, DbExecuteDbDataReader = 11,
             IDbExecuteReader = 12, SqlExecuteReader = 13, OracleExecuteReader = 14, SqlRunExecuteReader = 15, DbExecuteScalar = 16;
 
-        public static readonly string LogPath = Path.Combine(Path.GetTempPath(), "profilerbridge-tests-" + Environment.ProcessId + ".log");
+        public static readonly string LogPath = Path.Combine(AppContext.BaseDirectory, "profilerbridge-tests.log");
 
         [DllImport("libc", CharSet = CharSet.Ansi)]
         private static extern int setenv(string name, string value, int overwrite);
@@ -33,6 +33,7 @@ namespace ILRewriteProfilerHelper.Tests
         [ModuleInitializer]
         internal static void Configure()
         {
+            File.Delete(LogPath);
             setenv("PROFILER_BRIDGE_LOG", LogPath, 1);
             setenv("PROFILER_BRIDGE_METHODS", string.Join(";",
                 "1=1:Microsoft.AspNetCore.Hosting.HostingApplication.ProcessRequestAsync",
