@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using CyreRa.common;
+using CyreRa.dbmonitors;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -61,11 +62,11 @@ namespace CyreRa.genericdb
                         "Monitor Configuration Details - " + monConfigObj);
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.DRIVER_CLASS,
+                if (monConfigObj.GetValue(DBConstants.DRIVER_CLASS,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     configuration.setDriverClassName(monConfigObj
-                        .GetValue(GerericDBConstants.DRIVER_CLASS, StringComparison.CurrentCultureIgnoreCase)
+                        .GetValue(DBConstants.DRIVER_CLASS, StringComparison.CurrentCultureIgnoreCase)
                         .ToString());
                 }
                 else
@@ -78,12 +79,12 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.URL, StringComparison.CurrentCultureIgnoreCase) != null)
+                if (monConfigObj.GetValue(DBConstants.URL, StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     configuration.setDatabaseURL(monConfigObj
-                        .GetValue(GerericDBConstants.URL, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(DBConstants.URL, StringComparison.CurrentCultureIgnoreCase).ToString());
                     configuration.setOldURL(monConfigObj
-                        .GetValue(GerericDBConstants.URL, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(DBConstants.URL, StringComparison.CurrentCultureIgnoreCase).ToString());
                     if (configuration.getDatabaseURL().Equals(""))
                     {
                         cmonLogger.monitorErrorLog(className, methodName,
@@ -104,11 +105,11 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.USERNAME, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(DBConstants.USERNAME, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
                     configuration.setUserName(monConfigObj
-                        .GetValue(GerericDBConstants.USERNAME, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(DBConstants.USERNAME, StringComparison.CurrentCultureIgnoreCase).ToString());
                     if (configuration.getUserName().Equals(""))
                     {
                         cmonLogger.monitorErrorLog(className, methodName,
@@ -120,11 +121,11 @@ namespace CyreRa.genericdb
                     }
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.PASSWORD, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(DBConstants.PASSWORD, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
                     configuration.setPassword(monConfigObj
-                        .GetValue(GerericDBConstants.PASSWORD, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(DBConstants.PASSWORD, StringComparison.CurrentCultureIgnoreCase).ToString());
                     if (configuration.getPassword().Equals(""))
                     {
                         cmonLogger.monitorErrorLog(className, methodName,
@@ -156,11 +157,11 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.QUERY, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(DBConstants.QUERY, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
                     configuration.setQuery(monConfigObj
-                        .GetValue(GerericDBConstants.QUERY, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(DBConstants.QUERY, StringComparison.CurrentCultureIgnoreCase).ToString());
                     if (configuration.getQuery().Equals(""))
                     {
                         cmonLogger.monitorErrorLog(className, methodName,
@@ -181,18 +182,18 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.MONITOR_TYPE,
+                if (monConfigObj.GetValue(DBConstants.MONITOR_TYPE,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     configuration.setMonitorType(monConfigObj
-                        .GetValue(GerericDBConstants.MONITOR_TYPE, StringComparison.CurrentCultureIgnoreCase)
+                        .GetValue(DBConstants.MONITOR_TYPE, StringComparison.CurrentCultureIgnoreCase)
                         .ToString());
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.VECTOR_COL_IDX, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(DBConstants.VECTOR_COL_IDX, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
-                    String vecIndex = monConfigObj.GetValue(GerericDBConstants.VECTOR_COL_IDX,
+                    String vecIndex = monConfigObj.GetValue(DBConstants.VECTOR_COL_IDX,
                         StringComparison.CurrentCultureIgnoreCase).ToString();
                     List<int> vecIndexList = new List<int>();
                     if (vecIndex.IndexOf(",") > -1)
@@ -213,13 +214,13 @@ namespace CyreRa.genericdb
                         "Vector Indexes size = " + vecIndexList.Count);
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.QUALATRA_EPOC_DIFF,
+                if (monConfigObj.GetValue(DBConstants.QUALATRA_EPOC_DIFF,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     try
                     {
                         configuration.setQualatraEpocDiff(
-                            Convert.ToInt64(monConfigObj.GetValue(GerericDBConstants.QUALATRA_EPOC_DIFF,
+                            Convert.ToInt64(monConfigObj.GetValue(DBConstants.QUALATRA_EPOC_DIFF,
                                 StringComparison.CurrentCultureIgnoreCase).ToString()));
                     }
                     catch (Exception e)
@@ -230,27 +231,27 @@ namespace CyreRa.genericdb
                     }
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.DISABLE_DELETE_VECTOR,
+                if (monConfigObj.GetValue(DBConstants.DISABLE_DELETE_VECTOR,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
-                    String disDelVec = monConfigObj.GetValue(GerericDBConstants.DISABLE_DELETE_VECTOR,
+                    String disDelVec = monConfigObj.GetValue(DBConstants.DISABLE_DELETE_VECTOR,
                         StringComparison.CurrentCultureIgnoreCase).ToString();
                     cmonLogger.monitorDebugLog(className, methodName,
                         "Disable delete vector = " + disDelVec);
-                    if (disDelVec.Equals(GerericDBConstants.TRUE, StringComparison.CurrentCultureIgnoreCase))
+                    if (disDelVec.Equals(DBConstants.TRUE, StringComparison.CurrentCultureIgnoreCase))
                     {
                         cmonLogger.monitorDebugLog(className, methodName, "Given disable delete vector true");
                         configuration.setDisableDeleteVector(true);
                     }
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.TESTRUN, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(DBConstants.TESTRUN, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
                     try
                     {
                         configuration.setTestRunParamValue(
-                            Convert.ToInt32(monConfigObj.GetValue(GerericDBConstants.TESTRUN,
+                            Convert.ToInt32(monConfigObj.GetValue(DBConstants.TESTRUN,
                                 StringComparison.CurrentCultureIgnoreCase).ToString()));
                     }
                     catch (Exception ex)
@@ -258,7 +259,7 @@ namespace CyreRa.genericdb
                         cmonLogger.monitorErrorLog(className, methodName,
                             "Exception in parsing test-run-number so setting default test run number. Error = " +
                             ex.Message);
-                        if (monitorOBJ.strTestRun.Equals(GerericDBConstants.NA,
+                        if (monitorOBJ.strTestRun.Equals(DBConstants.NA,
                                 StringComparison.CurrentCultureIgnoreCase))
                         {
                             cmonLogger.monitorDebugLog(className, methodName,
@@ -275,22 +276,22 @@ namespace CyreRa.genericdb
                     }
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.DEFAULT_VAL,
+                if (monConfigObj.GetValue(DBConstants.DEFAULT_VAL,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
-                    String defaultVal = monConfigObj.GetValue(GerericDBConstants.DEFAULT_VAL,
+                    String defaultVal = monConfigObj.GetValue(DBConstants.DEFAULT_VAL,
                         StringComparison.CurrentCultureIgnoreCase).ToString();
                     configuration.setDefaultValue(defaultVal);
                     cmonLogger.monitorDebugLog(className, methodName,
                         "Vector name default value =" + defaultVal);
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.METRIC_MAPPING,
+                if (monConfigObj.GetValue(DBConstants.METRIC_MAPPING,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     List<MappedProperty> mappedProp = new List<MappedProperty>();
                     JArray mappedPropJson =
-                        (JArray)monConfigObj.GetValue(GerericDBConstants.METRIC_MAPPING,
+                        (JArray)monConfigObj.GetValue(DBConstants.METRIC_MAPPING,
                             StringComparison.CurrentCultureIgnoreCase);
                     cmonLogger.monitorDebugLog(className, methodName,
                         "Metric mapping json array - " + mappedPropJson);
@@ -300,51 +301,51 @@ namespace CyreRa.genericdb
                         MappedProperty propMappingObj = new MappedProperty();
                         try
                         {
-                            if (mappedProp1.GetValue(GerericDBConstants.COL_INDEX,
+                            if (mappedProp1.GetValue(DBConstants.COL_INDEX,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                             {
                                 propMappingObj.setColumnIndex(Convert.ToInt32(mappedProp1
-                                    .GetValue(GerericDBConstants.COL_INDEX, StringComparison.CurrentCultureIgnoreCase)
+                                    .GetValue(DBConstants.COL_INDEX, StringComparison.CurrentCultureIgnoreCase)
                                     .ToString()));
                             }
 
-                            if (mappedProp1.GetValue(GerericDBConstants.GRAPH_IDX,
+                            if (mappedProp1.GetValue(DBConstants.GRAPH_IDX,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                             {
                                 propMappingObj.setGraphIndex(
-                                    Convert.ToInt32(mappedProp1.GetValue(GerericDBConstants.GRAPH_IDX,
+                                    Convert.ToInt32(mappedProp1.GetValue(DBConstants.GRAPH_IDX,
                                         StringComparison.CurrentCultureIgnoreCase).ToString()));
                             }
 
-                            if (mappedProp1.GetValue(GerericDBConstants.FORMULA,
+                            if (mappedProp1.GetValue(DBConstants.FORMULA,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                             {
-                                JObject formula = (JObject)mappedProp1.GetValue(GerericDBConstants.FORMULA,
+                                JObject formula = (JObject)mappedProp1.GetValue(DBConstants.FORMULA,
                                     StringComparison.CurrentCultureIgnoreCase);
-                                if (formula.GetValue(GerericDBConstants.MULTIPLY_BY,
+                                if (formula.GetValue(DBConstants.MULTIPLY_BY,
                                         StringComparison.CurrentCultureIgnoreCase) != null)
                                 {
                                     Dictionary<String, double> formulaMap = new Dictionary<string, double>(1);
-                                    formulaMap.Add(GerericDBConstants.MULTIPLY_BY,
-                                        Convert.ToDouble(formula.GetValue(GerericDBConstants.MULTIPLY_BY,
+                                    formulaMap.Add(DBConstants.MULTIPLY_BY,
+                                        Convert.ToDouble(formula.GetValue(DBConstants.MULTIPLY_BY,
                                             StringComparison.CurrentCultureIgnoreCase).ToString()));
                                     propMappingObj.setFormulaMap(formulaMap);
                                 }
-                                else if (formula.GetValue(GerericDBConstants.DIVIDE_BY,
+                                else if (formula.GetValue(DBConstants.DIVIDE_BY,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                                 {
                                     Dictionary<String, double> formulaMap = new Dictionary<string, double>(1);
-                                    formulaMap.Add(GerericDBConstants.DIVIDE_BY,
-                                        Convert.ToDouble(formula.GetValue(GerericDBConstants.DIVIDE_BY,
+                                    formulaMap.Add(DBConstants.DIVIDE_BY,
+                                        Convert.ToDouble(formula.GetValue(DBConstants.DIVIDE_BY,
                                             StringComparison.CurrentCultureIgnoreCase).ToString()));
                                     propMappingObj.setFormulaMap(formulaMap);
                                 }
                             }
 
-                            if (mappedProp1.GetValue(GerericDBConstants.MAPPING,
+                            if (mappedProp1.GetValue(DBConstants.MAPPING,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                             {
-                                JObject mappingObj = (JObject)mappedProp1.GetValue(GerericDBConstants.MAPPING,
+                                JObject mappingObj = (JObject)mappedProp1.GetValue(DBConstants.MAPPING,
                                     StringComparison.CurrentCultureIgnoreCase);
                                 propMappingObj.setMappingObj(mappingObj);
                             }
@@ -378,12 +379,12 @@ namespace CyreRa.genericdb
                     }
                 }
 
-                if (monConfigObj.GetValue(GerericDBConstants.IS_PASSWORD_ENCRYPTED,
+                if (monConfigObj.GetValue(DBConstants.IS_PASSWORD_ENCRYPTED,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
-                    if (monConfigObj.GetValue(GerericDBConstants.IS_PASSWORD_ENCRYPTED,
+                    if (monConfigObj.GetValue(DBConstants.IS_PASSWORD_ENCRYPTED,
                             StringComparison.CurrentCultureIgnoreCase).ToString()
-                        .Equals(GerericDBConstants.TRUE, StringComparison.CurrentCultureIgnoreCase))
+                        .Equals(DBConstants.TRUE, StringComparison.CurrentCultureIgnoreCase))
                     {
                         configuration.setEncryptedPassWord(true);
                         cmonLogger.monitorDebugLog(className, methodName, "Given Password is encrypted.");
