@@ -682,7 +682,7 @@ namespace CyreRa.Redis
 				if (prevPerfModel == null)
 				{
 					stringBuilder.Append(CmonUtils.fmtDouble(DEFAULT_VALUE) + " " + CmonUtils.fmtDouble(currPerfModel.getConnectionRecieved())+" "+CmonUtils.fmtDouble(currPerfModel.getTotalcommandProcessed())+" "+CmonUtils.fmtDouble( DEFAULT_VALUE) +" "+CmonUtils.fmtDouble( DEFAULT_VALUE)+" "+CmonUtils.fmtDouble(currPerfModel.getFullSynchronizations())+" "+CmonUtils.fmtDouble(currPerfModel.getPartialOkSynchronizations())+" "+CmonUtils.fmtDouble(currPerfModel.getPartialErrorSynchronizations())+" "+CmonUtils.fmtDouble( currPerfModel.getLatesForkOperation())+" "+CmonUtils.fmtDouble(currPerfModel.getMigrateCachedSockets()));
-					if (isSlowLogDisable)
+					if (!isSlowLogDisable)
 					{
 						stringBuilder.Append(" "+CmonUtils.fmtDouble(DEFAULT_VALUE)+" "+CmonUtils.fmtDouble(DEFAULT_VALUE)+" "+CmonUtils.fmtDouble(DEFAULT_VALUE)+" ");
 					}
@@ -694,7 +694,7 @@ namespace CyreRa.Redis
 				else
 				{
 					stringBuilder.Append(CmonUtils.fmtDouble(CmonUtils.getPositiveDifferenceValue(currPerfModel.getTotalcommandProcessed(), prevPerfModel.getTotalcommandProcessed()) * 1000 / (interval)) + " " + CmonUtils.fmtDouble( currPerfModel.getConnectionRecieved()) + " " + CmonUtils.fmtDouble(currPerfModel.getTotalcommandProcessed()) + " " + CmonUtils.fmtDouble(((currPerfModel.getInboundTraffic() - prevPerfModel.getInboundTraffic()) / (1024 * interval)) * 1000) + " " + CmonUtils.fmtDouble(((currPerfModel.getOutboundTraffic() - prevPerfModel.getOutboundTraffic()) / (1024 * interval)) * 1000) + " " + CmonUtils.fmtDouble(currPerfModel.getFullSynchronizations()) + " " + CmonUtils.fmtDouble(currPerfModel.getPartialOkSynchronizations()) + " " + CmonUtils.fmtDouble(currPerfModel.getPartialErrorSynchronizations()) + " " + CmonUtils.fmtDouble(currPerfModel.getLatesForkOperation()) + " " + CmonUtils.fmtDouble(currPerfModel.getMigrateCachedSockets()));
-					if (isSlowLogDisable)
+					if (!isSlowLogDisable)
 					{
 						stringBuilder.Append(" " + CmonUtils.fmtDouble(currPerfModel.getSlowLogQueryExecuted()) + " " + CmonUtils.fmtDouble(getSlowLogPct(currPerfModel.getSlowLogQueryExecuted(), currPerfModel.getTotalcommandProcessed(), prevPerfModel.getTotalcommandProcessed())) + " ");
 						if (currPerfModel.getSlowLogQueryExecuted() > 0)
