@@ -572,7 +572,7 @@ namespace CyreRa.mongodb
                 }
                 else
                 {
-                    mjp = new MongoDBJsonParser(this.cmonLogger, this.debugLevel);
+                    mjp = new MongoDBJsonParser(this.cmonLogger, this.debugLevel, this.dbProperty.getStatsType());
                 }
                 this.dbConfig = mjp.monConfigJsonParser();
                 this.runDBMonThread();

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,12 +14,29 @@ namespace CyreRa.mongodb
 		private String monConfigJson;
 		private int debugLevel;
 
-		public MongoDBJsonParser (CmonLogger cmonLogger, int debugLevel)
+		public MongoDBJsonParser (CmonLogger cmonLogger, int debugLevel, String statsType)
 		{
 			this.cmonLogger = cmonLogger;
 			this.debugLevel = debugLevel;
 			this.config = new MongoDBConfiguration ();
+			this.monConfigJson = readConfigFile (statsType);
+		}
 
+		// configuration of the stats type in <HOME>/sys/MongoDBConfiguration.json, used when the monitor is given none
+		private String readConfigFile (String statsType)
+		{
+			String filePath = Path.GetDirectoryName (Path.GetDirectoryName (typeof (MongoDBJsonParser).Assembly.Location)) + Path.DirectorySeparatorChar + "sys" + Path.DirectorySeparatorChar + "MongoDBConfiguration.json";
+			try {
+				JToken statsConfig = JObject.Parse (File.ReadAllText (filePath)).GetValue (statsType, StringComparison.CurrentCultureIgnoreCase);
+				if (statsConfig == null) {
+					cmonLogger.monitorErrorLog (className, "readConfigFile", "Stats type [" + statsType + "] is not configured in " + filePath);
+					return null;
+				}
+				return statsConfig.ToString ();
+			} catch (Exception e) {
+				cmonLogger.monitorErrorLog (className, "readConfigFile", "Unable to read configuration file " + filePath + " - " + e.Message);
+				return null;
+			}
 		}
 
 		public MongoDBJsonParser (String monConfigJson, CmonLogger cmonLogger, int debugLevel)
