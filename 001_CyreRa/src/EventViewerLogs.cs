@@ -194,13 +194,10 @@ namespace CyreRa {
         public String getViewerLogs() {
             strbuilder.Clear();
 
-            Boolean returnStatus = true;
-            if (!logType.Equals("") && !logType.Equals("All")) {
-                returnStatus = getEventFileList();
-                if (returnStatus == false) {
-                    CmonLogger.errorLog(className, "getViewerLogs", "Status to get event list - " + returnStatus);
-                    return null;
-                }
+            Boolean returnStatus = getEventFileList();
+            if (returnStatus == false) {
+                CmonLogger.errorLog(className, "getViewerLogs", "Status to get event list - " + returnStatus);
+                return null;
             }
 
             DateTime currentTime = DateTime.Now;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 
@@ -24,13 +25,12 @@ namespace CyreRa.eventLogs
 
         public String printResult(int vectorOccurCount)
         {
-            int i;
             try
             {
                 StringBuilder result = new StringBuilder();
-                for (i = 1; i <= dataMap.Count; i++)
+                foreach (int i in dataMap.Keys.OrderBy(k => k).ToList())
                 {
-                    dataMap[i].Trim();
+                    dataMap[i] = dataMap[i]?.Trim();
                     if (metricList != null)
                     { // if non null
                         foreach (EventLogsMetricMetaData metricData in metricList)

@@ -497,7 +497,7 @@ namespace CyreRa.eventLogs
                             }
                             else if (metricMetaData.getFetchFrom().Equals("KeywordsDisplayNames", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                eventData.setData(metricMetaData.getDestinationID(), eventdetail.KeywordsDisplayNames.ToString());
+                                eventData.setData(metricMetaData.getDestinationID(), String.Join(",", eventdetail.KeywordsDisplayNames ?? new List<string>()));
                             }
                             else if (metricMetaData.getFetchFrom().Equals("Level", StringComparison.CurrentCultureIgnoreCase))
                             {
@@ -561,7 +561,7 @@ namespace CyreRa.eventLogs
                             }
                             else if (metricMetaData.getFetchFrom().Equals("UserId", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                eventData.setData(metricMetaData.getDestinationID(), eventdetail.UserId.ToString());
+                                eventData.setData(metricMetaData.getDestinationID(), (eventdetail.UserId?.ToString() ?? metricMetaData.getAlternateValue()));
                             }
                             else if (metricMetaData.getFetchFrom().Equals("Version", StringComparison.CurrentCultureIgnoreCase))
                             {
