@@ -59,6 +59,11 @@ namespace CyreRa.networkUsage {
 			monitorType = windowMonArgs.getMonitorType();
 			debugLevel = windowMonArgs.getDebugLevel ();
 
+			strTestRun = monParameters.getTestRun();
+			String logFileName = strTestRun + "_" + monParameters.getMonPartitionID();
+			String folder = "TR" + strTestRun;
+			cmonLogger = new CmonLogger (logFileName, folder);
+
 			if (monitorType == null || monitorType.Equals("")) {
 				monitorType = "process";
 				cmonLogger.monitorInfoLog(ce, "Constructor", "Monitor type is getting null/blank so setting process as default.");
@@ -70,14 +75,10 @@ namespace CyreRa.networkUsage {
 				socket = monParameters.getClientSocket ();
 				stream = socket.GetStream ();
 			}
-
-			strTestRun = monParameters.getTestRun();
-			String logFileName = strTestRun + "_" + monParameters.getMonPartitionID();
-			String folder = "TR" + strTestRun;
-			cmonLogger = new CmonLogger (logFileName, folder);
 		}
 
 		private void Initialise() {
+			m_EtwStartTime = DateTime.Now;
 			bool started = netEventController.checkAndStartEventProducer (cmonLogger, debugLevel);
 			cmonLogger.monitorInfoLog (ce, "Initialise", "Trace Event Producer Status = " + started);
 			netEventController.addMonitorEntry (monitorType_TR, this);
