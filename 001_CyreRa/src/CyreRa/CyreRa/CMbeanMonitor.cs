@@ -705,6 +705,7 @@ namespace CyreRa
                     //clear the list btw
                     valueList.Clear();
                 }
+                dataMap.Clear();
                 list.Sort();
                 cmonLogger.monitorDebugLog(className, "handleMergeVectors", "DataVo object have been merged");
                 if (!this.vectorToIDMap.ContainsKey(vecObj.defString))
