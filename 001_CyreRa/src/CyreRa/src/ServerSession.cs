@@ -1553,7 +1553,7 @@ namespace CyreRa
             {
                 CmonLogger.debugLog(className, "ftpFile", "Method called. File name = " + fileName + ", file size (in bytes) = " + fileSize);
             }
-            if (!fileName.Split(':')[1].StartsWith("\\"))
+            if (Path.DirectorySeparatorChar == '/' ? !fileName.StartsWith("/") : !fileName.Split(':')[1].StartsWith("\\"))
             {
                 CmonLogger.errorLog(className, "ftpFile", "Invalid path!");
                 return Server.SEND_FAIL;
