@@ -1,6 +1,4 @@
 using CyreRa.common;
-using DordatorUtils = CyreRa.common.CmonUtils;
-using DordatorLogger = CyreRa.CmonLogger;
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -19,7 +17,7 @@ namespace CyreRa
 
         private Server server;
 
-        private DordatorUtils dordatorUtils;
+        private CmonUtils dordatorUtils;
 
         private String className = "ServerSendNewFile";
 
@@ -41,16 +39,16 @@ namespace CyreRa
         private int maxLimit = 10;
         private String lastLinePattern = "";
 
-        public ServerSendNewFile(Server server, CheckMonExecutor checkMonExecuter, DordatorUtils dordatorUtils)
+        public ServerSendNewFile(Server server, CheckMonExecutor checkMonExecuter, CmonUtils dordatorUtils)
         {
-            DordatorLogger.infoLog(className, "ServerSendNewFile", "Method called for inbound.");
+            CmonLogger.infoLog(className, "ServerSendNewFile", "Method called for inbound.");
             this.server = server;
             this.checkMonExecuter = checkMonExecuter;
         }
 
-        public ServerSendNewFile(RunCommandExecutor executor, CheckMonExecutor checkMonExecuter, DordatorUtils dordatorUtils)
+        public ServerSendNewFile(RunCommandExecutor executor, CheckMonExecutor checkMonExecuter, CmonUtils dordatorUtils)
         {
-            DordatorLogger.infoLog(className, "ServerSendNewFile", "Method called for outbound.");
+            CmonLogger.infoLog(className, "ServerSendNewFile", "Method called for outbound.");
             this.executor = executor;
             this.checkMonExecuter = checkMonExecuter;
         }
@@ -76,9 +74,9 @@ namespace CyreRa
         {
             try
             {
-                if (DordatorLogger.debugLevel >= 1)
+                if (CmonLogger.debugLevel >= 1)
                 {
-                    DordatorLogger.infoLog(className, "parseOptions", "Options are = " + options);
+                    CmonLogger.infoLog(className, "parseOptions", "Options are = " + options);
                 }
                 String[] sp = options.Split(',');
                 try
@@ -87,7 +85,7 @@ namespace CyreRa
                 }
                 catch (Exception ex)
                 {
-                    DordatorLogger.errorLog(className, "parseOptions", "stablizationMode should be neumeric value, setting default option = " + DO_NOT_CHECK);
+                    CmonLogger.errorLog(className, "parseOptions", "stablizationMode should be neumeric value, setting default option = " + DO_NOT_CHECK);
                     stablizationMode = DO_NOT_CHECK;
                 }
                 if (stablizationMode == CHECK_SIZE)
@@ -98,21 +96,21 @@ namespace CyreRa
                         {
                             interval = Convert.ToInt32(sp[1]);
                             maxLimit = Convert.ToInt32(sp[2]);
-                            if (DordatorLogger.debugLevel >= 1)
+                            if (CmonLogger.debugLevel >= 1)
                             {
-                                DordatorLogger.debugLog(className, "parseOptions", "interval = " + interval + ", max limit = " + maxLimit);
+                                CmonLogger.debugLog(className, "parseOptions", "interval = " + interval + ", max limit = " + maxLimit);
                             }
                         }
                         catch (Exception ex)
                         {
-                            DordatorLogger.errorLog(className, "parseOptions", "Interval or Max Count is given non neumeric value: " + sp[1] + " or " + sp[2] + ", Setting default value 1000 and 10");
+                            CmonLogger.errorLog(className, "parseOptions", "Interval or Max Count is given non neumeric value: " + sp[1] + " or " + sp[2] + ", Setting default value 1000 and 10");
                             interval = 1000;
                             maxLimit = 10;
                         }
                     }
                     else
                     {
-                        DordatorLogger.errorLog(className, "parseOptions", "Interval or Max Count Need to provide, Setting default value 1000 and 10");
+                        CmonLogger.errorLog(className, "parseOptions", "Interval or Max Count Need to provide, Setting default value 1000 and 10");
                     }
                 }
 
@@ -126,7 +124,7 @@ namespace CyreRa
                     else
                     {
                         // Opetion isn't set correctly, report error.
-                        DordatorLogger.errorLog(className, "parseOptions", "Pattern is not provided, so all fills of given directory will  be taken");
+                        CmonLogger.errorLog(className, "parseOptions", "Pattern is not provided, so all fills of given directory will  be taken");
                     }
                     if (sp.Length > 3)
                     {
@@ -137,7 +135,7 @@ namespace CyreRa
                         }
                         catch (Exception ex)
                         {
-                            DordatorLogger.errorLog(className, "parseOptions", "Interval or Max Count is given non neumeric value: " + sp[1] + " or " + sp[2] + ", Setting default value 1000 and 10");
+                            CmonLogger.errorLog(className, "parseOptions", "Interval or Max Count is given non neumeric value: " + sp[1] + " or " + sp[2] + ", Setting default value 1000 and 10");
                             interval = 1000;
                             maxLimit = 10;
                         }
@@ -148,14 +146,14 @@ namespace CyreRa
                         maxLimit = 10;
                     }
                 }
-                if (DordatorLogger.debugLevel >= 1)
+                if (CmonLogger.debugLevel >= 1)
                 {
-                    DordatorLogger.debugLog(className, "parseOptions", "Following stablization mode will be applied : " + stablizationMode);
+                    CmonLogger.debugLog(className, "parseOptions", "Following stablization mode will be applied : " + stablizationMode);
                 }
             }
             catch (Exception ex)
             {
-                DordatorLogger.errorLog(className, "parseOptions", "Exception in parsing given options - " + ex);
+                CmonLogger.errorLog(className, "parseOptions", "Exception in parsing given options - " + ex);
             }
         }
 
@@ -165,9 +163,9 @@ namespace CyreRa
             int stableCount = 0;
             try
             {
-                if (DordatorLogger.debugLevel >= 1)
+                if (CmonLogger.debugLevel >= 1)
                 {
-                    DordatorLogger.debugLog(className, methodName, "Method called.");
+                    CmonLogger.debugLog(className, methodName, "Method called.");
                 }
                 List<FileInfom> fileInfoList = new List<FileInfom>();
                 foreach (var fileObj in fileList)
@@ -175,7 +173,7 @@ namespace CyreRa
                     FileInfom fileInfomObj = new FileInfom(fileObj);
                     fileInfomObj.setCurrSize(fileObj.Length);
                     fileInfomObj.setPrevSize(fileObj.Length);
-                    fileInfomObj.setLastModifiedTime(DordatorUtils.getModifyFile(fileObj.LastWriteTime));
+                    fileInfomObj.setLastModifiedTime(CmonUtils.getModifyFile(fileObj.LastWriteTime));
                     fileInfomObj.setStable(false);
                     fileInfoList.Add(fileInfomObj);
                 }
@@ -184,9 +182,9 @@ namespace CyreRa
                 {
                     for (int i = 0; i < maxLimit; i++)
                     {
-                        if (DordatorLogger.debugLevel >= 1)
+                        if (CmonLogger.debugLevel >= 1)
                         {
-                            DordatorLogger.debugLog(className, methodName, "Sleeping for "
+                            CmonLogger.debugLog(className, methodName, "Sleeping for "
                                     + (interval / 1000) + " Secs to stablize the file, if file is written mode. Retry Count = " + (i + 1));
                         }
                         Thread.Sleep(interval);
@@ -194,9 +192,9 @@ namespace CyreRa
                         {
                             if (stableCount == fileInfoList.Count())
                             {
-                                if (DordatorLogger.debugLevel >= 1)
+                                if (CmonLogger.debugLevel >= 1)
                                 {
-                                    DordatorLogger.debugLog(className, methodName, "All files are in stable mode.");
+                                    CmonLogger.debugLog(className, methodName, "All files are in stable mode.");
                                 }
                                 break;
                             }
@@ -204,9 +202,9 @@ namespace CyreRa
                             FileInfom fileInfomObj = fileInfoList[fileListItr];
                             if (fileInfomObj.isStable())
                             {
-                                if (DordatorLogger.debugLevel >= 1)
+                                if (CmonLogger.debugLevel >= 1)
                                 {
-                                    DordatorLogger.debugLog(className, "applyOptions", "File - " + fileInfomObj.getFile().FullName + " is in stable mode.");
+                                    CmonLogger.debugLog(className, "applyOptions", "File - " + fileInfomObj.getFile().FullName + " is in stable mode.");
                                 }
                                 continue;
                             }
@@ -214,23 +212,23 @@ namespace CyreRa
                             FileInfo fileObj = fileInfomObj.getFile();
 
                             fileInfomObj.setCurrSize(fileObj.Length);
-                            fileInfomObj.setLastModifiedTime(DordatorUtils.getModifyFile(fileObj.LastWriteTime));
+                            fileInfomObj.setLastModifiedTime(CmonUtils.getModifyFile(fileObj.LastWriteTime));
 
-                            DordatorLogger.debugLog(className, methodName, "File - "
+                            CmonLogger.debugLog(className, methodName, "File - "
                                     + fileInfomObj.getFile().FullName + ", Curr - "
                                     + fileInfomObj.getCurrSize() + ", Prev "
                                     + fileInfomObj.getPrevSize());
-                            if (DordatorLogger.debugLevel >= 1)
+                            if (CmonLogger.debugLevel >= 1)
                             {
-                                DordatorLogger.debugLog(className, methodName, "stablizationMode - " + stablizationMode + ", CHECK_SIZE - " + CHECK_SIZE);
+                                CmonLogger.debugLog(className, methodName, "stablizationMode - " + stablizationMode + ", CHECK_SIZE - " + CHECK_SIZE);
                             }
                             if (stablizationMode == CHECK_SIZE)
                             {
                                 if (fileInfomObj.getCurrSize() > fileInfomObj.getPrevSize())
                                 {
-                                    if (DordatorLogger.debugLevel >= 1)
+                                    if (CmonLogger.debugLevel >= 1)
                                     {
-                                        DordatorLogger.debugLog(className, methodName, "File - " + fileObj.FullName + " is not stable, Prev Size = " + fileInfomObj.getPrevSize() + ", Curr Size = " + fileInfomObj.getCurrSize());
+                                        CmonLogger.debugLog(className, methodName, "File - " + fileObj.FullName + " is not stable, Prev Size = " + fileInfomObj.getPrevSize() + ", Curr Size = " + fileInfomObj.getCurrSize());
                                     }
                                     fileInfomObj.setPrevSize(fileObj.Length);
                                     fileInfomObj.setStable(false);
@@ -240,9 +238,9 @@ namespace CyreRa
                                     fileInfomObj.setPrevSize(fileObj.Length);
                                     fileInfomObj.setStable(true);
                                     stableCount++;
-                                    if (DordatorLogger.debugLevel >= 1)
+                                    if (CmonLogger.debugLevel >= 1)
                                     {
-                                        DordatorLogger.debugLog(className, methodName, "Setting File - " + fileInfomObj.getFile().FullName + " is in stable mode.");
+                                        CmonLogger.debugLog(className, methodName, "Setting File - " + fileInfomObj.getFile().FullName + " is in stable mode.");
                                     }
                                 }
                             }
@@ -254,18 +252,18 @@ namespace CyreRa
                                 PatternMatcher patternObj = matcher;
                                 if (matchPattern(lastLine, patternObj))
                                 {
-                                    if (DordatorLogger.debugLevel >= 1)
+                                    if (CmonLogger.debugLevel >= 1)
                                     {
-                                        DordatorLogger.debugLog(className, methodName, "Last Line pattern is matched for file - " + fileObj.FullName);
+                                        CmonLogger.debugLog(className, methodName, "Last Line pattern is matched for file - " + fileObj.FullName);
                                     }
                                     fileInfomObj.setStable(true);
                                     stableCount++;
                                 }
                                 else
                                 {
-                                    if (DordatorLogger.debugLevel >= 1)
+                                    if (CmonLogger.debugLevel >= 1)
                                     {
-                                        DordatorLogger.debugLog(className, methodName, "Last Line pattern is not matched for file - " + fileObj.FullName);
+                                        CmonLogger.debugLog(className, methodName, "Last Line pattern is not matched for file - " + fileObj.FullName);
                                     }
                                     fileInfomObj.setStable(false);
                                 }
@@ -288,32 +286,32 @@ namespace CyreRa
                         existFileList.Remove(obj.getFile().FullName);
                         fileList.Remove(obj.getFile());
 
-                        if (DordatorLogger.debugLevel >= 1)
+                        if (CmonLogger.debugLevel >= 1)
                         {
-                            DordatorLogger.debugLog(className, methodName, "File (" + obj.getFile() + ") is not stable, removing from memory for next request");
-                            DordatorLogger.debugLog(className, methodName, "Memory File are -> " + existFileList);
-                            DordatorLogger.debugLog(className, methodName, "New File are -> " + fileList);
+                            CmonLogger.debugLog(className, methodName, "File (" + obj.getFile() + ") is not stable, removing from memory for next request");
+                            CmonLogger.debugLog(className, methodName, "Memory File are -> " + existFileList);
+                            CmonLogger.debugLog(className, methodName, "New File are -> " + fileList);
                         }
                     }
                     sb.Append((obj.getFile().FullName) + " -> " + (obj.isStable()) + ",");
                 }
 
-                if (DordatorLogger.debugLevel >= 1)
+                if (CmonLogger.debugLevel >= 1)
                 {
-                    DordatorLogger.debugLog(className, methodName, "File stablization status are = " + sb);
+                    CmonLogger.debugLog(className, methodName, "File stablization status are = " + sb);
                 }
             }
             catch (Exception e)
             {
-                DordatorLogger.errorLog(className, methodName, "Exception caught in apply options" + e);
+                CmonLogger.errorLog(className, methodName, "Exception caught in apply options" + e);
             }
 
         }
         private bool matchPattern(String line, PatternMatcher patternObj)
         {
-            if (DordatorLogger.debugLevel >= 1)
+            if (CmonLogger.debugLevel >= 1)
             {
-                DordatorLogger.debugLog(className, "matchPattern", "Line = " + line + " , Matcher = " + patternObj.getPatternToMatch());
+                CmonLogger.debugLog(className, "matchPattern", "Line = " + line + " , Matcher = " + patternObj.getPatternToMatch());
             }
             string pattern = patternObj.getPatternToMatch();
             return Regex.IsMatch(line, pattern, RegexOptions.IgnoreCase);
@@ -324,9 +322,9 @@ namespace CyreRa
             String methodName = "getlastLine";
             try
             {
-                if (DordatorLogger.debugLevel >= 1)
+                if (CmonLogger.debugLevel >= 1)
                 {
-                    DordatorLogger.debugLog(className, methodName, "Method called. File - " + file.FullName);
+                    CmonLogger.debugLog(className, methodName, "Method called. File - " + file.FullName);
                 }
                 String lastLine = "";
                 using (FileStream fileStream = new FileStream(file.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite | System.IO.FileShare.Delete))
@@ -337,9 +335,9 @@ namespace CyreRa
                     {
                         fileStream.Seek(cursorPos, System.IO.SeekOrigin.Begin);
                         int byteData = fileStream.ReadByte();
-                        if (DordatorLogger.debugLevel >= 2)
+                        if (CmonLogger.debugLevel >= 2)
                         {
-                            DordatorLogger.debugLog(className, methodName, "Read Byte - " + byteData + ", char - " + ((char)byteData));
+                            CmonLogger.debugLog(className, methodName, "Read Byte - " + byteData + ", char - " + ((char)byteData));
                         }
                         if (byteData == 10)
                         { // stop reading if we reach '\n' and we are not in blank lines
@@ -356,9 +354,9 @@ namespace CyreRa
                         cursorPos--;
                     }
                     string str = sb.ToString();
-                    if (DordatorLogger.debugLevel >= 1)
+                    if (CmonLogger.debugLevel >= 1)
                     {
-                        DordatorLogger.debugLog(className, methodName, "str - " + str);
+                        CmonLogger.debugLog(className, methodName, "str - " + str);
                     }
                     sb.Clear();
 
@@ -370,15 +368,15 @@ namespace CyreRa
                     lastLine = sb.ToString();
                 }
 
-                if (DordatorLogger.debugLevel >= 1)
+                if (CmonLogger.debugLevel >= 1)
                 {
-                    DordatorLogger.debugLog(className, methodName, "lastLine - " + lastLine);
+                    CmonLogger.debugLog(className, methodName, "lastLine - " + lastLine);
                 }
                 return lastLine;
             }
             catch (Exception e)
             {
-                DordatorLogger.errorLog(className, "getLastLine", "Error in reading first line of file - " + e);
+                CmonLogger.errorLog(className, "getLastLine", "Error in reading first line of file - " + e);
                 return null;
             }
         }
@@ -387,7 +385,7 @@ namespace CyreRa
         public int genNewFilesStart(string filePath, string pattern, string options)
         {
             String methodName = "genNewFilesStart";
-            DordatorLogger.debugLog(className, methodName, "Method called");
+            CmonLogger.debugLog(className, methodName, "Method called");
             DirectoryInfo dirObj;
             int returnValue;
             FileInfo[] files;
@@ -407,7 +405,7 @@ namespace CyreRa
                     // exist to avoid this path is appended at the end, so the directory exists
                     // This is invoked when the agent is started via eclipse or sudo restart agent.
                     filePath = Path.GetDirectoryName(Path.GetDirectoryName(this.GetType().Assembly.Location)) + "\\" + filePath;
-                    DordatorLogger.debugLog(className, methodName, "File with absolute path - " + filePath);
+                    CmonLogger.debugLog(className, methodName, "File with absolute path - " + filePath);
                     dirFileObj = new FileInfo(filePath);
                     dirObj = new DirectoryInfo(filePath);
                 }
@@ -418,26 +416,26 @@ namespace CyreRa
                     {
                         pattern = "^" + Regex.Escape(pattern).Replace("\\*", ".*") + "$";
                         files = dirObj.GetFiles().Where(s => Regex.IsMatch(s.Name, pattern)).ToArray();
-                        DordatorLogger.debugLog(className, methodName, "Directory containse following files = " + files);
+                        CmonLogger.debugLog(className, methodName, "Directory containse following files = " + files);
                         existFileList = new List<string>();
                         for (var i = 0; i < files.Count(); i++)
                         {
                             existFileList.Add(files[i].FullName);
-                            if (DordatorLogger.debugLevel >= 1)
+                            if (CmonLogger.debugLevel >= 1)
                             {
-                                DordatorLogger.debugLog(className, methodName, "File - " + files[i].FullName);
+                                CmonLogger.debugLog(className, methodName, "File - " + files[i].FullName);
                             }
                         }
 
                         if (!this.sendOutput("GetNewFilesStartRep:0;" + existFileList.Count + "\n"))
                         {
-                            DordatorLogger.errorLog(className, methodName, "Error in sendOutput()");
+                            CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
                             returnValue = Server.SEND_FAIL;
                             return returnValue;
                         }
-                        if (DordatorLogger.debugLevel >= 1)
+                        if (CmonLogger.debugLevel >= 1)
                         {
-                            DordatorLogger.debugLog(className, methodName, "Initial existing files are - " + existFileList);
+                            CmonLogger.debugLog(className, methodName, "Initial existing files are - " + existFileList);
                         }
 
                     }
@@ -445,7 +443,7 @@ namespace CyreRa
                     {
                         if (!this.sendOutput("GetNewFilesStartRep:-1;FilePath is not a directory.\n"))
                         {
-                            DordatorLogger.errorLog(className, methodName, "Error in sendOutput()");
+                            CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
                             returnValue = Server.SEND_FAIL;
                             return returnValue;
                         }
@@ -455,7 +453,7 @@ namespace CyreRa
                 { // Relative path
                     if (!this.sendOutput("GetNewFilesStartRep:-2;FilePath does not exist.\n"))
                     {
-                        DordatorLogger.errorLog(className, methodName, "Error in sendOutput()");
+                        CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
                         returnValue = Server.SEND_FAIL;
                         return returnValue;
                     }
@@ -465,7 +463,7 @@ namespace CyreRa
             }
             catch (Exception e)
             {
-                DordatorLogger.stackTraceLog(className, methodName, "Exception in getting get new files ", e);
+                CmonLogger.stackTraceLog(className, methodName, "Exception in getting get new files ", e);
                 returnValue = Server.FAIL;
             }
             return returnValue;
@@ -495,9 +493,9 @@ namespace CyreRa
             try
             {
 
-                if (DordatorLogger.debugLevel >= 1)
+                if (CmonLogger.debugLevel >= 1)
                 {
-                    DordatorLogger.debugLog(className, methodName, "Method called dirFileObj - " + dirFileObj.FullName);
+                    CmonLogger.debugLog(className, methodName, "Method called dirFileObj - " + dirFileObj.FullName);
                 }
 
                 if (Path.IsPathRooted(dirFileObj.FullName))
@@ -506,40 +504,40 @@ namespace CyreRa
                     if (Directory.Exists(dirFileObj.FullName))
                     {
                         outboundFilesList = new List<FileInfo>();
-                        if (DordatorLogger.debugLevel >= 1)
+                        if (CmonLogger.debugLevel >= 1)
                         {
-                            DordatorLogger.debugLog(className, methodName, "filePattern = " + filePattern);
+                            CmonLogger.debugLog(className, methodName, "filePattern = " + filePattern);
                         }
 
                         String regexPattern = "^" + Regex.Escape(filePattern).Replace("\\*", ".*") + "$";
                         files = dirObj.GetFiles().Where(s => Regex.IsMatch(s.Name, regexPattern)).ToArray();
-                        if (DordatorLogger.debugLevel >= 1)
+                        if (CmonLogger.debugLevel >= 1)
                         {
-                            DordatorLogger.debugLog(className, methodName, "Directory contains following files = " + files.Length);
+                            CmonLogger.debugLog(className, methodName, "Directory contains following files = " + files.Length);
                         }
                         foreach (var tempFileObj in files)
                         {
-                            if (DordatorLogger.debugLevel >= 1)
+                            if (CmonLogger.debugLevel >= 1)
                             {
-                                DordatorLogger.debugLog(className, methodName, "Directory contains following files = " + tempFileObj.FullName);
+                                CmonLogger.debugLog(className, methodName, "Directory contains following files = " + tempFileObj.FullName);
                             }
                             if ((File.GetAttributes(tempFileObj.FullName) & FileAttributes.Directory) != FileAttributes.Directory)
                             {
 
-                                if (DordatorLogger.debugLevel >= 1)
+                                if (CmonLogger.debugLevel >= 1)
                                 {
                                     foreach (var fn in existFileList)
                                     {
-                                        DordatorLogger.debugLog(className, methodName, "Status if exits in existFileList - " + existFileList.Contains(tempFileObj.FullName));
+                                        CmonLogger.debugLog(className, methodName, "Status if exits in existFileList - " + existFileList.Contains(tempFileObj.FullName));
 
                                     }
                                 }
                                 if (!existFileList.Contains(tempFileObj.FullName) && !outboundFilesList.Contains(tempFileObj))
                                 {
-                                    if (DordatorLogger.debugLevel >= 1)
+                                    if (CmonLogger.debugLevel >= 1)
                                     {
 
-                                        DordatorLogger.debugLog(className, methodName, "tempFileObj - " + tempFileObj.FullName);
+                                        CmonLogger.debugLog(className, methodName, "tempFileObj - " + tempFileObj.FullName);
                                     }
                                     outboundFilesList.Add(tempFileObj);
                                 }
@@ -548,12 +546,12 @@ namespace CyreRa
 
                         if (outboundFilesList.Count > 0)
                         {
-                            if (DordatorLogger.debugLevel >= 1)
+                            if (CmonLogger.debugLevel >= 1)
                             {
-                                DordatorLogger.debugLog(className, methodName, "Following are new files to send: " + outboundFilesList.Count);
+                                CmonLogger.debugLog(className, methodName, "Following are new files to send: " + outboundFilesList.Count);
                                 foreach (FileInfo fileObj in outboundFilesList)
                                 {
-                                    DordatorLogger.debugLog(className, methodName, "New File - " + fileObj.FullName);
+                                    CmonLogger.debugLog(className, methodName, "New File - " + fileObj.FullName);
                                 }
                             }
                             foreach (FileInfo fileObj in outboundFilesList)
@@ -572,13 +570,13 @@ namespace CyreRa
                                 fileListStbuf.Append(fileObj.Name).Append(";");
                             }
                             fileListStbuf.Append("\n");
-                            if (DordatorLogger.debugLevel >= 1)
+                            if (CmonLogger.debugLevel >= 1)
                             {
-                                DordatorLogger.debugLog(className, methodName, "Following message send to Client -> " + fileListStbuf);
+                                CmonLogger.debugLog(className, methodName, "Following message send to Client -> " + fileListStbuf);
                             }
                             if (!this.sendOutput(fileListStbuf.ToString()))
                             {
-                                DordatorLogger.errorLog(className, methodName, "Error in sendOutput()");
+                                CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
                                 returnValue = Server.SEND_FAIL;
                                 return returnValue;
                             }
@@ -593,7 +591,7 @@ namespace CyreRa
                                         long fileObjLen = fileObj.Length;
                                         if (!this.sendOutput("NewFile:" + fileObjLen + ";" + fileObj.FullName + "\n"))
                                         {
-                                            DordatorLogger.errorLog(className, methodName, "Error in sendOutput()");
+                                            CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
                                             returnValue = Server.SEND_FAIL;
                                             return returnValue;
                                         }
@@ -610,15 +608,15 @@ namespace CyreRa
                                         while ((numReadBytes = fs.Read(buffer, 0, buffer.Length)) != 0)
                                         {
                                             sendOutputUsingByteBuffer(buffer, numReadBytes);
-                                            if (DordatorLogger.debugLevel >= 1)
+                                            if (CmonLogger.debugLevel >= 1)
                                             {
-                                                DordatorLogger.debugLog(className, methodName, "Number of bytes sent = " + numReadBytes);
+                                                CmonLogger.debugLog(className, methodName, "Number of bytes sent = " + numReadBytes);
                                             }
                                         }
 
                                         if (!this.sendOutput("\n"))
                                         {
-                                            DordatorLogger.errorLog(className, methodName, "Error in sendOutput()");
+                                            CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
                                             returnValue = Server.SEND_FAIL;
                                             return returnValue;
                                         }
@@ -626,21 +624,21 @@ namespace CyreRa
                                     }
                                     else
                                     {
-                                        DordatorLogger.errorLog(className, methodName, "Given file doen't have read permission -" + fileObj.FullName);
+                                        CmonLogger.errorLog(className, methodName, "Given file doen't have read permission -" + fileObj.FullName);
                                     }
                                 }
-                                if (DordatorLogger.debugLevel >= 1)
+                                if (CmonLogger.debugLevel >= 1)
                                 {
-                                    DordatorLogger.debugLog(className, methodName, "Start reading file - " + fileObj.FullName + ", Sending to client...");
+                                    CmonLogger.debugLog(className, methodName, "Start reading file - " + fileObj.FullName + ", Sending to client...");
                                 }
                             }
                         }
                         else
                         {
-                            DordatorLogger.debugLog(className, methodName, "new files are not found");
+                            CmonLogger.debugLog(className, methodName, "new files are not found");
                             if (!this.sendOutput("GetNewFileResp:0;" + 0 + "\n"))
                             {
-                                DordatorLogger.debugLog(className, methodName, "Error in sendOutput()");
+                                CmonLogger.debugLog(className, methodName, "Error in sendOutput()");
                                 returnValue = Server.SEND_FAIL;
                                 return returnValue;
                             }
@@ -650,7 +648,7 @@ namespace CyreRa
                     {
                         if (!this.sendOutput("GetNewFileResp:-1;FilePath is not a directory.\n"))
                         {
-                            DordatorLogger.errorLog(className, methodName, "Error in sendOutput()");
+                            CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
                             returnValue = Server.SEND_FAIL;
                             return returnValue;
                         }
@@ -660,7 +658,7 @@ namespace CyreRa
                 {
                     if (!this.sendOutput("GetNewFileResp:-2;FilePath does not exist.\n"))
                     {
-                        DordatorLogger.errorLog(className, methodName, "Error in sendOutput()");
+                        CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
                         returnValue = Server.SEND_FAIL;
                         return returnValue;
                     }
@@ -670,7 +668,7 @@ namespace CyreRa
             }
             catch (Exception e)
             {
-                DordatorLogger.stackTraceLog(className, methodName, "Exception in getting get new files ", e);
+                CmonLogger.stackTraceLog(className, methodName, "Exception in getting get new files ", e);
                 returnValue = Server.FAIL;
             }
             return returnValue;
