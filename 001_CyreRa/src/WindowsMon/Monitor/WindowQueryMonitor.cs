@@ -18,7 +18,7 @@ namespace CyreRa.monitor
         // Variables declaration...
         private StringBuilder                        dataBuilder          = new StringBuilder();
         private ConcurrentDictionary<string, int>    occuranceVecMap      = new ConcurrentDictionary<string, int>();
-        private ConcurrentDictionary<string, VectorInfo> vectorNameIDMap      = new ConcurrentDictionary<string, VectorInfo>();
+        private ConcurrentDictionary<string, ConcurrentDictionary<string, VectorInfo>> vectorNameIDMap = new ConcurrentDictionary<string, ConcurrentDictionary<string, VectorInfo>>(); // category -> vector name -> vector
         private Dictionary<string, List<string>>     currVecMap;
         private int                                  vecSeqNum;
         private string                               serverDateTime = "";
@@ -122,7 +122,7 @@ namespace CyreRa.monitor
                 }
 
                 vecInfo.setVectIDName(vecID);
-                vectorNameIDMap.TryAdd(actualVectorName, vecInfo);
+                getVectorNameIDMap(windowCategoryProp).TryAdd(actualVectorName, vecInfo);
                 vecSeqNum++;
             }
             catch (Exception ex)
@@ -130,6 +130,12 @@ namespace CyreRa.monitor
                 cmonLogger.monitorStackTraceLog(ce, "setVectorIDWithName", "Error in create vector Name = " + vecName + ", for query = " + windowCategoryProp.getWmiQuery(), ex);
             }
         } // End setVectorIDWithName Method...
+
+        // The known vectors of a category
+        private ConcurrentDictionary<string, VectorInfo> getVectorNameIDMap(WindowCategoryProperty windowCategoryProp)
+        {
+            return vectorNameIDMap.GetOrAdd(windowCategoryProp.getCategoryName(), categoryName => new ConcurrentDictionary<string, VectorInfo>());
+        }
         
         // ------------------------------------------------------------------------------------      
         // <Description>
@@ -282,7 +288,7 @@ namespace CyreRa.monitor
                         VectorInfo vecNameAndID            = null;
 
                         // Construct vector name...
-                        if (!vectorNameIDMap.TryGetValue(vectName,out vecNameAndID))                        
+                        if (!getVectorNameIDMap(windowCategoryProp).TryGetValue(vectName,out vecNameAndID))                        
                         {
                             vecNameAndID                   = new VectorInfo();
                             vecNameAndID.setVectName(vectName);
@@ -322,7 +328,7 @@ namespace CyreRa.monitor
                             if(windowMonArgs.getDeviceReportLevel() || status.Equals("0"))
                             {
                             string vectorString                                          = vecNameAndID.getVectIDName();
-                            string tempVector                                            = vectorString.Remove(0, vectorString.IndexOf(":") + 1);
+                            string tempVector                                            = vectorString.Remove(0, vectorString.IndexOf(":", windowMonArgs.getIsInBound() ? 0 : vectorString.IndexOf(":") + 1) + 1);
                             if (!windowMonArgs.getIsInBound())
                             {
                                 dataBuilder.Append(windowMonArgs.getMonID()              + ":");
@@ -670,7 +676,7 @@ namespace CyreRa.monitor
                         StringBuilder deleteVector  = new StringBuilder();
 
                         // Check each known vector against current vectors...
-                        foreach (VectorInfo vecInfo in vectorNameIDMap.Values)
+                        foreach (VectorInfo vecInfo in getVectorNameIDMap(windowCategoryProp).Values)
                         {
                             string key              = vecInfo.getVectIDName();
 
@@ -696,7 +702,7 @@ namespace CyreRa.monitor
                                         occuranceVecMap.TryRemove(key, out occuranceInt);
 
                                         VectorInfo vInfo;
-                                        vectorNameIDMap.TryRemove(vecInfo.getVectName(), out vInfo);
+                                        getVectorNameIDMap(windowCategoryProp).TryRemove(vecInfo.getVectName(), out vInfo);
                                     }
                                 }
                             }
@@ -710,7 +716,7 @@ namespace CyreRa.monitor
 
                         if (deleteVector.Length > 0)
                         {
-                            monData             = monData + "\nDELETE_VECTOR|" + deleteVector.ToString();
+                            monData             = monData + "DELETE_VECTOR|" + deleteVector.ToString() + "\n";
                             cmonLogger.monitorInfoLog(ce, "sendOutput", "[Query = " + windowCategoryProp.getWmiQuery() + "] Delete Vector Message = DELETE_VECTOR|" + deleteVector.ToString());
                         }
 
