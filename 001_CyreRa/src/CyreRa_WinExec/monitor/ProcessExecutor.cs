@@ -90,10 +90,9 @@ namespace CyreRa.monitor
             {
                 process = cmonUtils.startCommand(command, ce);
                 string data = new MonitorUtility(vector).parseOutput(process.StandardOutput);
-                string error = process.StandardError.ReadToEnd();
                 process.WaitForExit();
                 if (debugLevel >= CmonLogger.DEBUG)
-                    cmonLogger.monitorDebugLog(ce, "runOnce", "Command = " + command + ", Exit code = " + process.ExitCode + ", Error = " + error + ", Data = " + data);
+                    cmonLogger.monitorDebugLog(ce, "runOnce", "Command = " + command + ", Exit code = " + process.ExitCode + ", Data = " + data);
 
                 if (monParameters.getNumSamples() > 1)
                 {

@@ -86,27 +86,7 @@ namespace CyreRa
                 CmonLogger.infoLog(className, "addWinMon", "Test Run = " + testRun + "_" + partitionID + ", Mon ID = " + monId + ", Program Name = " + programName
                     + ", Inbound = " + wMonArgs.getIsInBound());
 
-                if (programName.Equals(TalvaRen.WIN_EVENT_LOG_MON, StringComparison.CurrentCultureIgnoreCase))
-                    monitor = new WindowEventLogsMon(wMonArgs, monParameters, cmonUtils, dataContainer);
-                else if (programName.Equals(TalvaRen.WIN_NETWORK_USAGE_MON, StringComparison.CurrentCultureIgnoreCase))
-                    monitor = new WindowNetworkUsage(monParameters, wMonArgs, dataContainer, testRunMgr.getNetworkEventControllerObj());
-                else if (programName.Equals(TalvaRen.NginxMon, StringComparison.CurrentCultureIgnoreCase))
-                    monitor = new NginixMonitor(wMonArgs, monParameters, cmonUtils, dataContainer);
-                else if (programName.Equals(TalvaRen.CM_GENERIC_JMX_MONITOR, StringComparison.CurrentCultureIgnoreCase))
-                    monitor = new GenericJmxMonitor(wMonArgs, monParameters, cmonUtils, dataContainer);
-                else if (programName.Equals(TalvaRen.PostgreSQLMonitor, StringComparison.CurrentCultureIgnoreCase))
-                    monitor = new PostgreSQLMonitor(wMonArgs, monParameters, cmonUtils, dataContainer);
-                else if (programName.Equals(TalvaRen.CM_GENERIC_DB_MONITOR, StringComparison.CurrentCultureIgnoreCase))
-                    monitor = new GenericDB(wMonArgs, monParameters, cmonUtils, dataContainer);
-                else if (programName.Equals(TalvaRen.CM_REDIS_STATS, StringComparison.CurrentCultureIgnoreCase))
-                    monitor = new RedisDBMonitor(wMonArgs, monParameters, cmonUtils, dataContainer);
-                else
-                {
-                    // Perf counter categories, query (WMI) and command categories of PerfCounter.xml
-                    if (wMonArgs.getSearchPattern() != null && windowCMDargs == null)
-                        windowCMDargs = new WindowSearchCMDargs();
-                    monitor = windowPerfMonFactory.GetWindowPerfMontiorObj(wMonArgs, monParameters, socket, windowCMDargs, dataContainer, testRunMgr, monitorRetryMsg) as Generic_monitor;
-                }
+                monitor = newWinMon(wMonArgs, monParameters, socket, monitorRetryMsg);
 
                 if (monitor == null)
                 {
@@ -143,6 +123,33 @@ namespace CyreRa
                 if (monitorRetryMsg.Length == 0)
                     monitorRetryMsg.Append(CmonUtils.monitorRetryMessage(TalvaRen.MONITOR_RETRY, monId));
                 sendMonitorRetryMsg(monitorRetryMsg, socket);
+            }
+        }
+
+        // The monitor for the program name of wMonArgs (not started yet), null when there is none
+        internal Generic_monitor newWinMon(WindowMonArgs wMonArgs, MonParameters monParameters, TcpClient socket, StringBuilder monitorRetryMsg)
+        {
+            string programName = wMonArgs.getProgramName();
+            if (programName.Equals(TalvaRen.WIN_EVENT_LOG_MON, StringComparison.CurrentCultureIgnoreCase))
+                return new WindowEventLogsMon(wMonArgs, monParameters, cmonUtils, dataContainer);
+            else if (programName.Equals(TalvaRen.WIN_NETWORK_USAGE_MON, StringComparison.CurrentCultureIgnoreCase))
+                return new WindowNetworkUsage(monParameters, wMonArgs, dataContainer, testRunMgr.getNetworkEventControllerObj());
+            else if (programName.Equals(TalvaRen.NginxMon, StringComparison.CurrentCultureIgnoreCase))
+                return new NginixMonitor(wMonArgs, monParameters, cmonUtils, dataContainer);
+            else if (programName.Equals(TalvaRen.CM_GENERIC_JMX_MONITOR, StringComparison.CurrentCultureIgnoreCase))
+                return new GenericJmxMonitor(wMonArgs, monParameters, cmonUtils, dataContainer);
+            else if (programName.Equals(TalvaRen.PostgreSQLMonitor, StringComparison.CurrentCultureIgnoreCase))
+                return new PostgreSQLMonitor(wMonArgs, monParameters, cmonUtils, dataContainer);
+            else if (programName.Equals(TalvaRen.CM_GENERIC_DB_MONITOR, StringComparison.CurrentCultureIgnoreCase))
+                return new GenericDB(wMonArgs, monParameters, cmonUtils, dataContainer);
+            else if (programName.Equals(TalvaRen.CM_REDIS_STATS, StringComparison.CurrentCultureIgnoreCase))
+                return new RedisDBMonitor(wMonArgs, monParameters, cmonUtils, dataContainer);
+            else
+            {
+                // Perf counter categories, query (WMI) and command categories of PerfCounter.xml
+                if (wMonArgs.getSearchPattern() != null && windowCMDargs == null)
+                    windowCMDargs = new WindowSearchCMDargs();
+                return windowPerfMonFactory.GetWindowPerfMontiorObj(wMonArgs, monParameters, socket, windowCMDargs, dataContainer, testRunMgr, monitorRetryMsg) as Generic_monitor;
             }
         }
 
@@ -261,7 +268,10 @@ namespace CyreRa
                     testRunMgr.delMon(monParameters.getTestRun(), monParameters, null);
                     if (monitorRetryState == TalvaRen.MONITOR_NOT_RETRY)
                         monitor.setMonOver(true);
-                    monitor.closeMonitor(monitorRetryState);
+                    if (monitor is WindowNetworkUsage)
+                        monitor.closeMonitor(); // it also leaves the network event controller (a not-retry state is carried by setMonOver)
+                    else
+                        monitor.closeMonitor(monitorRetryState);
                 }
                 catch (Exception e)
                 {

@@ -148,6 +148,7 @@ namespace CyreRa.networkUsage {
 
 		private void sendOutput() {
 			try {
+			lock (this) { // events are added under this lock by the event producer's thread
 				StringBuilder outputBuffer = new StringBuilder();
 				StringBuilder deleteVectorIndex = new StringBuilder();
 
@@ -251,7 +252,8 @@ namespace CyreRa.networkUsage {
 					sendData("SAMPLE_BEGIN\n");
 				}
 
-				sendData (outputBuffer.ToString ().Split ('\n').ToList ());
+				foreach (string line in outputBuffer.ToString ().Split (new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+					sendData (line + "\n"); // lines carry their monId: prefix already; a quiet interval sends nothing
 
 				if (monParameters != null && monParameters.getNumSamples() > 1) {
 					sendData("SAMPLE_END\n");
@@ -259,6 +261,7 @@ namespace CyreRa.networkUsage {
 
 				vectorDataMap.Clear ();
 				m_EtwStartTime = DateTime.Now;
+			}
 			}
 			catch(Exception exception) {
 				cmonLogger.monitorStackTraceLog(ce, "sendOutput", "Exception for Monitor [" + monitorType_TR + "]", exception);
