@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Diagnostics.Eventing.Reader;
+using CyreRa.eventReader;
 using System.Text;
 
 namespace CyreRa {

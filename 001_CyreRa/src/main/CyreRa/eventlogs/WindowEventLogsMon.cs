@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
-using System.Diagnostics.Eventing.Reader;
+using CyreRa.eventReader;
 using System.Collections.Concurrent;
 using CyreRa.monitor;
 using CyreRa.common;
@@ -321,7 +321,7 @@ namespace CyreRa.eventLogs
 
                     if (!seqnMap.ContainsKey(vector))
                     {
-                        seqnMap.Add(vector, seqID + 1);
+                        seqnMap.Add(vector, ++seqID);
                     }
 
                     long seqNumber = -1;
