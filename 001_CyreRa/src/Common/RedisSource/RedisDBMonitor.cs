@@ -270,6 +270,8 @@ namespace CyreRa.Redis
             options.ConnectTimeout = 5000;
             options.SyncTimeout = 5000;
             options.ClientName = "CyreRa_" + ce;
+            //socket I/O on the thread pool: under Mono, Environment.Exit (the agent's stop) hangs on the dedicated threads of the shared socket manager
+            options.SocketManager = SocketManager.ThreadPool;
             redisClient = ConnectionMultiplexer.Connect(options);
         }
 
@@ -331,7 +333,7 @@ namespace CyreRa.Redis
 
         /// <summary>
         /// Metric map of the stats type:
-        /// database    - "dbN|keys", "dbN|expires", "dbN|avg_ttl" of the keyspace section (and DBSIZE in redisProperty)
+        /// database    - "dbN|keys", "dbN|expires", "dbN|avg_ttl" of the keyspace section (and each one's DBSIZE in redisProperty)
         /// replication - "master_repl_offset" and "slave_offset|ip_port" for each connected slave
         /// others      - every field of INFO, with "keys" / "expires" summed over the databases and,
         ///               for performance with slow log, "slowLogQuiers" / "TotalSlowLogQueryTime" (ms) of the new slow log entries
@@ -348,8 +350,8 @@ namespace CyreRa.Redis
                     {
                         infoStatsMap[dbEntry.Key + "|" + field.Key] = field.Value;
                     }
+                    redisProperty.setDbSize(dbEntry.Key, server.DatabaseSize(Convert.ToInt32(dbEntry.Key.Substring(2))));
                 }
-                redisProperty.setDbSize(server.DatabaseSize());
             }
             else if (statsTypeName.Equals(REDIS_REPLICATION_STATS))
             {

@@ -193,7 +193,7 @@ namespace CyreRa.Redis
 					{
 						currRedisDataBaseModel.setAvgTimeToLive(double.Parse(statsValue));
 					}
-					currRedisDataBaseModel.setDbSize(double.Parse(redisProperty.getDbSize().ToString()));
+					currRedisDataBaseModel.setDbSize(double.Parse(redisProperty.getDbSize(splittedName[0]).ToString()));
 					resultMap.Remove(splittedName[0]);
 					resultMap.Add(splittedName[0], currRedisDataBaseModel);
 				}

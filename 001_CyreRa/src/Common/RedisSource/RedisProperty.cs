@@ -1,10 +1,11 @@
 using System;
+using System.Collections.Generic;
 
 namespace CyreRa.Redis
 {
     /// <summary>
     /// Arguments of the Redis monitor (cm_redis_stats) and the values it passes to RedisDataReader
-    /// with them: the stats type to capture and the size (DBSIZE) of the connected database.
+    /// with them: the stats type to capture and the size (DBSIZE) of each database.
     /// </summary>
     class RedisProperty
     {
@@ -17,7 +18,8 @@ namespace CyreRa.Redis
         private bool isVersion = false;
         private int totalSlaves = 0;
         private String vectorPrefix = "";
-        private long dbSize = 0;
+        //DBSIZE of each database of the keyspace, by name ("db3")
+        private Dictionary<String, long> dbSizeMap = new Dictionary<String, long>();
 
         public String getHost()
         {
@@ -109,21 +111,22 @@ namespace CyreRa.Redis
             this.vectorPrefix = vectorPrefix;
         }
 
-        public long getDbSize()
+        public long getDbSize(String dbName)
         {
-            return dbSize;
+            long dbSize;
+            return dbSizeMap.TryGetValue(dbName, out dbSize) ? dbSize : 0;
         }
 
-        public void setDbSize(long dbSize)
+        public void setDbSize(String dbName, long dbSize)
         {
-            this.dbSize = dbSize;
+            dbSizeMap[dbName] = dbSize;
         }
 
         public override String ToString()
         {
             return "RedisProperty [host=" + host + ", port=" + port + ", statsType=" + statsType + ", interval=" + interval
                 + ", isSlowLogDisable=" + isSlowLogDisable + ", isVersion=" + isVersion + ", totalSlaves=" + totalSlaves
-                + ", vectorPrefix=" + vectorPrefix + ", dbSize=" + dbSize + "]";
+                + ", vectorPrefix=" + vectorPrefix + "]";
         }
     }
 }
