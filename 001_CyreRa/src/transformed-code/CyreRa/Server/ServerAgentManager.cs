@@ -60,6 +60,7 @@ namespace CyreRa
 				{
 					if (agentHelper.updateAgentKeywords(serverAgentMap))
 					{
+						nextGCTimeStamp = gcTimeStamp + agentHelper.getGCTimestamp();
 
 						if (agentHelper.getControllerAddressMap().Count > 0)
 						{
