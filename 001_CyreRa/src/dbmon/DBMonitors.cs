@@ -212,6 +212,7 @@ namespace CyreRa
                   if(rc > 0)
                   {
                     dbProperty.setRetryCount(rc);
+                    maxRetryConnection = rc;
                   }
                   else
                   {
@@ -253,6 +254,7 @@ namespace CyreRa
                 break;
               case 'C':
                 dbProperty.setMaxVecPersistsCount(Convert.ToInt32(g.Optarg));
+                maxVecPersistCount = dbProperty.getMaxVecPersistsCount();
                 break;
               case 'c':
                 int vecCleanUpTime = Convert.ToInt32(g.Optarg);
@@ -1195,6 +1197,10 @@ namespace CyreRa
           cmonLogger.monitorStackTraceLog(ce, methodName, dbProperty.getMonType(), dbProperty.getStatsType(), "Error while execute and parse query output for statsType - " + dbProperty.getStatsType(), e);
           closeResource();
           return "Error: "+ e.ToString();
+        }
+        finally
+        {
+          closeResource();
         }
       }
     }

@@ -63,9 +63,9 @@ namespace CyreRa.genericdb
                         }
                     }
 
+                    var output = new StringBuilder();
                     for (int i = 1; i <= currDataMap.Count; ++i)
                     {
-                        var output = new StringBuilder();
                         string vectorName = GenricDBConfiguration.CUSTOM_MONITOR;
                         string value;
                         if (configuration.getMonitorType().Equals(GenricDBConfiguration.DYNAMIC_MONITOR,
@@ -173,6 +173,7 @@ namespace CyreRa.genericdb
                         }
                         else
                         {
+                            output.Clear();
                             if (debugLevel >= CmonLogger.DEBUG)
                             {
                                 cmonLogger.monitorDebugLog(className, methodName,

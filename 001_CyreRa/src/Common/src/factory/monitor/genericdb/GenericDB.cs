@@ -134,6 +134,7 @@ namespace CyreRa.genericdb
                     cmonLogger.monitorDebugLog(this.ce, methodName, "Actual Server - " + tierServer);
 
                 }
+                interval = configuration.getInterval();
                 return getConnectionUrl();
             }
             catch (Exception exc)
@@ -241,7 +242,7 @@ namespace CyreRa.genericdb
                 byte rCode = connect();
                 if (rCode == GenericDB.FALSE)
                 {
-                    while (true)
+                    while (!isMonClosed)
                     {
                         int isTestOver = cmonUtils.isTestOver(strTestRun, partitionID);
                         if (isTestOver == 1)
@@ -290,7 +291,7 @@ namespace CyreRa.genericdb
                 List<string> queryParams = this.checkAndReplacePSQuery();
                 currRetry = 0;
                 currTime = CmonUtils.getCurrentMilliSeconds();
-                while (true)
+                while (!isMonClosed)
                 {
                     int isTestOver = cmonUtils.isTestOver(strTestRun, partitionID);
                     if (isTestOver == 1)

@@ -150,7 +150,7 @@ namespace CyreRa.postgreSQL
                     cmonLogger.monitorErrorLog(ce, "runOnce", "Connection is not establised with PostgreSQL Server (" + hostName + ":" + port + ")");
                     closeMonitor();
                 }
-                while (true)
+                while (!isMonClosed)
                 {
                     if (!isMonClosed && cmonUtils.isTestOver(monParameters.getTestRun(), monParameters.getMonPartitionID()) == 1)
                     {
@@ -669,11 +669,11 @@ namespace CyreRa.postgreSQL
                         {
                             if (vecPrefix != null && vecPrefix!="")
                             {
-                                vectorData = vectorData.Append(monParameters.getMonitorId()).Append(indexResultMap[vector]).Append(":").Append(vecPrefix).Append(strVectorSeparator).Append(vector);
+                                vectorData = vectorData.Append(monParameters.getMonitorId()).Append(":").Append(indexResultMap[vector]).Append(":").Append(vecPrefix).Append(strVectorSeparator).Append(vector);
                             }
                             else
                             {
-                                vectorData = vectorData.Append(monParameters.getMonitorId()).Append(indexResultMap[vector]).Append(":").Append(vector);
+                                vectorData = vectorData.Append(monParameters.getMonitorId()).Append(":").Append(indexResultMap[vector]).Append(":").Append(vector);
                             }
                         }
                         sendData(vectorData.ToString() + "|" + str + "\n");
@@ -687,7 +687,7 @@ namespace CyreRa.postgreSQL
                         }
                         else
                         {
-                            sendData(monParameters.getMonitorId() + str + "\n");
+                            sendData(monParameters.getMonitorId() + ":" + str + "\n");
                         }
                     }
                 }
@@ -695,7 +695,7 @@ namespace CyreRa.postgreSQL
                 {
                     if (debugLevel >= CmonLogger.INFO)
                         cmonLogger.monitorInfoLog(ce, "createAndSendData", "Sending Delete Vector = " + deleteVectors);
-                    sendData("DELETE_VECTOR|" + deleteVectors.ToString());
+                    sendData((this.windowMonArgs.getIsInBound() ? "" : monParameters.getMonitorId() + ":") + "DELETE_VECTOR|" + deleteVectors.ToString() + "\n");
                 }
                 deleteVectors = null;
                 prevVectDataMap = new Dictionary<String, Dictionary<int, String>>(currVectorMap);
