@@ -421,7 +421,7 @@ namespace CyreRa.mongodb
                         {
                             if (!this.dbProperty.isDisableDeleteVector() && this.dbConfig.getDataSeperator().Equals(" ") && this.dbExecutor.getSeqIDMap().Count > 0)
                             {
-                                List<string> deleteVecMsg = this.dbExecutor.getDeleteVectorsFromSample(this.windowMonArgs.getIsInBound(), this.monParameters.getMonitorId());
+                                List<string> deleteVecMsg = this.dbExecutor.getDeleteVectorsFromSample(this.windowMonArgs == null || this.windowMonArgs.getIsInBound(), this.monParameters.getMonitorId());
                                 if (deleteVecMsg != null)
                                 {
                                     this.cmonLogger.monitorInfoLog(this.ce, me, "Sending either Delete Vector Message or nan = " + deleteVecMsg);
@@ -520,7 +520,7 @@ namespace CyreRa.mongodb
                     }
                     if (!this.dbProperty.isDisableDeleteVector())
                     {
-                        List<string> deleteVecMsg = this.dbExecutor.getDeleteVectorsFromSample(this.windowMonArgs.getIsInBound(), this.monParameters.getMonitorId());
+                        List<string> deleteVecMsg = this.dbExecutor.getDeleteVectorsFromSample(this.windowMonArgs == null || this.windowMonArgs.getIsInBound(), this.monParameters.getMonitorId());
                         if (deleteVecMsg != null)
                         {
                             this.cmonLogger.monitorInfoLog(this.ce, me, "Sending Delete Vector Message or nan message = " + deleteVecMsg);
