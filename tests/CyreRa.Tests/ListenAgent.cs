@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using Xunit;
 
 namespace CyreRa.Tests
 {
@@ -14,6 +15,7 @@ namespace CyreRa.Tests
         {
             Home = new AgentHome("DEBUG_LEVEL=1\nENABLE_LISTEN=1\nPORT=" + Port + "\n");
             Home.Start();
+            Assert.True(Home.WaitForLog("CydeVo Agent has been started on = " + Port), Home.ReadLog());
         }
 
         // lines of the client until one matches; null when the connection closed or the time is up

@@ -7,25 +7,6 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // One agent in listen mode (ENABLE_LISTEN=1 on its own port) for the whole class, talked to over loopback.
-    public sealed class ListenAgent : IDisposable
-    {
-        public readonly int Port = ListenClient.FreePort();
-        public readonly AgentHome Home;
-
-        public ListenAgent()
-        {
-            Home = new AgentHome("DEBUG_LEVEL=1\nENABLE_LISTEN=1\nPORT=" + Port + "\n");
-            Home.Start();
-            Assert.True(Home.WaitForLog("CydeVo Agent has been started on = " + Port), Home.ReadLog());
-        }
-
-        public void Dispose()
-        {
-            Home.Dispose();
-        }
-    }
-
     public class ListenModeTests : IClassFixture<ListenAgent>
     {
         private static readonly string OK = TalvaRen.CMD_EXECUTED_SUCCESSFULY.TrimEnd('\n');
