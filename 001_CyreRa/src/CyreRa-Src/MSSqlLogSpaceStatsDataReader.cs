@@ -517,7 +517,7 @@ namespace CyreRa
                         {
                             foreach (String vectorKey in currVecMap.Keys)
                             {
-                                if (vectorKey.IndexOf("LOG", StringComparison.CurrentCultureIgnoreCase) > -1)
+                                if (vectorKey.StartsWith(mssqlProperty.getServerName() + monParam.getMonVectorSeperator() + databaseName + monParam.getMonVectorSeperator()) && vectorKey.Substring(vectorKey.LastIndexOf(monParam.getMonVectorSeperator())).IndexOf("LOG", StringComparison.CurrentCultureIgnoreCase) > -1)
                                 {
                                     MSSqlDataModel sqlDataModel = null;
                                     currVecMap.TryGetValue(vectorKey, out sqlDataModel);

@@ -64,7 +64,7 @@ namespace CyreRa
 				    epsElapsedTime = ((this.totalElapsedTime - prev.getTotalElapsedTime())/currExec)/1000d;
 			    }
 		    }
-			return (execPerMin.ToString() + separator + epsCpuTime + separator + epsElapsedTime + "\n");
+			return (execPerMin.ToString() + separator + epsCpuTime + separator + epsElapsedTime);
 	    }
 
 	    public String tostring()

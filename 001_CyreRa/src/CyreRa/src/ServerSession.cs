@@ -962,6 +962,7 @@ namespace CyreRa
                             {
                                 MSSqlDB mssqlObj = new MSSqlDB(monParameters, cmonUtils);
                                 String mssqlRet = mssqlObj.getDataOnce(strFieldData[1]);
+                                mssqlObj.closeResource();
                                 if (mssqlRet.Equals(TalvaRen.CMD_EXECUTION_ERROR))
                                 {
                                     if (!checkMonExecuter.sendOutput(TalvaRen.CMD_EXECUTION_ERROR))

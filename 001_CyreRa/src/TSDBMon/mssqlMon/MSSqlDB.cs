@@ -1336,7 +1336,7 @@ namespace CyreRa
                         if (mssqlProperty.getStatsType().Equals(TalvaRen.MSSQL_QUERY, StringComparison.CurrentCultureIgnoreCase))
                         {
                             cmonLogger.monitorErrorLog(ce, "getDataOnce", "Data not set into Dictionary - " + mssqlProperty.getStatsType() + " ,Returning Error message - ");
-                            return "Error: " + dataReader.errMsg;
+                            return "Error: " + dataReader.errMsg + "\n";
                         }
                         else
                         {
