@@ -297,10 +297,13 @@ namespace FakeNdc
         {
             if (!line.StartsWith("cmon_get_config_msg_req")) return;
             string answer = Next("poll") ?? "cmon_get_config_msg_resp:type=0;";
-            Dictionary<string, string> p = Params(answer);
-            string type = Get(p, "type"), tr = Get(p, "TR");
-            if ((type == "1" || type == "2" || type == "4") && tr != "") runningTests.Add(tr);
-            if (type == "5") runningTests.Remove(tr);
+            foreach (string sent in answer.Split(new[] { "\\n" }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                Dictionary<string, string> p = Params(sent);
+                string type = Get(p, "type"), tr = Get(p, "TR");
+                if ((type == "1" || type == "2" || type == "4") && tr != "") runningTests.Add(tr);
+                if (type == "5") runningTests.Remove(tr);
+            }
             SendReply(c, answer);
         }
 

@@ -173,20 +173,6 @@ namespace CyreRa
 				return TalvaRen.MONITOR_NOT_RETRY;
 			}
 
-			try
-			{
-				process.ErrorDataReceived += (sender, errLine) =>
-				{
-					if (errLine.Data != null)
-						CmonLogger.errorLog(className, fn, "Monitor Id = " + monParameters.getMonitorId() + ", Error output = " + errLine.Data);
-				};
-				process.BeginErrorReadLine();
-			}
-			catch (Exception e)
-			{
-				CmonLogger.errorLog(className, fn, "Error output of monitor program is not read. Monitor Id = " + monParameters.getMonitorId() + ", Error - " + e.Message);
-			}
-
 			int numLines = 0;
 			try
 			{
@@ -372,7 +358,7 @@ namespace CyreRa
 				if (!process.HasExited)
 				{
 					CmonLogger.infoLog(className, "killProcess", "Ending monitor program. Monitor Id = " + monParameters.getMonitorId() + ", Command = " + monParameters.getMonCmdWithArgs());
-					process.Kill();
+					Server.stopProcess(process);
 				}
 			}
 			catch (Exception e)

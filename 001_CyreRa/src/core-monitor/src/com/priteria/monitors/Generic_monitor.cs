@@ -250,6 +250,10 @@ namespace CyreRa
                     stream.Write(outputByteBuffer, 0, outputByteBuffer.Length);
                     stream.Flush();
                 }
+                else if (monExecutor != null)
+                {
+                    return monExecutor.sendOutput(System.Text.Encoding.ASCII.GetString(outputByteBuffer), false);
+                }
                 else
                 {
                     if (dataContainer.dumpData(outputByteBuffer, outputByteBuffer.Length) == -1)
