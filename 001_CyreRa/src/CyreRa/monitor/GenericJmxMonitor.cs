@@ -727,13 +727,13 @@ namespace CyreRa.monitor
                     int graphIndex;
                     try
                     {
+                        if (monParameters != null && monParameters.getNumSamples() <= 1 && !windowMonArgs.getIsInBound())
+                        {
+                            sb.Append(monParameters.getMonitorId() + ":");
+                        }
                         if (cMbeanMonitorObj.isDynamic)
                         {
                             int vectorSeqID = 0;
-                            if (monParameters != null && monParameters.getNumSamples() <= 1 && !windowMonArgs.getIsInBound())
-                            {
-                                sb.Append(monParameters.getMonitorId() + ":");
-                            }
                             if (!vectorSeqIDMap.TryGetValue(vector, out vectorSeqID))
                             {
                                 vectorSeqIDMap.Add(vector, vecSeqCount++);
@@ -812,7 +812,7 @@ namespace CyreRa.monitor
                     {
                         cmonLogger.monitorDebugLog(ce, "printData", "Sending delete vector messsage for " + vectDeleteMsg);
                     }
-                    sendData(vectDeleteMsg);
+                    sendData((monParameters != null && monParameters.getNumSamples() <= 1 && !windowMonArgs.getIsInBound() ? monParameters.getMonitorId() + ":" : "") + vectDeleteMsg);
                 }
             }
             catch (Exception e)

@@ -695,7 +695,7 @@ namespace CyreRa.monitor
                                     //if vector occurrence count is greater than configured occurrence count then delete vector...
                                     if(occuranceVecMap[key] > windowMonArgs.getMaxVectorPersistCount())
                                     {
-                                        deleteVector.Append(key.Replace("|", " "));
+                                        deleteVector.Append(key.Substring(windowMonArgs.getIsInBound() ? 0 : key.IndexOf(":") + 1).Replace("|", " "));
 
                                         // Remove entry of vector...
                                         int occuranceInt;
@@ -716,7 +716,7 @@ namespace CyreRa.monitor
 
                         if (deleteVector.Length > 0)
                         {
-                            monData             = monData + "DELETE_VECTOR|" + deleteVector.ToString() + "\n";
+                            monData             = monData + (windowMonArgs.getIsInBound() ? "" : windowMonArgs.getMonID() + ":") + "DELETE_VECTOR|" + deleteVector.ToString() + "\n";
                             cmonLogger.monitorInfoLog(ce, "sendOutput", "[Query = " + windowCategoryProp.getWmiQuery() + "] Delete Vector Message = DELETE_VECTOR|" + deleteVector.ToString());
                         }
 

@@ -964,7 +964,7 @@ namespace CyreRa.genericdb
                         String retValue = "";
                         if (!windowMonArgs.getIsInBound())
                         {
-                            retValue = monParameters.getMonitorId() + ":DELETE_VECTOR|" + deleteVector.ToString() + "\n";
+                            retValue = "DELETE_VECTOR|" + deleteVector.ToString() + "\n"; // the caller puts the monId in front
                         }
                         else
                         {
