@@ -27,6 +27,7 @@ namespace FakeNdc
         public readonly string Transport;
         public string Kind = "new";
         public string TestRun;
+        public string DataFile;
         public Action<string> Write;
         private readonly StringBuilder partial = new StringBuilder();
 
@@ -234,13 +235,15 @@ namespace FakeNdc
                 if (first)
                 {
                     c.Kind = line.StartsWith("cmon_ctrl_msg_req") ? "control" : line.StartsWith("qualatra_saas_auth_agent_msg_req") ? "saas"
-                        : line.StartsWith("cmon_data_msg_req") ? "data" : line.StartsWith("cmon_post_data_req:type=6") ? "session" : "other";
+                        : line.StartsWith("cmon_data_msg_req") ? "data" : line.StartsWith("cmon_post_data_req:type=6") ? "session"
+                        : line.StartsWith("cmon_post_lps_rep") ? "lps" : "other";
                 }
                 Log(c.Name + " " + c.Kind + " < " + line);
                 if (first) OnFirstLine(c, line);
                 else if (c.Kind == "control") OnControl(c, line);
                 else if (c.Kind == "data") OnData(c, line);
                 else if (c.Kind == "session") OnSession(c, line);
+                else if (c.Kind == "lps") File.AppendAllText(c.DataFile, line + "\n");
             }
         }
 
@@ -270,6 +273,11 @@ namespace FakeNdc
             else if (c.Kind == "session")
             {
                 SendNext(c, "session");
+            }
+            else if (c.Kind == "lps")
+            {
+                // a product monitor's own connection: its lines are kept in <data>/lps_<TR>_<MonitorId>.txt
+                c.DataFile = Path.Combine(dataDir, "lps_" + Get(p, "TR") + "_" + Get(p, "MonitorId") + ".txt");
             }
         }
 

@@ -381,11 +381,11 @@ namespace CyreRa
             {
                 if (windowMonArgs != null && !windowMonArgs.getIsInBound())
                 {
-                    sendData(windowMonArgs.getMonID() + ":" + e + "\n");
+                    sendData(windowMonArgs.getMonID() + ":" + e + (e.EndsWith("\n") ? "" : "\n"));
                 }
                 else
                 {
-                    sendData(e + "\n");
+                    sendData(e + (e.EndsWith("\n") ? "" : "\n"));
                 }
             }
         }
