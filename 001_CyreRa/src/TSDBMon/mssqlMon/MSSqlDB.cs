@@ -399,6 +399,7 @@ namespace CyreRa
                             }
                             closeResource();
                             closeMonitor();
+                            return;
                         }
                         else
                         {
