@@ -35,7 +35,7 @@ namespace CyreRa.Tests
         }
 
         // The DB monitor against the local PostgreSQL: a line per database; a dropped database's vector is sent as NaN
-        // values (-C 2: for one sample), then deleted; no empty line among them.
+        // values (-C 2: for one sample), then deleted; no empty line among them. One that ends by itself: the retry message.
         [Fact]
         public void DbMonitorPushedByTheControllerSendsItsLinesOnItsOwnConnection()
         {
@@ -63,6 +63,12 @@ namespace CyreRa.Tests
                     string[] lines = Lines(file);
                     Assert.Contains(vector + "|" + string.Concat(Enumerable.Repeat("NaN ", 11)), lines);
                     Assert.DoesNotContain("", lines);
+
+                    // a monitor that ends by itself (login refused, retry limit) tells the controller to retry it
+                    args = Uri.EscapeDataString(TalvaRen.CM_DB_MONITOR_STATS + " -m postgres -s db_stats -h 127.0.0.1 -p 5432 -U postgres -P wrong -i 1 -r 1");
+                    ndc.AddScript("cmon_get_config_msg_resp:type=2;TR=1601;StartPartition=0;interval=1000;msg=" + Server.STR_INIT_MONITOR
+                        + ":MON_TEST_RUN=1601;MON_ID=62;MON_FREQUENCY=1000;MON_PGM_NAME=" + TalvaRen.CM_DB_MONITOR_STATS + ";MON_PGM_ARGS=" + args + ";");
+                    Assert.NotNull(WaitForLine(Path.Combine(ndc.Dir, "data_1601.txt"), "^ndc_gartarix_msg:retry=1;mon_id=62;$"));
                 }
             }
             finally

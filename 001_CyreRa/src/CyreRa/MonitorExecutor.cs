@@ -296,7 +296,7 @@ namespace CyreRa
 			}
 		}
 
-		//Executor thread ends: release connection/program, tell NDC if program monitor ended by itself, remove monitor from Test Run Manager
+		//Executor thread ends: release connection/program, tell NDC if the monitor ended by itself, remove monitor from Test Run Manager
 		private void finishMonitor(sbyte retryState)
 		{
 			string fn = "finishMonitor";
@@ -305,7 +305,7 @@ namespace CyreRa
 				closeConnection();
 				killProcess();
 				monParameters.setMonNotRunning();
-				if (!isLPSMon && !isMonOver && cmonUtils.isTestOver(testRun, partitionID) != 1 && dataContainer != null)
+				if (!isMonOver && cmonUtils.isTestOver(testRun, partitionID) != 1 && dataContainer != null)
 				{
 					string monitorRetryMsg = CmonUtils.monitorRetryMessage(retryState, monParameters.getMonitorId());
 					byte[] buf = CmonUtils.ConvertStringToByteArray(monitorRetryMsg);
