@@ -118,41 +118,9 @@ namespace CyreRa.Tests
             Assert.Equal(valid, monitor.parseOption(CmonUtils.getCommandTokensList(args)));
         }
 
-        // Runs a monitor for an inbound (listen-mode) connection in this process, as the window executor starts it,
-        // and returns the first lines it writes on that connection.
         private static List<string> RunMonitor(string args, int count)
         {
-            string runningTests = cmonConfig.getCmonWorkPath() + "logs" + Path.DirectorySeparatorChar + "running_tests";
-            string testRun = "91" + Guid.NewGuid().GetHashCode().ToString("x");
-            Directory.CreateDirectory(runningTests);
-            File.WriteAllText(Path.Combine(runningTests, testRun), "");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var ns = new TcpClient();
-            ns.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-            TcpClient agentSide = listener.AcceptTcpClient();
-            listener.Stop();
-            NginixMonitor monitor = null;
-            try
-            {
-                var monParameters = new MonParameters(0, agentSide, null, cmonUtils, cmonConfig);
-                monParameters.parseMonParams(Server.STR_CM_INIT_MONITOR + ":MON_TEST_RUN=" + testRun + ";MON_ID=1;MON_FREQUENCY=1000;"
-                    + "MON_PGM_NAME=GartaRixCScript /nologo cm_nginx_monitor " + args + ";");
-                monitor = new NginixMonitor(new WindowMonArgs(monParameters.getCmdArgs(), "1", true), monParameters, cmonUtils, null);
-                monitor.startMonitorThread();
-                ns.ReceiveTimeout = 10000;
-                var reader = new StreamReader(ns.GetStream());
-                var lines = new List<string>();
-                while (lines.Count < count)
-                    lines.Add(reader.ReadLine());
-                return lines;
-            }
-            finally
-            {
-                if (monitor != null) monitor.closeMonitor();
-                ns.Close();
-                File.Delete(Path.Combine(runningTests, testRun));
-            }
+            return InboundMonitor.Run("91", "cm_nginx_monitor " + args, count, (w, mp) => new NginixMonitor(w, mp, cmonUtils, null));
         }
 
         // Answers one page per request, the last one from then on, until the listener is stopped.
