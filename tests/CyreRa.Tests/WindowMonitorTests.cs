@@ -189,6 +189,10 @@ namespace CyreRa.Tests
             Process gone = Process.Start("sleep", "30"), stays = Process.Start("sleep", "30");
             try
             {
+                // a child is named after its parent until it has exec'd sleep
+                foreach (Process p in new[] { gone, stays })
+                    for (int i = 0; i < 50 && File.ReadAllText("/proc/" + p.Id + "/comm").Trim() != "sleep"; i++)
+                        Thread.Sleep(100);
                 string[] lines = PerfSamples("/nologo wmi_process_stats.vbs /args:" + gone.Id + "/sleep," + stays.Id + "/sleep", 3, () =>
                 {
                     gone.Kill();
