@@ -358,7 +358,7 @@ namespace CyreRa
 				if (!process.HasExited)
 				{
 					CmonLogger.infoLog(className, "killProcess", "Ending monitor program. Monitor Id = " + monParameters.getMonitorId() + ", Command = " + monParameters.getMonCmdWithArgs());
-					Server.stopProcess(process);
+					CmonUtils.stopProcess(process);
 				}
 			}
 			catch (Exception e)

@@ -138,7 +138,7 @@ namespace CyreRa
                 if (process != null && !process.HasExited)
                 {
                     CmonLogger.infoLog(className, "closeProcess", "Killing command process. Command = " + monParam.getMonCmdWithArgs());
-                    Server.stopProcess(process);
+                    CmonUtils.stopProcess(process);
                 }
             }
             catch (Exception e)

@@ -501,6 +501,69 @@ namespace CyreRa.common
             }
         }
 
+        /// <summary>
+        /// Ends a program started through the shell together with what the shell started (a Unix shell does not
+        /// exec the command, so killing the shell alone leaves the program running).
+        /// </summary>
+        public static void stopProcess(Process process)
+        {
+            try
+            {
+                if (process == null || process.HasExited)
+                {
+                    return;
+                }
+                List<int> descendants = new List<int>();
+                if (Directory.Exists("/proc"))
+                {
+                    getDescendants(process.Id, descendants);
+                }
+                process.Kill();
+                foreach (int pid in descendants)
+                {
+                    try
+                    {
+                        Process.GetProcessById(pid).Kill();
+                    }
+                    catch (Exception)
+                    {
+                        // already over
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                CmonLogger.errorLog(className, "stopProcess", "Error in stopping program - " + e.Message);
+            }
+        }
+
+        private static void getDescendants(int parentPid, List<int> descendants)
+        {
+            foreach (string dir in Directory.GetDirectories("/proc"))
+            {
+                int pid;
+                if (!int.TryParse(Path.GetFileName(dir), out pid))
+                {
+                    continue;
+                }
+                try
+                {
+                    // /proc/<pid>/stat: pid (comm) state ppid ...
+                    string stat = File.ReadAllText(dir + "/stat");
+                    string[] fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
+                    if (int.Parse(fields[1]) == parentPid)
+                    {
+                        descendants.Add(pid);
+                        getDescendants(pid, descendants);
+                    }
+                }
+                catch (Exception)
+                {
+                    // process over meanwhile
+                }
+            }
+        }
+
         /// Waits for the command's process to end and returns its exit value, -1 when it cannot be had
         public int getCmdExitValue(Process process, string command)
         {
