@@ -59,7 +59,8 @@ namespace CyreRa.Tests
                     string vector = lineB.Substring(0, lineB.IndexOf('|'));
 
                     TestDatabases.DropPg(dbB);
-                    Assert.NotNull(WaitForLine(file, "^DELETE_VECTOR\\|" + vector + " $"));
+                    // the databases of other tests come and go too: their vectors may share the line
+                    Assert.NotNull(WaitForLine(file, "^DELETE_VECTOR\\|(\\d+:\\w+ )*" + vector + " (\\d+:\\w+ )*$"));
                     string[] lines = Lines(file);
                     Assert.Contains(vector + "|" + string.Concat(Enumerable.Repeat("NaN ", 11)), lines);
                     Assert.DoesNotContain("", lines);
