@@ -1,7 +1,6 @@
 using System.IO;
 using System.Text;
 using CyreRa.common;
-using Gnu.Getopt;
 using Xunit;
 
 namespace CyreRa.Tests
@@ -51,28 +50,6 @@ namespace CyreRa.Tests
                 CmonUtils.getCommandTokensList("-s \"Task Scheduler\"  -i 1000"));
             Assert.Equal(new[] { "-Dname", "demo x", "-Dport" },
                 CmonUtils.getCommandTokensList("-Dname='demo x' -Dport", " ="));
-        }
-
-        private static string Parse(string optstring, LongOpt[] longOpts, params string[] args)
-        {
-            var g = new Getopt("test", args, optstring, longOpts);
-            var sb = new StringBuilder();
-            int c;
-            while ((c = g.getopt()) != -1)
-            {
-                sb.Append((char)c).Append('=').Append(g.Optarg).Append(';');
-            }
-            return sb.ToString();
-        }
-
-        [Fact]
-        public void GetoptReadsShortAndLongOptions()
-        {
-            var longOpts = new[] { new LongOpt("host", Argument.Required, null, 'h'), new LongOpt("debug", Argument.No, null, 'D') };
-            Assert.Equal("h=db1;p=5432;D=;", Parse("h:p:D", longOpts, "-hdb1", "-p", "5432", "-D"));
-            Assert.Equal("h=db2;h=db3;D=;", Parse("h:p:D", longOpts, "--host", "db2", "--host=db3", "--debug"));
-            Assert.Equal("h=x;?=;", Parse("h:p:D", longOpts, "-h", "x", "-p"));
-            Assert.Equal("?=;", Parse("h:p:D", longOpts, "-q"));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+// Stands in for the Gnu.Getopt library (GNU getopt for .NET), which no registry here serves.
 namespace Gnu.Getopt
 {
     /// <summary>
