@@ -2,8 +2,7 @@ using System;
 
 /**
  * Constants of the DB monitors: for cm_db_monitor_stats / db: the stats types, JSON keys of sys/DBMon.json and of the
- * -Y monitor configuration, query place holders and compare operators; for cm_generic_db_monitor the JSON keys of its
- * configuration.
+ * -Y monitor configuration, query place holders and compare operators.
  */
 namespace CyreRa.dbmonitors
 {
@@ -72,31 +71,6 @@ namespace CyreRa.dbmonitors
 
         public static readonly String NAN = "NaN";
 
-        /* Generic DB monitor (cm_generic_db_monitor): keys of its monitor configuration (-f file or -Y) and of
-         * sys/GenericDBConfiguration.json; its query key is QUERY ("query", looked up ignoring case), tier and server
-         * place holders are TIER and SERVER above. */
-        public static readonly String GENERIC_DB_CONFIGURATION_FILE = "GenericDBConfiguration.json";
-        public static readonly String CONNECTION_URL = "CONNECTION_URL";
-        public static readonly String DRIVER_CLASS = "driver-class";
-        public static readonly String URL = "url";
-        public static readonly String USERNAME = "database-username";
-        public static readonly String PASSWORD = "database-password";
-        public static readonly String IS_PASSWORD_ENCRYPTED = "is-password-encrypted";
-        public static readonly String MONITOR_TYPE = "monitor-type";
-        public static readonly String VECTOR_COL_IDX = "vector-index";
-        public static readonly String QUALATRA_EPOC_DIFF = "qualatra-epoch-diff";
-        public static readonly String DISABLE_DELETE_VECTOR = "disable-delete-vector";
-        public static readonly String TESTRUN = "test-run-number";
-        public static readonly String DEFAULT_VAL = "default-value";
-        public static readonly String METRIC_MAPPING = "metric-mapping";
-        public static readonly String COL_INDEX = "column-index";
-        public static readonly String GRAPH_IDX = "graph-index";
-        public static readonly String FORMULA = "formula";
-        public static readonly String MAPPING = "mapping";
-        // keys of the formula object, also the keys of MappedProperty's formula map read by GenericDBMonDataParser
-        public static readonly String MULTIPLY_BY = "multiplyby";
-        public static readonly String DIVIDE_BY = "divideby";
-        public static readonly String TRUE = "true";
         public static readonly String NA = "NA";
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using CyreRa.common;
-using CyreRa.dbmonitors;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -62,11 +61,11 @@ namespace CyreRa.genericdb
                         "Monitor Configuration Details - " + monConfigObj);
                 }
 
-                if (monConfigObj.GetValue(DBConstants.DRIVER_CLASS,
+                if (monConfigObj.GetValue(GerericDBConstants.DRIVER_CLASS,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     configuration.setDriverClassName(monConfigObj
-                        .GetValue(DBConstants.DRIVER_CLASS, StringComparison.CurrentCultureIgnoreCase)
+                        .GetValue(GerericDBConstants.DRIVER_CLASS, StringComparison.CurrentCultureIgnoreCase)
                         .ToString());
                 }
                 else
@@ -79,12 +78,12 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (monConfigObj.GetValue(DBConstants.URL, StringComparison.CurrentCultureIgnoreCase) != null)
+                if (monConfigObj.GetValue(GerericDBConstants.URL, StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     configuration.setDatabaseURL(monConfigObj
-                        .GetValue(DBConstants.URL, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(GerericDBConstants.URL, StringComparison.CurrentCultureIgnoreCase).ToString());
                     configuration.setOldURL(monConfigObj
-                        .GetValue(DBConstants.URL, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(GerericDBConstants.URL, StringComparison.CurrentCultureIgnoreCase).ToString());
                     if (configuration.getDatabaseURL().Equals(""))
                     {
                         cmonLogger.monitorErrorLog(className, methodName,
@@ -105,11 +104,11 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (monConfigObj.GetValue(DBConstants.USERNAME, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(GerericDBConstants.USERNAME, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
                     configuration.setUserName(monConfigObj
-                        .GetValue(DBConstants.USERNAME, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(GerericDBConstants.USERNAME, StringComparison.CurrentCultureIgnoreCase).ToString());
                     if (configuration.getUserName().Equals(""))
                     {
                         cmonLogger.monitorErrorLog(className, methodName,
@@ -121,11 +120,11 @@ namespace CyreRa.genericdb
                     }
                 }
 
-                if (monConfigObj.GetValue(DBConstants.PASSWORD, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(GerericDBConstants.PASSWORD, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
                     configuration.setPassword(monConfigObj
-                        .GetValue(DBConstants.PASSWORD, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(GerericDBConstants.PASSWORD, StringComparison.CurrentCultureIgnoreCase).ToString());
                     if (configuration.getPassword().Equals(""))
                     {
                         cmonLogger.monitorErrorLog(className, methodName,
@@ -157,11 +156,11 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (monConfigObj.GetValue(DBConstants.QUERY, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(GerericDBConstants.QUERY, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
                     configuration.setQuery(monConfigObj
-                        .GetValue(DBConstants.QUERY, StringComparison.CurrentCultureIgnoreCase).ToString());
+                        .GetValue(GerericDBConstants.QUERY, StringComparison.CurrentCultureIgnoreCase).ToString());
                     if (configuration.getQuery().Equals(""))
                     {
                         cmonLogger.monitorErrorLog(className, methodName,
@@ -182,18 +181,18 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (monConfigObj.GetValue(DBConstants.MONITOR_TYPE,
+                if (monConfigObj.GetValue(GerericDBConstants.MONITOR_TYPE,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     configuration.setMonitorType(monConfigObj
-                        .GetValue(DBConstants.MONITOR_TYPE, StringComparison.CurrentCultureIgnoreCase)
+                        .GetValue(GerericDBConstants.MONITOR_TYPE, StringComparison.CurrentCultureIgnoreCase)
                         .ToString());
                 }
 
-                if (monConfigObj.GetValue(DBConstants.VECTOR_COL_IDX, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(GerericDBConstants.VECTOR_COL_IDX, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
-                    String vecIndex = monConfigObj.GetValue(DBConstants.VECTOR_COL_IDX,
+                    String vecIndex = monConfigObj.GetValue(GerericDBConstants.VECTOR_COL_IDX,
                         StringComparison.CurrentCultureIgnoreCase).ToString();
                     List<int> vecIndexList = new List<int>();
                     if (vecIndex.IndexOf(",") > -1)
@@ -214,13 +213,13 @@ namespace CyreRa.genericdb
                         "Vector Indexes size = " + vecIndexList.Count);
                 }
 
-                if (monConfigObj.GetValue(DBConstants.QUALATRA_EPOC_DIFF,
+                if (monConfigObj.GetValue(GerericDBConstants.QUALATRA_EPOC_DIFF,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     try
                     {
                         configuration.setQualatraEpocDiff(
-                            Convert.ToInt64(monConfigObj.GetValue(DBConstants.QUALATRA_EPOC_DIFF,
+                            Convert.ToInt64(monConfigObj.GetValue(GerericDBConstants.QUALATRA_EPOC_DIFF,
                                 StringComparison.CurrentCultureIgnoreCase).ToString()));
                     }
                     catch (Exception e)
@@ -231,27 +230,27 @@ namespace CyreRa.genericdb
                     }
                 }
 
-                if (monConfigObj.GetValue(DBConstants.DISABLE_DELETE_VECTOR,
+                if (monConfigObj.GetValue(GerericDBConstants.DISABLE_DELETE_VECTOR,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
-                    String disDelVec = monConfigObj.GetValue(DBConstants.DISABLE_DELETE_VECTOR,
+                    String disDelVec = monConfigObj.GetValue(GerericDBConstants.DISABLE_DELETE_VECTOR,
                         StringComparison.CurrentCultureIgnoreCase).ToString();
                     cmonLogger.monitorDebugLog(className, methodName,
                         "Disable delete vector = " + disDelVec);
-                    if (disDelVec.Equals(DBConstants.TRUE, StringComparison.CurrentCultureIgnoreCase))
+                    if (disDelVec.Equals(GerericDBConstants.TRUE, StringComparison.CurrentCultureIgnoreCase))
                     {
                         cmonLogger.monitorDebugLog(className, methodName, "Given disable delete vector true");
                         configuration.setDisableDeleteVector(true);
                     }
                 }
 
-                if (monConfigObj.GetValue(DBConstants.TESTRUN, StringComparison.CurrentCultureIgnoreCase) !=
+                if (monConfigObj.GetValue(GerericDBConstants.TESTRUN, StringComparison.CurrentCultureIgnoreCase) !=
                     null)
                 {
                     try
                     {
                         configuration.setTestRunParamValue(
-                            Convert.ToInt32(monConfigObj.GetValue(DBConstants.TESTRUN,
+                            Convert.ToInt32(monConfigObj.GetValue(GerericDBConstants.TESTRUN,
                                 StringComparison.CurrentCultureIgnoreCase).ToString()));
                     }
                     catch (Exception ex)
@@ -259,7 +258,7 @@ namespace CyreRa.genericdb
                         cmonLogger.monitorErrorLog(className, methodName,
                             "Exception in parsing test-run-number so setting default test run number. Error = " +
                             ex.Message);
-                        if (monitorOBJ.strTestRun.Equals(DBConstants.NA,
+                        if (monitorOBJ.strTestRun.Equals(GerericDBConstants.NA,
                                 StringComparison.CurrentCultureIgnoreCase))
                         {
                             cmonLogger.monitorDebugLog(className, methodName,
@@ -276,22 +275,22 @@ namespace CyreRa.genericdb
                     }
                 }
 
-                if (monConfigObj.GetValue(DBConstants.DEFAULT_VAL,
+                if (monConfigObj.GetValue(GerericDBConstants.DEFAULT_VAL,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
-                    String defaultVal = monConfigObj.GetValue(DBConstants.DEFAULT_VAL,
+                    String defaultVal = monConfigObj.GetValue(GerericDBConstants.DEFAULT_VAL,
                         StringComparison.CurrentCultureIgnoreCase).ToString();
                     configuration.setDefaultValue(defaultVal);
                     cmonLogger.monitorDebugLog(className, methodName,
                         "Vector name default value =" + defaultVal);
                 }
 
-                if (monConfigObj.GetValue(DBConstants.METRIC_MAPPING,
+                if (monConfigObj.GetValue(GerericDBConstants.METRIC_MAPPING,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
                     List<MappedProperty> mappedProp = new List<MappedProperty>();
                     JArray mappedPropJson =
-                        (JArray)monConfigObj.GetValue(DBConstants.METRIC_MAPPING,
+                        (JArray)monConfigObj.GetValue(GerericDBConstants.METRIC_MAPPING,
                             StringComparison.CurrentCultureIgnoreCase);
                     cmonLogger.monitorDebugLog(className, methodName,
                         "Metric mapping json array - " + mappedPropJson);
@@ -301,51 +300,51 @@ namespace CyreRa.genericdb
                         MappedProperty propMappingObj = new MappedProperty();
                         try
                         {
-                            if (mappedProp1.GetValue(DBConstants.COL_INDEX,
+                            if (mappedProp1.GetValue(GerericDBConstants.COL_INDEX,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                             {
                                 propMappingObj.setColumnIndex(Convert.ToInt32(mappedProp1
-                                    .GetValue(DBConstants.COL_INDEX, StringComparison.CurrentCultureIgnoreCase)
+                                    .GetValue(GerericDBConstants.COL_INDEX, StringComparison.CurrentCultureIgnoreCase)
                                     .ToString()));
                             }
 
-                            if (mappedProp1.GetValue(DBConstants.GRAPH_IDX,
+                            if (mappedProp1.GetValue(GerericDBConstants.GRAPH_IDX,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                             {
                                 propMappingObj.setGraphIndex(
-                                    Convert.ToInt32(mappedProp1.GetValue(DBConstants.GRAPH_IDX,
+                                    Convert.ToInt32(mappedProp1.GetValue(GerericDBConstants.GRAPH_IDX,
                                         StringComparison.CurrentCultureIgnoreCase).ToString()));
                             }
 
-                            if (mappedProp1.GetValue(DBConstants.FORMULA,
+                            if (mappedProp1.GetValue(GerericDBConstants.FORMULA,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                             {
-                                JObject formula = (JObject)mappedProp1.GetValue(DBConstants.FORMULA,
+                                JObject formula = (JObject)mappedProp1.GetValue(GerericDBConstants.FORMULA,
                                     StringComparison.CurrentCultureIgnoreCase);
-                                if (formula.GetValue(DBConstants.MULTIPLY_BY,
+                                if (formula.GetValue(GerericDBConstants.MULTIPLY_BY,
                                         StringComparison.CurrentCultureIgnoreCase) != null)
                                 {
                                     Dictionary<String, double> formulaMap = new Dictionary<string, double>(1);
-                                    formulaMap.Add(DBConstants.MULTIPLY_BY,
-                                        Convert.ToDouble(formula.GetValue(DBConstants.MULTIPLY_BY,
+                                    formulaMap.Add(GerericDBConstants.MULTIPLY_BY,
+                                        Convert.ToDouble(formula.GetValue(GerericDBConstants.MULTIPLY_BY,
                                             StringComparison.CurrentCultureIgnoreCase).ToString()));
                                     propMappingObj.setFormulaMap(formulaMap);
                                 }
-                                else if (formula.GetValue(DBConstants.DIVIDE_BY,
+                                else if (formula.GetValue(GerericDBConstants.DIVIDE_BY,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                                 {
                                     Dictionary<String, double> formulaMap = new Dictionary<string, double>(1);
-                                    formulaMap.Add(DBConstants.DIVIDE_BY,
-                                        Convert.ToDouble(formula.GetValue(DBConstants.DIVIDE_BY,
+                                    formulaMap.Add(GerericDBConstants.DIVIDE_BY,
+                                        Convert.ToDouble(formula.GetValue(GerericDBConstants.DIVIDE_BY,
                                             StringComparison.CurrentCultureIgnoreCase).ToString()));
                                     propMappingObj.setFormulaMap(formulaMap);
                                 }
                             }
 
-                            if (mappedProp1.GetValue(DBConstants.MAPPING,
+                            if (mappedProp1.GetValue(GerericDBConstants.MAPPING,
                                     StringComparison.CurrentCultureIgnoreCase) != null)
                             {
-                                JObject mappingObj = (JObject)mappedProp1.GetValue(DBConstants.MAPPING,
+                                JObject mappingObj = (JObject)mappedProp1.GetValue(GerericDBConstants.MAPPING,
                                     StringComparison.CurrentCultureIgnoreCase);
                                 propMappingObj.setMappingObj(mappingObj);
                             }
@@ -379,12 +378,12 @@ namespace CyreRa.genericdb
                     }
                 }
 
-                if (monConfigObj.GetValue(DBConstants.IS_PASSWORD_ENCRYPTED,
+                if (monConfigObj.GetValue(GerericDBConstants.IS_PASSWORD_ENCRYPTED,
                         StringComparison.CurrentCultureIgnoreCase) != null)
                 {
-                    if (monConfigObj.GetValue(DBConstants.IS_PASSWORD_ENCRYPTED,
+                    if (monConfigObj.GetValue(GerericDBConstants.IS_PASSWORD_ENCRYPTED,
                             StringComparison.CurrentCultureIgnoreCase).ToString()
-                        .Equals(DBConstants.TRUE, StringComparison.CurrentCultureIgnoreCase))
+                        .Equals(GerericDBConstants.TRUE, StringComparison.CurrentCultureIgnoreCase))
                     {
                         configuration.setEncryptedPassWord(true);
                         cmonLogger.monitorDebugLog(className, methodName, "Given Password is encrypted.");

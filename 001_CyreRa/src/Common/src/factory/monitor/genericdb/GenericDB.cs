@@ -9,7 +9,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using CyreRa.common;
-using CyreRa.dbmonitors;
 using CyreRa.monitor;
 using MySql.Data.MySqlClient;
 using Npgsql;
@@ -112,7 +111,7 @@ namespace CyreRa.genericdb
                     string[] vecParts = monParameters.getVectorName().Split(Convert.ToChar(monParameters.getMonVectorSeperator()));
                     if (vecParts.Length >= 2)
                     {
-                        if (configuration.getTier().Equals(DBConstants.TIER, StringComparison.CurrentCultureIgnoreCase))
+                        if (configuration.getTier().Equals(GerericDBConstants.TIER, StringComparison.CurrentCultureIgnoreCase))
                         {
                             configuration.setTier(vecParts[0]);
                         }
@@ -125,7 +124,7 @@ namespace CyreRa.genericdb
                     string[] vecParts = monParameters.getVectorName().Split(Convert.ToChar(monParameters.getMonVectorSeperator()));
                     if (vecParts.Length >= 2)
                     {
-                        if (configuration.getServer().Equals(DBConstants.SERVER, StringComparison.CurrentCultureIgnoreCase))
+                        if (configuration.getServer().Equals(GerericDBConstants.SERVER, StringComparison.CurrentCultureIgnoreCase))
                         {
                             configuration.setServer(vecParts[1]);
                         }
@@ -162,7 +161,7 @@ namespace CyreRa.genericdb
                 
                 string connURLLocation = System.IO.Path.GetDirectoryName(System.IO.Path.GetDirectoryName(
                         (typeof(DBJsonParser)).Assembly.Location)) + System.IO.Path.DirectorySeparatorChar + "sys"
-                        + System.IO.Path.DirectorySeparatorChar + DBConstants.GENERIC_DB_CONFIGURATION_FILE;
+                        + System.IO.Path.DirectorySeparatorChar + GerericDBConstants.GENERIC_DB_CONFIGURATION_FILE;
 
                 JObject jsonObject = JObject.Parse(File.ReadAllText(connURLLocation));
 
@@ -172,9 +171,9 @@ namespace CyreRa.genericdb
                     return false;
                 }
 
-                if (jsonObject.GetValue(DBConstants.CONNECTION_URL, StringComparison.CurrentCultureIgnoreCase) != null)
+                if (jsonObject.GetValue(GerericDBConstants.CONNECTION_URL, StringComparison.CurrentCultureIgnoreCase) != null)
                 {
-                    var connURLObject = (JObject)jsonObject.GetValue(DBConstants.CONNECTION_URL, StringComparison.CurrentCultureIgnoreCase);
+                    var connURLObject = (JObject)jsonObject.GetValue(GerericDBConstants.CONNECTION_URL, StringComparison.CurrentCultureIgnoreCase);
                     if (connURLObject.GetValue(configuration.getDriverClassName(), StringComparison.CurrentCultureIgnoreCase) != null)
                     {
                         var driverClassType = ((JObject)connURLObject.GetValue(configuration.getDriverClassName(), StringComparison.CurrentCultureIgnoreCase)).GetValue(configuration.getAuthType(), StringComparison.CurrentCultureIgnoreCase);
