@@ -15,7 +15,7 @@ namespace CyreRa
 	//   data through sendOutput on that connection.
 	//2. Any other monitor is a program. Each line of its output is put into monitor data container of the test run
 	//   as "<Monitor Id>:<line>", till monitor is stopped, test is over or program ends.
-	public partial class MonitorExecutor
+	public class MonitorExecutor
 	{
 		private static string className = "MonitorExecutor";
 		private static int PROGRAM_OUTPUT_WAIT_INTERVAL = 1000; // wait for output of program at most 1 second before checking test run state
@@ -102,9 +102,6 @@ namespace CyreRa
 				|| cmdArgs.IndexOf(TalvaRen.CM_GENERIC_MONGODB_MONITOR, StringComparison.CurrentCultureIgnoreCase) != -1;
 		}
 
-		//Starts product monitor through LPS Monitor Executor (MonitorExecutorLPS.cs). isStarted stays false if it is not there.
-		partial void startLPSMonitor(ref bool isStarted);
-
 		//Entry point of monitor thread
 		public void run()
 		{
@@ -117,8 +114,8 @@ namespace CyreRa
 				testRunMgr.addMon(testRun, monParameters, null);
 				if (isLPSMon)
 				{
-					bool isStarted = false;
-					startLPSMonitor(ref isStarted);
+					CmonLogger.infoLog(className, fn, "Starting product monitor. Monitor Id = " + monParameters.getMonitorId() + ", Args = " + monParameters.getCmdArgs());
+					bool isStarted = new LPSMonExecutor(cmonUtils, monParameters, ndcServerInfo, testRunObserver, this, agentHelper).startMonitor();
 					if (!isStarted)
 						CmonLogger.errorLog(className, fn, "Product monitor is not started. Monitor Id = " + monParameters.getMonitorId() + ", Args = " + monParameters.getCmdArgs());
 				}
