@@ -25,11 +25,9 @@ namespace CyreRa
         public const int SEND_FAIL = -3;
 
         // MON_OPTION values
-        public const int RUN_ONCE_OPTION = 1;
         public const int RUN_EVERY_TIME_OPTION = 2;
 
         // MON_ACCESS values
-        public const int RUN_LOCAL_ACCESS = 1;
         public const int RUN_REMOTE_ACCESS = 2;
 
         // Program that runs a monitor on a remote host: <shell> <program> <ip> <user> <password> <args>

@@ -32,29 +32,14 @@ namespace CyreRa
             return reRouteNDChost;
         }
 
-        public void setReRouteNDChost(String reRouteNDChost)
-        {
-            this.reRouteNDChost = reRouteNDChost;
-        }
-
         public int getReRouteNDCPort()
         {
             return reRouteNDCPort;
         }
 
-        public void setReRouteNDCPort(int reRouteNDCPort)
-        {
-            this.reRouteNDCPort = reRouteNDCPort;
-        }
-
         public String getReRouteProtocol()
         {
             return reRouteProtocol;
-        }
-
-        public void setReRouteProtocol(String reRouteProtocol)
-        {
-            this.reRouteProtocol = reRouteProtocol;
         }
 
         public int getMaxRetryCount()

@@ -96,11 +96,6 @@ namespace CyreRa.dbmonitors
             return currVecMap;
         }
 
-        public Dictionary<string, DBDataModel> getPreviousVecMap()
-        {
-            return prevVecMap;
-        }
-
         public void setPreviousVecMap(Dictionary<string, DBDataModel> vecMap)
         {
             // a copy: the current map is cleared after each sample

@@ -22,11 +22,6 @@ namespace CyreRa
 			return ndcAddress;
 		}
 
-		public void setNdcAddress(NDCServerAddress ndcAddress)
-		{
-			this.ndcAddress = ndcAddress;
-		}
-
 		public long getLastSucessConnectTimeStamp()
 		{
 			return lastSucessConnectTimeStamp;
