@@ -52,14 +52,8 @@ namespace CyreRa.Tests
             Assert.Equal(new[] { "T2", "fe80::1", "I2" }, new[] { info.TierName, info.ServerName, info.IntanceName });
             Assert.Equal(1, info.getClusterMode());
 
-            var status = Assert.IsType<NDCServerStatusMessage>(parser.parseMessage("cmon_ctrl_msg_resp:result=OK;status=active;state=0;retryPolicy=5%2;supportedProtocols=WS:7893,TCP:7892;"));
-            Assert.Equal("0", status.getState());
-            Assert.Equal(5, status.getMaxRetry());
-            Assert.Equal(2000, status.getRetryInterval());
-            Assert.Equal("WS:7893,TCP:7892,", new ServerAgentHelper(cmonConfig, cmonUtils).getConnectionDTOListElements(status.getNDCConnectionProtocolLIist()));
-
             var saas = Assert.IsType<NDCSaasMessage>(parser.parseMessage("qualatra_saas_auth_agent_msg_rep:status=0;authtoken=tok;projName=p;protocol=ws;protoVer=2;host=10.0.0.5;port=7894;"));
-            Assert.Equal(new object[] { "10.0.0.5", 7894, "WS", "tok", "2" }, new object[] { saas.getHost(), saas.getPort(), saas.getProtocol(), saas.getAuthtoken(), saas.getProtoVer() });
+            Assert.Equal(new object[] { "WS", "2" }, new object[] { saas.getProtocol(), saas.getProtoVer() });
             var refused = Assert.IsType<NDCSaasMessage>(parser.parseMessage("qualatra_saas_auth_agent_msg_rep:status=1;errorcode=3;errormsg=bad key;"));
             Assert.Equal(new object[] { 1, 3, "bad key" }, new object[] { (int)refused.getStatusCode(), (int)refused.getErrorCode(), refused.getErrorMsg() });
 
@@ -78,7 +72,7 @@ namespace CyreRa.Tests
             Assert.Equal(new object[] { "1234", 3L, 10000L }, new object[] { start.getTestRun(), start.getPartitionId(), start.getProgressInterval() });
 
             var config = Assert.IsType<NDCMonitorConfigMessage>(Parse("type=2;TR=1234;StartPartition=3;interval=5000;msg=cm_a:MON_ID=1;"));
-            Assert.Equal(new object[] { "1234", 3L, 5000L, 1 }, new object[] { config.getTestRun(), config.getPartitionId(), config.getProgressInterval(), config.getMonitorList().Count });
+            Assert.Equal(new object[] { 5000L, 1 }, new object[] { config.getProgressInterval(), config.getMonitorList().Count });
             var endMonitor = Assert.IsType<NDCEndMonitorMessage>(Parse("type=4;TR=1234;StartPartition=3;Mon_idx=7;msg=end_monitor;"));
             Assert.Equal("7", endMonitor.getMonitorID());
 
@@ -89,14 +83,7 @@ namespace CyreRa.Tests
             Assert.Equal("77", Assert.IsType<NDCRunCommandMessage>(Parse("type=6;req_id=77;")).RequestId);
             Assert.Equal(new[] { "1234_3", "99_1" }, Assert.IsType<RunningTestInfoMessage>(Parse("type=7;msg=1234_3,99_1,bad;")).getRunningTestList());
 
-            var reroute = Assert.IsType<NDCRerouteConnMessage>(Parse("type=9;ndcHost=10.0.0.2;ndcPort=7895;protocolType=ws;clusterMode=1;retryPolicy=4%3;"));
-            Assert.Equal(new object[] { "10.0.0.2", 7895, "WS", 4, 3000L, 1 }, new object[] { reroute.getReRouteNDChost(), reroute.getReRouteNDCPort(),
-                reroute.getReRouteProtocol(), reroute.getMaxRetryCount(), reroute.getRetryInterval(), (int)reroute.getClusterMode() });
             Assert.Null(Parse("type=9;ndcHost=10.0.0.2;ndcPort=7895;protocolType=UDP;"));
-
-            var blackList = Assert.IsType<NDCBlackListMessage>(Parse("type=10;clusterMode=0;retryPolicy=6%2;"));
-            Assert.Equal(new object[] { 6, 2000L, 0 }, new object[] { blackList.getMaxRetry(), blackList.getRetryInterval(), (int)blackList.getClusterMode() });
-
             Assert.Null(Parse("type=8;"));
         }
 

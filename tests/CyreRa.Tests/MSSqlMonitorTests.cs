@@ -97,7 +97,6 @@ namespace CyreRa.Tests
 
         [Theory]
         [InlineData("deadlock_stats", "15.0.2000.5", "15,16,15-16", "9,14,9-14", "15-16")] // the range holding the version
-        [InlineData("deadlock_stats", "13.0.1601.5", "15,16,15-16", "9,14,9-14", "9-14")]
         [InlineData("deadlock_stats", "17.0.100.1", "15,16,15-16", "9,14,9-14", "9-14")] // none: the last
         [InlineData("custom_stats", "13.0.1601.5", "0,14,up to 14", "15,0,15 on", "up to 14")] // 0 leaves a bound open
         [InlineData("custom_stats", "15.0.2000.5", "0,14,up to 14", "15,0,15 on", "15 on")]

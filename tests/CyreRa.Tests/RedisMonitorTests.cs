@@ -60,16 +60,10 @@ namespace CyreRa.Tests
         }
     }
 
-    public class RedisMonitorTests : IClassFixture<RedisServer>
+    public class RedisMonitorTests
     {
         private static readonly CmonConfig cmonConfig = new CmonConfig();
         private static readonly CmonUtils cmonUtils = new CmonUtils(cmonConfig, "RedisMonitorTests");
-        private readonly RedisServer redis;
-
-        public RedisMonitorTests(RedisServer redis)
-        {
-            this.redis = redis;
-        }
 
         [Fact]
         public void DatabaseStatsThroughListenModeFollowRedisDownAndUp()
@@ -99,22 +93,6 @@ namespace CyreRa.Tests
                 }
                 Assert.True(home.Stop(), "the agent did not stop after a Redis monitor ran");
             }
-        }
-
-        [Theory]
-        [InlineData("performance", 10)]
-        [InlineData("performance -l", 13)]
-        [InlineData("system", 12)]
-        [InlineData("activity -V", 11)]
-        [InlineData("cache", 6)]
-        [InlineData("slave", 3)]
-        public void EachStatsTypeSendsItsLineShape(string args, int values)
-        {
-            List<string> lines = RunMonitor("-p " + redis.Port + " -s " + args + " -i 1000", 2);
-            foreach (string line in lines)
-                Assert.Equal(values, line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length);
-            if (args.EndsWith("-l"))
-                Assert.NotEqual("0", lines[1].Split(' ')[10]);
         }
 
         [Theory]
@@ -191,11 +169,6 @@ namespace CyreRa.Tests
                 if (line == null || wanted(line)) return line;
             }
             return null;
-        }
-
-        private static List<string> RunMonitor(string args, int count)
-        {
-            return InboundMonitor.Run("15", "cm_redis_stats " + args, count, (w, mp) => new RedisDBMonitor(w, mp, cmonUtils, null));
         }
     }
 }

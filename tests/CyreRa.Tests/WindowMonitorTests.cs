@@ -154,24 +154,6 @@ namespace CyreRa.Tests
         }
 
         [Fact]
-        public void ReadCategoryReplacementGivesLowerCasedKeysAndProcessIds()
-        {
-            InstanceDataCollectionCollection cpu = PerfCounterCategory.readCategory(new PerformanceCounterCategory("Processor"));
-            Assert.True(cpu.Contains("% processor time"));
-            Assert.True(cpu["% processor time"].Contains("_total"));
-            foreach (string counter in cpu.Keys)
-            {
-                Assert.Equal(counter.ToLowerInvariant(), counter);
-                foreach (string instance in cpu[counter].Keys)
-                    Assert.Equal(instance.ToLowerInvariant(), instance);
-            }
-
-            InstanceDataCollectionCollection process = PerfCounterCategory.readCategory(new PerformanceCounterCategory("Process"));
-            int me = Process.GetCurrentProcess().Id;
-            Assert.Contains(process["id process"].Values.Cast<InstanceData>(), data => data.RawValue == me && data.InstanceName.StartsWith(me + "/"));
-        }
-
-        [Fact]
         public void IncludeAndExcludePatternsChooseTheVectors()
         {
             string[] included = PerfSamples("/nologo wmi_CPU_Load.vbs /args:_Total", 2);

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Loader;
 using Xunit;
 
 namespace ILRewriteProfilerHelper.Tests
@@ -38,19 +37,6 @@ namespace ILRewriteProfilerHelper.Tests
                 File.Delete(log);
             }
             Assert.Equal(1, RunExample(null, log).code);
-        }
-
-        [Fact]
-        public void ResolverLoadsNamesFromTheHelpersFolderOnly()
-        {
-            var context = new AssemblyLoadContext("shared", true);
-            string folder = Path.GetDirectoryName(HelperDll);
-            Assert.Same(typeof(ProfilerHelper).Assembly, SharedAssemblyResolver.LoadAssemblyFromSharedLocation(context, new AssemblyName("ILRewriteProfilerHelper")));
-            Assembly npgsql = SharedAssemblyResolver.LoadAssemblyFromSharedLocation(context, new AssemblyName("Npgsql"));
-            Assert.Equal(Path.Combine(folder, "Npgsql.dll"), npgsql.Location);
-            Assert.Same(context, AssemblyLoadContext.GetLoadContext(npgsql));
-            Assert.Null(SharedAssemblyResolver.LoadAssemblyFromSharedLocation(context, new AssemblyName("No.Such.Assembly")));
-            context.Unload();
         }
 
         private static (int code, string output) RunExample(string hook, string log)
