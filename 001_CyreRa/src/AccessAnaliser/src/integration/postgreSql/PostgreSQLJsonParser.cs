@@ -44,6 +44,8 @@ namespace CyreRa.postgreSQL
 		{
 			try
 			{
+				postgresconfig = new PostgreSQLConfiguration();
+				total_count = 0;
 				string path = IO.Path.GetDirectoryName(IO.Path.GetDirectoryName(typeof(PostgreSQLJsonParser).Assembly.Location)) + IO.Path.DirectorySeparatorChar + "sys" + IO.Path.DirectorySeparatorChar + "PostgresSQLConfiguration.json";
 
 				JObject jsonObject = JObject.Parse(IO.File.ReadAllText(path));
