@@ -159,6 +159,7 @@ namespace CyreRa.monitor
                     List<VectorInfo> vecInfoList = vectorNameIDMap[vectorName];
                     for (int i = 0; i < vecInfoList.Count; i++)
                     {
+                        strBuilder.Clear();
                         string instanceNameH = null;
                         vecInfo = vecInfoList[i];
                         string instanceName = vecInfo.getVectorName();
@@ -538,7 +539,7 @@ namespace CyreRa.monitor
                                 string valueToProcess = "";
                                 if (cmdLineMap.TryGetValue(windowMonArgs.getSearchPattern()[cnt1], out valueToProcess))
                                 {
-                                    instanceNameWoPID = instanceNameWoPID + "_" + valueToProcess;
+                                    instanceNameWoPID = instanceName.Split('#')[0] + "_" + valueToProcess;
                                     getIDFromSearchArg = true;
                                     break;
                                 }
