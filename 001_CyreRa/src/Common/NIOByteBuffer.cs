@@ -159,6 +159,12 @@ namespace CyreRa
                         bytesPending += bytesToWrite;
                         //divide limbuffer into two parts - one part in current buffer, second in next buffer
                         Int32 firstSeg = writeBuffer.remaining();
+                        if (bytesToWrite - firstSeg > writeList.ElementAt(1).remaining())
+                        {
+                            //Most bytes exceed one more buffer size
+                            bytesPending -= bytesToWrite;
+                            return (-3);
+                        }
 
                         writeBuffer.put(data, 0, firstSeg);
 
@@ -385,6 +391,8 @@ namespace CyreRa
             if (CmonLogger.debugLevel > CmonLogger.INFO)
                 CmonLogger.infoLog(className, fn, "Method called, Test Run = " + testRun + ", Partition Id = " + partitionId + ", NDC [" + ndcServerInfo.getActiveNDCAddress() + "]");
 
+            lock (this)
+            {
             Int32 readListSize = readList.Count;
             Int32 writeListSize = writeList.Count;
 
@@ -423,6 +431,7 @@ namespace CyreRa
             {
                 readBuffer = null;
                 return (false);
+            }
             }
         }
 
@@ -498,6 +507,8 @@ namespace CyreRa
         //allocate buffers remains as long as free buffers are mor eup to max buffers
         private bool allocateBuffers() 
         {
+            lock (this)
+            {
             bool retVal = false;
             
             //Suppose in case, In last allocated failure case we are rejrunin from this function, at this point alloc_after_failure will be 1.
@@ -539,6 +550,7 @@ namespace CyreRa
             if ((writeBuffer == null) && (writeList.Count > 0))
                 writeBuffer = writeList.ElementAt(0);
             return (retVal);                                       
+            }
         }
 
 
