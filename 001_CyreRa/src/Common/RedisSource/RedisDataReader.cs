@@ -551,7 +551,7 @@ namespace CyreRa.Redis
 			double convertedValue = DEFAULT_VALUE;
 			try
 			{
-				convertedValue = double.Parse(valueToConvert);
+				convertedValue = double.Parse(valueToConvert, System.Globalization.CultureInfo.InvariantCulture);
 			}catch(Exception)
 			{
 				cmonLogger.monitorErrorLog(className, "convertingValueIntoDouble","parsed value from InfoMap = "+valueToConvert+" is not a number hence setting it's value to '0.0' ");
@@ -737,7 +737,7 @@ namespace CyreRa.Redis
 				stringBuilder.Append(CmonUtils.fmtDouble(slaveModelObj.getNumberOfChangesSinceLastDump()) + " " + CmonUtils.fmtDouble(slaveModelObj.getTimePassedLastMastrInteraction()) + " " + CmonUtils.fmtDouble(slaveModelObj.getTimePssedLastLinkDown())+"\n");
 				metricOutputList.Add(stringBuilder.ToString());
 				stringBuilder.Clear();
-			}else if (redisProperty.getStatsType().Equals(RedisDBMonitor.REDIS_ACTIVITY_STATS))
+			}else if (redisProperty.getStatsType().Equals(RedisDBMonitor.REDIS_ACTIVITY_STATS, StringComparison.CurrentCultureIgnoreCase))
 			{
 				//check if type of metrics is activity
 				cmonLogger.monitorDebugLog(className, "printResult", "Printing Result for Stats type = " + statsType + " Where current model is " + currSysModel?.ToString());
