@@ -176,6 +176,7 @@ namespace CyreRa {
 			    	CmonLogger.infoLog(className, "checkAndSwitchConnection", "No test run is running in NDC = " + activeNDCAddr);
 			        return ServerAgentStatus.NO_RUNNING_TEST;
 			    }
+                sbyte status = NO_ACKNOWLEGDE;
                 if(runningTestRunMap.Count > 0)
                 { 
                     foreach (string p in runningTestRunMap.Keys)
@@ -190,23 +191,26 @@ namespace CyreRa {
                         {
                             CmonLogger.infoLog(className, "checkAndSwitchConnection", "Currently Data connection is not available, so when it will make connection to active NDC");
                             stopLPSMonitors(testRunController);
-                            return ServerAgentStatus.ACKNOWLEGED_FOR_CLOSE;
+                            status = ServerAgentStatus.ACKNOWLEGED_FOR_CLOSE;
+                            continue;
                         }
                        string activeDataNDC = dataConnectionManager.getConnection().getRemoteHost() + ":" + dataConnectionManager.getConnection().getRemotePort();
                         if (activeDataNDC.Equals(activeNDCAddr))
                         {
                             CmonLogger.infoLog(className, "checkAndSwitchConnection", "Data connetion is currently connected with active NDC: " + activeNDCAddr + " for Test Run = " + testRunController.getTestRun() + ", Partition Id = " + testRunController.getPartitionID());
-                            return ServerAgentStatus.ALREADY_CONNECTED;
+                            if (status != ServerAgentStatus.ACKNOWLEGED_FOR_CLOSE)
+                                status = ServerAgentStatus.ALREADY_CONNECTED;
+                            continue;
                         }
 										
 						CmonLogger.infoLog(className, "checkAndSwitchConnection", "Data connetion was connected with active NDC: " + activeDataNDC + " for Test Run = " + testRunController.getTestRun() + ", Partition Id = " + testRunController.getPartitionID());
 						CmonLogger.infoLog(className, "checkAndSwitchConnection", "Control connetion is currently connected with active NDC: " + activeNDCAddr + " for Test Run = " + testRunController.getTestRun() + ", Partition Id = " + testRunController.getPartitionID());
 						dataConnectionManager.getConnection().closeConnection();
 						stopLPSMonitors(testRunController);
-						return ServerAgentStatus.ACKNOWLEGED_FOR_CLOSE;
+						status = ServerAgentStatus.ACKNOWLEGED_FOR_CLOSE;
 					}					
 				}
-                return NO_ACKNOWLEGDE;
+                return status;
 
 			} catch (Exception ex) {
 				CmonLogger.stackTraceLog(className, "checkAndSwitchConnection", "Exception in check and switch data connection", ex);
