@@ -358,6 +358,10 @@ namespace CyreRa.genericdb
                             {
                                 currRetry++;
                                 Thread.Sleep(interval);
+                                if (monParameters != null && monParameters.getNumSamples() > 1)
+                                {
+                                    this.sendData("SAMPLE_END\n");
+                                }
                                 continue;
                             }
                         }
@@ -389,6 +393,8 @@ namespace CyreRa.genericdb
                                 cmonLogger.monitorInfoLog(this.ce, methodName, "Time Taken in processing sample = " + timeToProcesSample.ToString()
                                 + " is more then or equal inteval, so monitor continue to next sample.");
                             }
+                            prevTime = currTime;
+                            currTime = CmonUtils.getCurrentMilliSeconds();
                             continue;
                         }
                     }
@@ -435,21 +441,21 @@ namespace CyreRa.genericdb
                                 GenricDBConfiguration.CURR_TIMESTAMP_PARAMETER));
                         queryParam.Add(GenricDBConfiguration.CURR_TIMESTAMP_PARAMETER);
                     }
-                    else if (urlQuery.IndexOf(GenricDBConfiguration.PREV_TIMESTAMP_PARAMETER) > (-1))
+                    if (urlQuery.IndexOf(GenricDBConfiguration.PREV_TIMESTAMP_PARAMETER) > (-1))
                     {
                         urlQuery = urlQuery.Replace(GenricDBConfiguration.PREV_TIMESTAMP_PARAMETER, ("@" +
                                 GenricDBConfiguration.PREV_TIMESTAMP_PARAMETER));
                         queryParam.Add(GenricDBConfiguration.PREV_TIMESTAMP_PARAMETER);
                     }
-                    else if (urlQuery.IndexOf(GenricDBConfiguration.CURR_TIME_PARAMETER) > (-1))
+                    if (Regex.IsMatch(urlQuery, GenricDBConfiguration.CURR_TIME_PARAMETER + "(?!STAMP)"))
                     {
-                        urlQuery = urlQuery.Replace(GenricDBConfiguration.CURR_TIME_PARAMETER, ("@" +
+                        urlQuery = Regex.Replace(urlQuery, GenricDBConfiguration.CURR_TIME_PARAMETER + "(?!STAMP)", ("@" +
                                 GenricDBConfiguration.CURR_TIME_PARAMETER));
                         queryParam.Add(GenricDBConfiguration.CURR_TIME_PARAMETER);
                     }
-                    else if (urlQuery.IndexOf(GenricDBConfiguration.PREV_TIME_PARAMETER) > (-1))
+                    if (Regex.IsMatch(urlQuery, GenricDBConfiguration.PREV_TIME_PARAMETER + "(?!STAMP)"))
                     {
-                        urlQuery = urlQuery.Replace(GenricDBConfiguration.PREV_TIME_PARAMETER, ("@" +
+                        urlQuery = Regex.Replace(urlQuery, GenricDBConfiguration.PREV_TIME_PARAMETER + "(?!STAMP)", ("@" +
                                 GenricDBConfiguration.PREV_TIME_PARAMETER));
                         queryParam.Add(GenricDBConfiguration.PREV_TIME_PARAMETER);
                     }
@@ -837,13 +843,16 @@ namespace CyreRa.genericdb
                             {
                                 cmonLogger.monitorInfoLog(this.ce, methodName, "Sending delete vector messsage for " + returnVal);
                             }
-                            if (monParameters != null && monParameters.getNumSamples() <= 1 && windowMonArgs != null & !windowMonArgs.getIsInBound())
+                            foreach (string line in returnVal.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
                             {
-                                this.sendData(windowMonArgs.getMonID()+":"+returnVal);
-                            }
-                            else
-                            {
-                                this.sendData(returnVal);
+                                if (monParameters != null && monParameters.getNumSamples() <= 1 && windowMonArgs != null & !windowMonArgs.getIsInBound())
+                                {
+                                    this.sendData(windowMonArgs.getMonID() + ":" + line + "\n");
+                                }
+                                else
+                                {
+                                    this.sendData(line + "\n");
+                                }
                             }
                         }
                     }
@@ -878,7 +887,7 @@ namespace CyreRa.genericdb
 
             if (negativeList != null && negativeList.Count > 0)
             {
-                if (!negativeList.Contains(vectorName))
+                if (negativeList.Contains(vectorName))
                 {
                     return true;
                 }
@@ -954,28 +963,28 @@ namespace CyreRa.genericdb
                             occuranceCountVecMap[vectorName] = 0L;
                         }
                     }
-                    if (retVal.Length > 0)
+                }
+                if (retVal.Length > 0 && deleteVector.Length == 0)
+                {
+                    return retVal.ToString() + "";
+                }
+                if (deleteVector.Length > 0)
+                {
+                    String retValue = "";
+                    if (!windowMonArgs.getIsInBound())
                     {
-                        return retVal.ToString() + "";
+                        retValue = "DELETE_VECTOR|" + deleteVector.ToString() + "\n"; // the caller puts the monId in front
                     }
-                    if (deleteVector.Length > 0)
+                    else
                     {
-                        String retValue = "";
-                        if (!windowMonArgs.getIsInBound())
-                        {
-                            retValue = "DELETE_VECTOR|" + deleteVector.ToString() + "\n"; // the caller puts the monId in front
-                        }
-                        else
-                        {
-                            retValue = "DELETE_VECTOR|" + deleteVector.ToString() + "\n";
-                        }
+                        retValue = "DELETE_VECTOR|" + deleteVector.ToString() + "\n";
+                    }
 
-                        if (debugLevel >= CmonLogger.DEBUG)
-                        {
-                            cmonLogger.monitorInfoLog(this.ce, methodName, "Sending Delete Vector Message to NS/NDE = " + retValue);
-                        }
-                        return retValue;
+                    if (debugLevel >= CmonLogger.DEBUG)
+                    {
+                        cmonLogger.monitorInfoLog(this.ce, methodName, "Sending Delete Vector Message to NS/NDE = " + retValue);
                     }
+                    return retVal.ToString() + retValue;
                 }
                 return "";
             }
@@ -1032,9 +1041,9 @@ namespace CyreRa.genericdb
                 command.CommandType = CommandType.Text;
                 if (configuration.getQueryStatementType() == GenricDBConfiguration.PARAMETERIZED_QUERY)
                 {
-                    IDataParameter dataParameter = getDataParameter(configuration.getDatabaseURL().ToLower());
                     for (int i = 1; i < queryParams.Count; i++)
                     {
+                        IDataParameter dataParameter = getDataParameter(configuration.getDatabaseURL().ToLower());
                         string param = queryParams[i];
                         if (param.Equals(GenricDBConfiguration.CURR_TIMESTAMP_PARAMETER, StringComparison.CurrentCultureIgnoreCase))
                         {
