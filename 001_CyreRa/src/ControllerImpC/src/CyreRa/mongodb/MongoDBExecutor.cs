@@ -257,7 +257,7 @@ namespace CyreRa.mongodb
                     }
                     else
                     {
-                        var mappedValue = ((JToken)filterObj).SelectToken(prop);
+                        var mappedValue = filterObj.GetValue(prop);
                         long longValue = 0;
 
                         if (Int64.TryParse(mappedValue.ToString(), out longValue))
@@ -461,7 +461,7 @@ namespace CyreRa.mongodb
 
             try
             {
-                data = decode(data, metricInfo.getAlgorithm(), metricInfo.isDecode());
+                data = decode(data, metricInfo.getAlgorithm(), !metricInfo.isDecode());
                 data = replaceCharacters(data, metricInfo.getReplaceBy());
 
                 MD5CryptoServiceProvider md5Hash = new MD5CryptoServiceProvider();
@@ -814,6 +814,11 @@ namespace CyreRa.mongodb
                     cmonLogger.monitorDebugLog(className, methodName, "dbDetail - " + dbDetail);
                 }
 
+                if (dbDetail == null)
+                {
+                    return false;
+                }
+
                 foreach (MongoDBMetricInfo metricInfo in metricInfoArr)
                 {
                     if (debugLevel >= CmonLogger.DEEP_DEBUG)
@@ -824,7 +829,7 @@ namespace CyreRa.mongodb
 
                     if (metricInfo.getKey() != null)
                     {
-                        var dataObj = fetchDataFromJson(dbDetail, metricInfo.getKey(), metricInfo).ToString();
+                        var dataObj = fetchDataFromJson(dbDetail, metricInfo.getKey(), metricInfo)?.ToString();
 
                         if (debugLevel >= CmonLogger.DEBUG)
                         {
