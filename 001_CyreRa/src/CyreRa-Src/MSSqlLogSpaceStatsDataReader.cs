@@ -37,7 +37,7 @@ namespace CyreRa
                                 continue;
                             }
                             bool serverNameRes = executeQueryOnce(query, metricMetaDataList);
-                            verionWiseQueryInfo.setExecuteOnce(false);
+                            verionWiseQueryInfo.setExecuteOnce(!serverNameRes);
                             if (!serverNameRes)
                             {
                                 cmonLogger.monitorErrorLog(className, "setAndExecuteQuery", "Error in getting server name.");
