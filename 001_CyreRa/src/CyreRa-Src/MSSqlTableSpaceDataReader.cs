@@ -33,7 +33,7 @@ namespace CyreRa
                         if (verionWiseQueryInfo.getExecuteOnce())
                         {
                             bool serverNameRes = executeQueryOnce(query, metricMetaDataList);
-                            verionWiseQueryInfo.setExecuteOnce(false);
+                            verionWiseQueryInfo.setExecuteOnce(!serverNameRes);
                             if (!serverNameRes)
                             {
                                 return false;
@@ -53,9 +53,20 @@ namespace CyreRa
                                             queryConfig.setQueryExecIndex(i);
                                             break;
                                         }
+                                        else if (i == verionWiseQueryInfoList.Count - 1)
+                                        {
+                                            queryConfig.setQueryExecIndex(i);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        queryConfig.setQueryExecIndex(i);
                                     }
                                 }
-                                queryConfig.setQueryExecIndex(i);
+                                else
+                                {
+                                    queryConfig.setQueryExecIndex(i);
+                                }
                             }
                             else
                             {
