@@ -75,7 +75,7 @@ namespace CyreRa.eventLogs
                                 metricMetaData.setResetValue(Convert.ToBoolean(metricInfo.GetValue("ResetValue", StringComparison.CurrentCultureIgnoreCase)));
                             if (metricInfo.GetValue("ReplaceBy", StringComparison.CurrentCultureIgnoreCase) != null)
                             {
-                                JArray replaceByArr = (JArray)metricInfo.GetValue("ReplaceBy");
+                                JArray replaceByArr = (JArray)metricInfo.GetValue("ReplaceBy", StringComparison.CurrentCultureIgnoreCase);
                                 for (int j = 0; j < replaceByArr.Count; j++)
                                 {
                                     metricMetaData.setReplaceBy(replaceByArr[j].ToString());
