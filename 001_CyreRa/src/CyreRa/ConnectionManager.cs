@@ -58,9 +58,9 @@ namespace CyreRa
 		/// <param name="connectionStr">Connection string.</param>
 		private ConnectionType getConnectionType(string connectionStr){
 			CmonLogger.infoLog(ci, "getConnectionType", "Method called. connection string = " + connectionStr);
-			if(connectionStr.Equals("TCP")){
+			if(connectionStr.Equals("TCP", StringComparison.CurrentCultureIgnoreCase)){
 				return ConnectionType.SOCKET;
-			}else if(connectionStr.Equals("WS") || connectionStr.Equals("WSS")){
+			}else if(connectionStr.Equals("WS", StringComparison.CurrentCultureIgnoreCase) || connectionStr.Equals("WSS", StringComparison.CurrentCultureIgnoreCase)){
 				return ConnectionType.WEBSOCKET;
 			}
 			else{
