@@ -281,7 +281,7 @@ namespace CyreRa
                             cmonLogger.monitorDebugLog(className, "generateVectorNameAndDataVO",
                                                        "VecReplaceSymbol = " + monitorObj.vector.vecReplaceSymbols + ", Property name = " + propValue);
                         }
-                        if (!monitorObj.vector.vecReplaceSymbols.Equals(""))
+                        if (propValue != null && !monitorObj.vector.vecReplaceSymbols.Equals(""))
                         {
                             String[] split = propValue.Split(monitorObj.vector.vecReplaceSymbols);
                             int len = split.Count();
@@ -651,7 +651,7 @@ namespace CyreRa
                                     }
                                     dataVO.value = "NaN";
                                 }
-                                if (dataVO.value.ToString().Equals("NaN",StringComparison.InvariantCultureIgnoreCase))
+                                if (dataVO.value == null || dataVO.value.ToString().Equals("NaN",StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     dataVO.value = "NaN";
                                 }
@@ -734,7 +734,7 @@ namespace CyreRa
             }
 
             public MonitorExecutionException(String msg)
-                : base()
+                : base(msg)
             {
                 this.message = msg;
             }
