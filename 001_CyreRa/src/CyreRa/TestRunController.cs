@@ -88,7 +88,7 @@ namespace CyreRa
 						MonitorExecutor monitorExecutor = runningMonitorMap[runningMonitorId];
 						foreach(MonParameters monParameters in monParameterList)
 						{
-							if (monParameters.getType().Equals(Server.STR_CM_GET_FILE_REQ))
+							if (monitorExecutor != null && runningMonitorId.Equals(monParameters.getMonitorId()) && monParameters.getType().Equals(Server.STR_CM_GET_FILE_REQ))
 							{
 								monIds.Add(runningMonitorId);
 								monitorExecutor.stopMonitor(true);
@@ -212,6 +212,12 @@ namespace CyreRa
 					}
 				}
 			}
+			foreach (WindowPerfMonExecutor winExec in windowPerfMonExecutorMap.Values)
+			{
+				if (winExec != null)
+					winExec.endMonitorThread();
+			}
+			windowPerfMonExecutorMap.Clear();
 			runningMonitorMap.Clear();
 			CmonLogger.infoLog(className, "stopAllMonitors", "Removing all monitor from monitor list : "+monParameterList);
 			monParameterList.Clear();
