@@ -25,7 +25,7 @@ namespace CyreRa.common
                 LongOpt[] longopts = new LongOpt[] {
                             new LongOpt("debugLevel", Argument.Required, null, 100),
                             new LongOpt("logFile" , Argument.Required, null, 70),
-                            new LongOpt("interval", Argument.No, null, 105),
+                            new LongOpt("interval", Argument.Required, null, 105),
                             new LongOpt("vecPrefix" , Argument.Required, null , 88),
                             }; 
 
