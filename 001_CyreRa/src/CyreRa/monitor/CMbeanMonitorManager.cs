@@ -65,7 +65,7 @@ namespace CyreRa
                 return message;
             }
             string message;
-            public MonitorParseException(string msg)
+            public MonitorParseException(string msg) : base(msg)
             {
 
                 message = msg;
