@@ -530,6 +530,7 @@ namespace CyreRa.monitor
                             cmonLogger.monitorDebugLog(ce, "runOnce", "Test is over = " + strTestRun);
                         }
                         closeResources();
+                        return;
                     }
 
                     long collectSampleStartTime = java.lang.System.currentTimeMillis();
@@ -541,6 +542,7 @@ namespace CyreRa.monitor
                         }
                         cmonLogger.monitorErrorLog(ce, "runOnce", "Exception in executeMBeanMonitors() method.");
                         closeResources();
+                        return;
                     }
 
                     long collectSampleTimeTaken = java.lang.System.currentTimeMillis() - collectSampleStartTime;
