@@ -693,10 +693,6 @@ namespace CyreRa
 									}
 								} else if (commandName.IndexOf (TalvaRen.NSI_GET_JAVA_HEAP_DUMP) > -1) {
 									if (getHeapDump(commandArgs)) {
-										if(!checkMonExecuter.sendOutput(TalvaRen.CMD_EXECUTED_SUCCESSFULY))
-										{
-											return Server.FAIL;
-										}
 										return Server.SUCCESS;
 									}else {
 										checkMonExecuter.sendOutput(TalvaRen.CMD_EXECUTION_ERROR);
@@ -718,6 +714,12 @@ namespace CyreRa
 						else if (commandType.Equals(TalvaRen.RUN_CMD_EX))
 						{
 							CmonLogger.debugLog(className, "processCmd", "Got RUN_CMD_EX");
+							if (isSecure) {
+								CmonLogger.debugLog (className, "processCmd", TalvaRen.ACESS_PRIVILAGES);
+								checkMonExecuter.sendOutput(TalvaRen.ACESS_PRIVILAGES);
+								checkMonExecuter.sendOutput(TalvaRen.CMD_EXECUTION_ERROR);
+								return Server.FAIL;
+							}
 							return getRunCmdEx(strFieldData, dataLine);
 						}
                         else if (commandType.Equals(TalvaRen.DUMP_FILE))
@@ -1490,7 +1492,7 @@ namespace CyreRa
                     int numBytesLength = buffer.Length;
                     while (fileSize > 0)
                     {
-                        int result = fis.Read(buffer, numBytesRead, numBytesLength);
+                        int result = fis.Read(buffer, numBytesRead, (int)Math.Min(numBytesLength, fileSize));
                         if (checkMonExecuter.sendOutputUsingByteBuffer(buffer, result))
                         {
                             if (CmonLogger.debugLevel >= CmonLogger.DEEP_DEBUG)
