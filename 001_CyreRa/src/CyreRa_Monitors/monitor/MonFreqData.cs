@@ -166,7 +166,7 @@ namespace CyreRa.monitor
                     {
                         if (nanSample == null)
                         {
-                            str = str.Substring(0, str.Length - 1).Trim();
+                            str = (pipeOccPos != -1 ? str.Substring(pipeOccPos + 1, str.Length - pipeOccPos - 2) : str.Substring(0, str.Length - 1)).Trim();
                             String[] arrSmplData = str.Split(new char[] { ' ' });
                             int sampleDataLen = arrSmplData.Length;
                             var tmpArr = ASCIIEncoding.ASCII.GetBytes("nan ");
@@ -371,8 +371,8 @@ namespace CyreRa.monitor
             foreach (string vectorDetail in tabularVectors)
             {
                 String[] vecArr = vectorDetail.Split(new char[]{':'});
-                seqDataModelMap.TryGetValue(vecArr[0], out dataModel);
-                dataModel.setDeleteVec(true);
+                if (seqDataModelMap.TryGetValue(vecArr[0], out dataModel))
+                    dataModel.setDeleteVec(true);
             }
         }
 
