@@ -210,6 +210,7 @@ namespace CyreRa
                             }
 
                             FileInfo fileObj = fileInfomObj.getFile();
+                            fileObj.Refresh();
 
                             fileInfomObj.setCurrSize(fileObj.Length);
                             fileInfomObj.setLastModifiedTime(CmonUtils.getModifyFile(fileObj.LastWriteTime));
@@ -329,7 +330,7 @@ namespace CyreRa
                 String lastLine = "";
                 using (FileStream fileStream = new FileStream(file.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite | System.IO.FileShare.Delete))
                 {
-                    long cursorPos = file.Length - 1;
+                    long cursorPos = fileStream.Length - 1;
                     StringBuilder sb = new StringBuilder();
                     while (cursorPos != -1)
                     {
@@ -588,7 +589,7 @@ namespace CyreRa
                                 {
                                     if (fs.CanRead)
                                     {
-                                        long fileObjLen = fileObj.Length;
+                                        long fileObjLen = fs.Length;
                                         if (!this.sendOutput("NewFile:" + fileObjLen + ";" + fileObj.FullName + "\n"))
                                         {
                                             CmonLogger.errorLog(className, methodName, "Error in sendOutput()");
@@ -605,8 +606,10 @@ namespace CyreRa
                                             buffer = new byte[64 * 1024];
                                         }
                                         int numReadBytes;
-                                        while ((numReadBytes = fs.Read(buffer, 0, buffer.Length)) != 0)
+                                        long remainingBytes = fileObjLen;
+                                        while (remainingBytes > 0 && (numReadBytes = fs.Read(buffer, 0, (int)Math.Min(buffer.Length, remainingBytes))) != 0)
                                         {
+                                            remainingBytes -= numReadBytes;
                                             sendOutputUsingByteBuffer(buffer, numReadBytes);
                                             if (CmonLogger.debugLevel >= 1)
                                             {
