@@ -414,6 +414,7 @@ namespace CyreRa.mongodb
                         this.dbProperty.setTsSinceEpochTime(currSampleMilliSecEpoch / 1000L - this.monParameters.getQualatra_epoch_diff());
                         if (this.dbExecutor.setAndExecuteCmd())
                         {
+                            retryCountMax = 0;
                             this.printData();
                             this.dbExecutor.clearCurVecMap();
                         }
