@@ -385,6 +385,7 @@ namespace CyreRa
                     }
                     string responseStr = null;
                     WebClient webClient = new WebClient();
+                    applyProxy(webClient);
                     try
                     {
                         responseStr = webClient.DownloadString(urlPath[0]);
@@ -397,6 +398,7 @@ namespace CyreRa
                             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12; 
                             System.Net.ServicePointManager.DefaultConnectionLimit = 9999; 
                             webClient = new WebClient();
+                            applyProxy(webClient);
                             responseStr = webClient.DownloadString(urlPath[0]);
 
                         }
@@ -749,6 +751,7 @@ namespace CyreRa
                     //fetch next url to get the response
                     string responseStr = null;
                     WebClient webClient = new WebClient();
+                    applyProxy(webClient);
                     try
                     {
                         responseStr = webClient.DownloadString(urlPath[urlIndex]);
@@ -758,6 +761,7 @@ namespace CyreRa
                         try
                         {
                             webClient = new WebClient();
+                            applyProxy(webClient);
                             responseStr = webClient.DownloadString(urlPath[urlIndex]);
                         }
                         catch (Exception ex)
@@ -1282,6 +1286,19 @@ namespace CyreRa
                 return false;
             }
             return true;
+        }
+
+        private void applyProxy(WebClient webClient)
+        {
+            if (proxyHost != null)
+            {
+                WebProxy proxy = new WebProxy(proxyHost, proxyPort);
+                if (proxyUserName != null && !proxyUserName.Equals(""))
+                {
+                    proxy.Credentials = new NetworkCredential(proxyUserName, proxyPassword);
+                }
+                webClient.Proxy = proxy;
+            }
         }
 
         private double getKBPSValueFromBytes(String valueStr)
