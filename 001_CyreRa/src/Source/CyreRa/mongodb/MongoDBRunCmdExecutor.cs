@@ -30,6 +30,7 @@ namespace CyreRa.mongodb
                 for (int qm = 0; qm < queryConfArr.Count(); qm++)
                 {
                     MongoDBQueryConfiguration queryConfig = queryConfArr[qm];
+                    queryExecuteIndex = -1;
                     List<MongoDBQueryInfo> queryInfoArr = queryConfig.getQueryInfo();
                     List<MongoDBMetricInfo> metricInfoArr = queryConfig.getMetricInfo();
 
@@ -79,7 +80,7 @@ namespace CyreRa.mongodb
                             {
                                 if (configProp.getVersion() == 0)
                                 {
-                                    queryExecuteIndex = 0;
+                                    queryExecuteIndex = qi;
                                 }
                                 else if (configProp.getVersion() != -123456789)
                                 {
