@@ -79,7 +79,7 @@ namespace CyreRa.tags
                                 && !read.StartsWith("ATTRIBUTES", StringComparison.CurrentCultureIgnoreCase)
                                                                     && read.Contains(key))
                             {
-                                if (read.IndexOf(key) == 0)
+                                if (read.IndexOf(key) == 0 && read.Substring(key.Length).TrimStart().StartsWith("="))
                                 {
                                     resolveStatus = !resolveStatus;
                                     resolvedValue = read.Substring(read.IndexOf("=") + 1);
