@@ -176,7 +176,7 @@ public class TagProcessor
 
                 foreach (KeyValuePair<String, String> e in mapOfResolvedTags)
                 {
-                    json = json + "\"" + e.Key + "\":\"" + e.Value + "\",";
+                    json = json + "\"" + e.Key.Replace("\\", "\\\\") + "\":\"" + e.Value.Replace("\\", "\\\\") + "\",";
                 }
 
                 if (json.EndsWith(","))
