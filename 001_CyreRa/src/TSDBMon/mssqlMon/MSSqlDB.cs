@@ -929,7 +929,7 @@ namespace CyreRa
                         }
                         else if (Convert.ToInt32(queryPlanSizeArr[1]) > 0)
                         {
-                            mssqlProperty.setQueryPlanSize(Convert.ToInt32(queryPlanSizeArr[0]));
+                            mssqlProperty.setQueryPlanSize(Convert.ToInt32(queryPlanSizeArr[1]));
                             if (mssqlProperty.getScriptType().Equals(TalvaRen.MSSQL_RING_BUFFER_SCRIPT, StringComparison.CurrentCultureIgnoreCase))
                             {
                                 int qPlanSize = (totalQuerySize - Convert.ToInt32(queryPlanSizeArr[1])) / 2;
