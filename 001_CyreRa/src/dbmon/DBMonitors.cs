@@ -153,7 +153,7 @@ namespace CyreRa
             new LongOpt("runAsAsync", Argument.No, null, 'N')
            };
 
-          Getopt g = new Getopt(ce, args.ToArray(), "h:p:i:m:U:P:A:r:d:L:q:g:t:s:l:X:F:C:c:y:R:T:S:z:H:I:Y:p:a:b:B:k:K:o:F:G:O:n:u:j:J:M:D:Q:x:w:eaVEN", opts);
+          Getopt g = new Getopt(ce, args.ToArray(), "h:p:i:m:U:P:A:r:d:L:q:g:t:s:l:X:F:C:c:y:R:T:S:z:H:I:Y:p:b:B:k:K:o:F:G:O:n:u:j:J:M:D:Q:x:w:eaVEN", opts);
           int c;
           while ((c = g.getopt()) != -1)
           {
@@ -799,6 +799,7 @@ namespace CyreRa
         logErrorMsg("ERR_E278", e.ToString());
         closeResource();
         closeMonitor();
+        throw;
       }
     }
 
