@@ -453,7 +453,7 @@ namespace CyreRa.eventLogs
                                 var props = eventdetail.Properties;
                                 for (int i = 0; i < props.Count; i++)
                                 {
-                                    if (props[i].Value.ToString().StartsWith("\\"))
+                                    if ((props[i].Value != null) && props[i].Value.ToString().StartsWith("\\"))
                                     {
                                         eventData.setData(metricMetaData.getDestinationID(), props[i].Value.ToString().Replace("\\", ""));
                                         break;
@@ -505,7 +505,7 @@ namespace CyreRa.eventLogs
                             }
                             else if (metricMetaData.getFetchFrom().Equals("LevelDisplayName", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                eventData.setData(metricMetaData.getDestinationID(), eventdetail.LevelDisplayName.ToString());
+                                eventData.setData(metricMetaData.getDestinationID(), (eventdetail.LevelDisplayName?.ToString() ?? metricMetaData.getAlternateValue()));
                             }
                             else if (metricMetaData.getFetchFrom().Equals("LogName", StringComparison.CurrentCultureIgnoreCase))
                             {
@@ -521,7 +521,7 @@ namespace CyreRa.eventLogs
                             }
                             else if (metricMetaData.getFetchFrom().Equals("OpcodeDisplayName", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                eventData.setData(metricMetaData.getDestinationID(), eventdetail.OpcodeDisplayName.ToString());
+                                eventData.setData(metricMetaData.getDestinationID(), (eventdetail.OpcodeDisplayName?.ToString() ?? metricMetaData.getAlternateValue()));
                             }
                             else if (metricMetaData.getFetchFrom().Equals("ProcessId", StringComparison.CurrentCultureIgnoreCase))
                             {
@@ -549,7 +549,7 @@ namespace CyreRa.eventLogs
                             }
                             else if (metricMetaData.getFetchFrom().Equals("TaskDisplayName", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                eventData.setData(metricMetaData.getDestinationID(), eventdetail.TaskDisplayName.ToString());
+                                eventData.setData(metricMetaData.getDestinationID(), (eventdetail.TaskDisplayName?.ToString() ?? metricMetaData.getAlternateValue()));
                             }
                             else if (metricMetaData.getFetchFrom().Equals("ThreadId", StringComparison.CurrentCultureIgnoreCase))
                             {
