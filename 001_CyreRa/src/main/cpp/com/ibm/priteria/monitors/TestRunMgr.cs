@@ -700,7 +700,7 @@ namespace CyreRa
 				}
 				if (monParameters.server != null)
 				{
-					if (!monParameters.getClientSocket().Connected)
+					if (monParameters.getClientSocket().Connected)
 					{
 						try
 						{
@@ -900,7 +900,15 @@ namespace CyreRa
 					byte[] messageBytes = new byte[1024];
 					
 					stremObj.ReadTimeout = 10;
-					int bytesRead = stremObj.Read(messageBytes, 0, messageBytes.Length);
+					int bytesRead;
+					try
+					{
+						bytesRead = stremObj.Read(messageBytes, 0, messageBytes.Length);
+					}
+					finally
+					{
+						stremObj.ReadTimeout = CydeVo.monSocketTimeOut;
+					}
 					if (bytesRead == 0)
 					{
 						CmonLogger.infoLog(className, "readHeartBeatOnDC", "Connection closed by NS. MonParameters Info = " + monParameters.getCmdArgs());
