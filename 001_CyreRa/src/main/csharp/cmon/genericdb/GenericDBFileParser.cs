@@ -57,8 +57,15 @@ namespace CyreRa.genericdb
 
                 if (monitorOBJ.debugLevel >= CmonLogger.DEBUG)
                 {
+                    JObject monConfigLogObj = (JObject)monConfigObj.DeepClone();
+                    JToken pwdToken = monConfigLogObj.GetValue(GerericDBConstants.PASSWORD,
+                        StringComparison.CurrentCultureIgnoreCase);
+                    if (pwdToken != null)
+                    {
+                        ((JProperty)pwdToken.Parent).Value = "******";
+                    }
                     cmonLogger.monitorDebugLog(className, methodName,
-                        "Monitor Configuration Details - " + monConfigObj);
+                        "Monitor Configuration Details - " + monConfigLogObj);
                 }
 
                 if (monConfigObj.GetValue(GerericDBConstants.DRIVER_CLASS,
