@@ -146,7 +146,8 @@ namespace CyreRa.genericdb
                         if (configuration.getMetricMappingList().Count == 0)
                         {
                             List<int> vectorIndexArray = configuration.getVectorIndexList();
-                            if (configuration.getMonitorType().Equals(GenricDBConfiguration.DYNAMIC_MONITOR)
+                            if (configuration.getMonitorType().Equals(GenricDBConfiguration.DYNAMIC_MONITOR,
+                                    StringComparison.CurrentCultureIgnoreCase)
                                 && vectorIndexArray.Contains(i))
                             {
                                 continue;
