@@ -155,7 +155,7 @@ namespace CyreRa.monitor
                                     }
 
                                     Dictionary<String, String> curDict = null;
-                                    if (dicInstanceCmdArgs.TryGetValue(arrKeyIdProc[ch], out  curDict))
+                                    if (oldDict != null && dicInstanceCmdArgs.TryGetValue(arrKeyIdProc[ch], out  curDict))
                                     {
                                         dicInstanceCmdArgs.Remove(arrKeyIdProc[ch]);
                                         dicInstanceCmdArgs.Add(arrKeyIdProc[ch], oldDict);
