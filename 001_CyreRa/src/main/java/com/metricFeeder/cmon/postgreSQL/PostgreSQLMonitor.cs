@@ -611,7 +611,7 @@ namespace CyreRa.postgreSQL
                                     {
                                         for (int i = 0; i < negativeFiltersList.Count; i++)
                                         {
-                                            if (vectorName.Equals(negativeFiltersList[i]))
+                                            if (vectorName.Trim().Equals(negativeFiltersList[i].ToString().Trim(), StringComparison.CurrentCultureIgnoreCase))
                                             {
                                                 currVectorMap.Remove(vectorName);
                                                 indexResultMap.Remove(vectorName);
@@ -705,7 +705,6 @@ namespace CyreRa.postgreSQL
             {
                 cmonLogger.monitorStackTraceLog(ce, "createAndSendData", "caught exception in getting stats from PostgreSQL Server", e);
                 conn.Close();
-                closeMonitor();
                 return false;
             }
             return true;
