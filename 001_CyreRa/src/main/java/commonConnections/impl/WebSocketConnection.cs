@@ -254,7 +254,7 @@ namespace CyreRa.commonConnections.impl
                     }
                 }
 
-                if (ws.ReadyState != WebSocketState.Open)
+                if (readLength == 0 && ws.ReadyState != WebSocketState.Open)
                 {
                     Monitor.Exit(locked);
                     throw new ConnectionException(ConnectionErrorEnum.NOT_CONNECTED, "Websocket is not connected. WebSocket state : " + ws.ReadyState);
@@ -360,7 +360,7 @@ namespace CyreRa.commonConnections.impl
                     }
                 }
 
-                if (ws.ReadyState != WebSocketState.Open)
+                if (readLength == 0 && ws.ReadyState != WebSocketState.Open)
                 {
                     Monitor.Exit(locked);
                     throw new ConnectionException(ConnectionErrorEnum.NOT_CONNECTED, "Websocket is not connected. WebSocket state : " + ws.ReadyState);
