@@ -45,6 +45,7 @@ namespace CyreRa.mongodb
                 for (int i = 0; i < dbQueryList.Count(); i++)
                 {
                     MongoDBQueryConfiguration dbQueryConfig = dbQueryList[i];
+                    queryExecuteIndex = -1;
                     List<MongoDBQueryInfo> queryList = dbQueryConfig.getQueryInfo();                 
                     List<MongoDBMetricInfo> metricList = dbQueryConfig.getMetricInfo();                    
 
@@ -97,7 +98,7 @@ namespace CyreRa.mongodb
                                 {
                                     if (configProp.getVersion() == 0L)
                                     {
-                                        queryExecuteIndex = 0;
+                                        queryExecuteIndex = j;
                                         break;
                                     }
                                     else if (configProp.getVersion() != -123456789L)
