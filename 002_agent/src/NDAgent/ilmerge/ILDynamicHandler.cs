@@ -830,7 +830,7 @@ namespace ILRewriteProfilerHelper
                         NativeHelperBase.Log(0, "Enter:RedisCache object is passed null ");
                         return;
                     }
-                    query = (String)args0.GetType().GetMethod("GetString").Invoke(args0, null);
+                    query = (String)args0.GetType().GetMethod("GetString")?.Invoke(args0, null);
 
                     int rfp_flag = 0;
 
@@ -1080,7 +1080,7 @@ namespace ILRewriteProfilerHelper
                         NativeHelperBase.Log(0, "Enter:RedisCache object is passed null ");
                         return;
                     }
-                    query = (String)args0.GetType().GetMethod("GetString").Invoke(args0, null);
+                    query = (String)args0.GetType().GetMethod("GetString")?.Invoke(args0, null);
 
                     int rfp_flag = 0;
                     NativeHelperBase.NativeCallForMethods(ref tlsData, finfoPtr, 0, NativeHelperBase.ND_BE_NAME, -1, startTime, 0, null, null, startTime, null, ref rfp_flag, 0, (int)x);
@@ -1731,7 +1731,7 @@ namespace ILRewriteProfilerHelper
                         return;
                     }
 
-                    String query = (String)args0.GetType().GetMethod("GetString").Invoke(args0, null);
+                    String query = (String)args0.GetType().GetMethod("GetString")?.Invoke(args0, null);
 
                     NativeHelperBase.NativeCallForMethods(ref tlsData, finfoPtr, 1, NativeHelperBase.ND_BE_NAME, 200, dur, 0, null, null, starttime, NativeHelperBase.ND_BE_NAME, ref rfp_flag, 1, 0);
 
@@ -3176,7 +3176,7 @@ namespace ILRewriteProfilerHelper
                     Type stringType = args1.GetType();
                     String query = (String)args1;
 
-                    query = (String)args0.GetType().GetMethod("GetString").Invoke(args0, null);
+                    query = (String)args0.GetType().GetMethod("GetString")?.Invoke(args0, null);
 
                     if (stringType == null)
                     {
@@ -3322,8 +3322,8 @@ namespace ILRewriteProfilerHelper
                             pInfo2.SetValue(DBCalls.threadLocalData.Value.responseObject, 503);
                         break;
                     case 4:
-                        HttpWebResponse resp = (HttpWebResponse)DBCalls.threadLocalData.Value.responseObject;
-                        resp.GetType().GetField("m_statuscode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(resp, (int)503);
+                        if (DBCalls.threadLocalData.Value.responseObject is HttpWebResponse resp)
+                            resp.GetType().GetField("m_statuscode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(resp, (int)503);
                         break;
                     case 5:
                         PropertyInfo pInfo = DBCalls.threadLocalData.Value.responseObject.GetType().GetProperty("StatusCode");
@@ -3336,7 +3336,8 @@ namespace ILRewriteProfilerHelper
                             pInfo1.SetValue(DBCalls.threadLocalData.Value.responseObject, 503);
                         break;
                     case 7:
-                        ((HttpResponseMessage)DBCalls.threadLocalData.Value.responseObject).StatusCode = System.Net.HttpStatusCode.ServiceUnavailable;
+                        if (DBCalls.threadLocalData.Value.responseObject is HttpResponseMessage respMsg)
+                            respMsg.StatusCode = System.Net.HttpStatusCode.ServiceUnavailable;
                         break;
                     case 8:
                         PropertyInfo pInfo64 = DBCalls.threadLocalData.Value.responseObject.GetType().GetProperty("StatusCode");
