@@ -30,7 +30,7 @@ namespace Callouts
         UInt64 functionInfoulong = (UInt64)functionInfo;
         perThreadData = NativeMethods.getTlsData_Bridge();
         NativeHelperBase.Log(NativeHelperBase.LL_Error, "Inside the wrapper of method2");
-        if(perThreadData == IntPtr.Zero) return;
+        if(perThreadData == IntPtr.Zero) { sample.GetType().GetMethod("method2", BindingFlags.Instance | BindingFlags.Public).Invoke(sample, new Object[] {a, b}); return; }
         NativeHelperBase.Log(NativeHelperBase.LL_Error, "Inside the wrapper of method2");
         NativeMethods.SendToNDC_BridgeCore(perThreadData, functionInfoulong, NativeMethods.PD_CALLOUT_METHOD_ENTRY,"method2", -1, waittime,(UInt64)Thread.CurrentThread.ManagedThreadId,0, null, null, 0, 0);
 
@@ -38,7 +38,7 @@ namespace Callouts
         System.Reflection.MethodInfo methodtoinvoke;
         methodtoinvoke = type.GetMethod("method2", BindingFlags.Instance | BindingFlags.Public);
 
-        Object value1 = 10;
+        Object value1 = a;
         Object value2 = b;
         Object[] param = {value1, value2};
 
