@@ -76,7 +76,7 @@ namespace Callouts
                 IntPtr ptr = getTlsData();
                 if (ptr == IntPtr.Zero)
                 {
-                    return null;
+                    isCallbackReq = 0;
                 }
                 if (isCallbackReq != 0)
                 {
