@@ -80,7 +80,8 @@ namespace Callouts
                 IntPtr ptr = getTlsData();
 
                 Log(0, "After getting tlsdata in Wrapper of ExecuteReader.");
-                SendToNDC_BridgeCore(ptr, info, 1, ND_BE_NAME, -1, responseTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, 0);
+                if (isCallbackReq != 0)
+                    SendToNDC_BridgeCore(ptr, info, 1, ND_BE_NAME, -1, responseTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, 0);
 
             }
             catch (Exception e)
@@ -162,7 +163,8 @@ namespace Callouts
                 IntPtr ptr = getTlsData();
 
                 Log(0, "After getting tlsdata in Wrapper of ExecuteNonQuery.");
-                SendToNDC_BridgeCore(ptr, info, 1, ND_BE_NAME, -1, responseTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, 0);
+                if (isCallbackReq != 0)
+                    SendToNDC_BridgeCore(ptr, info, 1, ND_BE_NAME, -1, responseTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, 0);
 
 
             }
