@@ -6,6 +6,7 @@ using System.Diagnostics;
 using ILRewriteProfilerHelper;
 using System.Threading;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace Callouts
 {
@@ -52,7 +53,14 @@ namespace Callouts
             if (currMethod != null)
             {
                 Log(0, "currMethod not null.");
-                returnValue = currMethod.Invoke(@this, new object[] { connection,cancellation });
+                try
+                {
+                    returnValue = currMethod.Invoke(@this, new object[] { connection,cancellation });
+                }
+                catch (TargetInvocationException tie) when (tie.InnerException != null)
+                {
+                    ExceptionDispatchInfo.Capture(tie.InnerException).Throw();
+                }
             }
             else
             {
