@@ -49,6 +49,7 @@ namespace Callouts
             Log(2, "Before target method call of ExecuteReader");
 
             object returnValue = null;
+            Exception targetError = null;
             MethodInfo currMethod=null;
             try
             {
@@ -66,6 +67,7 @@ namespace Callouts
             }
             catch (Exception e) {
                 Log(0, "Exception in Npgsql : " + e.Message);
+                targetError = (e is TargetInvocationException && e.InnerException != null) ? e.InnerException : e;
             }
             try
             {
@@ -81,6 +83,8 @@ namespace Callouts
                 int nLines = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                 Log(0, "Exception in : " + e.Message + "------line no=" + nLines);
             }
+            if (targetError != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetError).Throw();
             return returnValue;
         }
     }
