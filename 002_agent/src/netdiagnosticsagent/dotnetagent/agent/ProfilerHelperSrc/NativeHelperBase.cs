@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Collections.Generic;
 using System.Threading;
 using System.Diagnostics;
 using System.Security;
@@ -48,6 +49,14 @@ namespace ILRewriteProfilerHelper
             if (h >= 'A' && h <= 'F') return h - 'A' + 10;
             return -1;
         }
+        private static void FlushBytes(StringBuilder sb, List<byte> bytes, Encoding encoding)
+        {
+            if (bytes.Count > 0)
+            {
+                sb.Append(encoding.GetString(bytes.ToArray()));
+                bytes.Clear();
+            }
+        }
         private static string UrlDecodeInternal(string value, Encoding encoding)
         {
             if (value == null)
@@ -58,6 +67,7 @@ namespace ILRewriteProfilerHelper
             int count = value.Length;
 
             StringBuilder stringBuilder = new StringBuilder(count);
+            List<byte> pendingBytes = new List<byte>();
             for (int i = 0; i < count; i++)
             {
                 char myChar = value[i];
@@ -69,10 +79,11 @@ namespace ILRewriteProfilerHelper
                     {
                         byte b = (byte)((uint)(num << 4) | (uint)num2);
                         i += 2;
-                        stringBuilder.Append((char)b);
+                        pendingBytes.Add(b);
                         continue;
                     }
                 }
+                FlushBytes(stringBuilder, pendingBytes, encoding);
                 if ((myChar & 0xFF80) == 0)
                 {
                     stringBuilder.Append(myChar);
@@ -82,6 +93,7 @@ namespace ILRewriteProfilerHelper
                     stringBuilder.Append(myChar);
                 }
             }
+            FlushBytes(stringBuilder, pendingBytes, encoding);
             return stringBuilder.ToString();
         }
         public static string UrlDecoder(string encodedValue)
