@@ -1,6 +1,7 @@
 using ILRewriteProfilerHelper;
 using System;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Net.Http;
 
 namespace Callouts
@@ -57,13 +58,21 @@ namespace Callouts
             NativeHelperBase.Log(LogLevel.Information, "Before target method call of ExecuteReader");
 
             Object result = null;
+            Exception invokeError = null;
 
             MethodInfo currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
 
             if (currMethod != null)
             {
                 NativeHelperBase.Log(LogLevel.Information, "currMethod not null.");
-                result = currMethod.Invoke(__this, new object[] { });
+                try
+                {
+                    result = currMethod.Invoke(__this, new object[] { });
+                }
+                catch (TargetInvocationException tie)
+                {
+                    invokeError = tie.InnerException ?? tie;
+                }
             }
             else
             {
@@ -78,12 +87,18 @@ namespace Callouts
 
                 NativeHelperBase.Log(LogLevel.Information, "After getting tlsdata in Wrapper of ExecuteReader.");
 
-                NativeMethods.SendToNDC_BridgeCore(OracleCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
+                if (callout != 0)
+                    NativeMethods.SendToNDC_BridgeCore(OracleCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
             }
             catch (Exception exp)
             {
                 int iLineNumber = new System.Diagnostics.StackTrace(exp, true).GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(LogLevel.Information, "Exception in : " + exp.Message + "------line no=" + iLineNumber);
+            }
+
+            if (invokeError != null)
+            {
+                ExceptionDispatchInfo.Capture(invokeError).Throw();
             }
 
             return result;
