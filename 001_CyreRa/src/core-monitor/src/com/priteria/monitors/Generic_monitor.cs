@@ -701,7 +701,7 @@ namespace CyreRa
                     {
                         if (nanSample == null)
                         {
-                            str = str.Substring(0, str.Length - 1).Trim(); // removing last char
+                            str = (vecIndex != -1 ? str.Substring(vecIndex + 1, str.Length - vecIndex - 2) : str.Substring(0, str.Length - 1)).Trim(); // removing last char
                             int valSize = str.Split(' ').Length;
                             byte[] nan = System.Text.Encoding.ASCII.GetBytes("nan ");
                             nanSample = new byte[valSize * 4];
