@@ -39,7 +39,7 @@ namespace CyreRa
                         if (verionWiseQueryInfo.getExecuteOnce())
                         {
                             bool success = executeQueryOnce(query, metricMetaDataList);
-                            verionWiseQueryInfo.setExecuteOnce(false);
+                            verionWiseQueryInfo.setExecuteOnce(!success);
                             if (!success)
                             {
                                 cmonLogger.monitorErrorLog(className, "setAndExecuteQuery", "Error in getting server name.");
