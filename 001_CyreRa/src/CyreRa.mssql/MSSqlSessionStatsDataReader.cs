@@ -36,7 +36,7 @@ namespace CyreRa.mssql
                         if (versionQueryInfo.getExecuteOnce())
                         {
                             bool result = executeQueryOnce(query, metricList);
-                            versionQueryInfo.setExecuteOnce(false);
+                            versionQueryInfo.setExecuteOnce(!result);
                             if (result == false)
                             {
                                 cmonLogger.monitorErrorLog(className, MethodBase.GetCurrentMethod().Name, "Error in getting server name.");
