@@ -38,7 +38,7 @@ namespace CyreRa
                         if (mssqlVersionInfo.getExecuteOnce())
                         {
                             retVal = executeQueryOnce(query, metricList);
-                            mssqlVersionInfo.setExecuteOnce(false);
+                            mssqlVersionInfo.setExecuteOnce(!retVal);
                             if (!retVal)
                             {
                                 cmonLogger.monitorErrorLog(className, "setAndExecuteQuery", "Error in getting server name.");
