@@ -44,7 +44,7 @@ namespace CyreRa
                         if (versionInfoObject.getExecuteOnce())
                         {
                             bool executed = executeQueryOnce(queryString, metricMetaDataList);
-                            versionInfoObject.setExecuteOnce(false);
+                            versionInfoObject.setExecuteOnce(!executed);
 
                             if (!executed)
                             {
