@@ -31,7 +31,7 @@ namespace CyreRa.mssql {
 
 						if (versionInfo.getExecuteOnce()) {
 							bool queryExecutionFlag = executeQueryOnce (query, metricList);
-							versionInfo.setExecuteOnce (false);
+							versionInfo.setExecuteOnce (!queryExecutionFlag);
 							if (queryExecutionFlag) {
 								continue;
 							} else {
