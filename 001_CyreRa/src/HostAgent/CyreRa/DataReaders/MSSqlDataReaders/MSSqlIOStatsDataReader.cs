@@ -41,7 +41,7 @@ namespace CyreRa
                         if (queryInfo.getExecuteOnce())
                         {
                             Boolean status = executeQueryOnce(query, metricMetaDataList);
-                            queryInfo.setExecuteOnce(false);
+                            queryInfo.setExecuteOnce(!status);
                             if (!status)
                             {
                                 cmonLogger.monitorErrorLog(className, "setAndExecuteQuery", "Error in getting server name.");
