@@ -42,7 +42,7 @@ namespace CyreRa
                         if(versionWiseQuery.getExecuteOnce())
                         {
                             bool isQueryExecuted = executeQueryOnce(executeQuery, metricMetaDataList);
-                            versionWiseQuery.setExecuteOnce(false);
+                            versionWiseQuery.setExecuteOnce(!isQueryExecuted);
                             if(!isQueryExecuted)
                             {
                                 cmonLogger.monitorErrorLog(className, "setAndExecuteQuery", "Error in getting server name.");
