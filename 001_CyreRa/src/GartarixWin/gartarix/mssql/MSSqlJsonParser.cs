@@ -289,7 +289,7 @@ namespace CyreRa
 
                                     if (metricJSON.GetValue("ReplaceBy", StringComparison.CurrentCultureIgnoreCase) != null)
                                     {
-                                        JArray replaceByARR = (JArray)metricJSON.GetValue("ReplaceBy");
+                                        JArray replaceByARR = (JArray)metricJSON.GetValue("ReplaceBy", StringComparison.CurrentCultureIgnoreCase);
                                         for (int replaceIndex = 0; replaceIndex < replaceByARR.Count; replaceIndex++)
                                         {
                                             metricMetaData.setReplaceBy(replaceByARR[replaceIndex].ToString());
@@ -571,7 +571,7 @@ namespace CyreRa
 
                                     if (metricJSON.GetValue("ReplaceBy", StringComparison.CurrentCultureIgnoreCase) != null)
                                     {
-                                        JArray replaceByARR = (JArray)metricJSON.GetValue("ReplaceBy");
+                                        JArray replaceByARR = (JArray)metricJSON.GetValue("ReplaceBy", StringComparison.CurrentCultureIgnoreCase);
                                         for (int replaceIndex = 0; replaceIndex < replaceByARR.Count; replaceIndex++)
                                         {
                                             metricMetaData.setReplaceBy(replaceByARR[replaceIndex].ToString());
