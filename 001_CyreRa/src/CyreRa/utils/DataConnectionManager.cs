@@ -73,11 +73,11 @@ namespace CyreRa
         private ConnectionType getConnectionType(String connectionStr)
         {
             CmonLogger.infoLog(className, "getConnectionType", "Method called. connection string = " + connectionStr);
-            if (connectionStr.Equals("TCP"))
+            if (connectionStr.Equals("TCP", StringComparison.CurrentCultureIgnoreCase))
             {
                 return ConnectionType.SOCKET;
             }
-            else if ((connectionStr.Equals("WS")) || (connectionStr.Equals("WSS")))
+            else if ((connectionStr.Equals("WS", StringComparison.CurrentCultureIgnoreCase)) || (connectionStr.Equals("WSS", StringComparison.CurrentCultureIgnoreCase)))
             {
                 return ConnectionType.WEBSOCKET;
             }
