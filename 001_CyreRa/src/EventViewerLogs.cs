@@ -129,7 +129,7 @@ namespace CyreRa {
                     strbuilder.Append(separator);
 
                     for (int i = 0; i < props.Count; i++) {
-                        if (props[i].Value.ToString().StartsWith(@"\")) {
+                        if ((props[i].Value != null) && props[i].Value.ToString().StartsWith(@"\")) {
                             strbuilder.Append(props[i].Value.ToString().Replace(@"\", ""));
                             strbuilder.Append(separator);
                             break;
