@@ -497,7 +497,7 @@ namespace CyreRa.genericdb
             {
                 mapping.Append(property.ToString()).Append(" ");
             }
-            return "GenricDBConfiguration [configFilePath=" + configFilePath + ", monConfig=" + monConfig + ", driverClassName=" + driverClassName
+            return "GenricDBConfiguration [configFilePath=" + configFilePath + ", monConfig=" + (string.IsNullOrEmpty(monConfig) ? "" : "****") + ", driverClassName=" + driverClassName
                 + ", databaseURL=" + databaseURL + ", authType=" + authType + ", host=" + host + ", port=" + port + ", dbName=" + dbName
                 + ", userName=" + userName + ", password=" + (string.IsNullOrEmpty(password) ? "" : "****") + ", encryptedPassWord=" + encryptedPassWord
                 + ", query=" + query + ", queryStatementType=" + getQueryStatementType() + ", monitorType=" + monitorType
