@@ -1,6 +1,7 @@
 using ILRewriteProfilerHelper;
 using System;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Net.Http;
 using System.Data;
 using System.Diagnostics;
@@ -58,13 +59,21 @@ namespace Callouts
             NativeHelperBase.Log(LogLevel.Information, "Before target method call of RunExecuteReader");
 
             Object result = null;
+            Exception invokeError = null;
 
             MethodInfo currMethod = Array.Find(type.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic), m => m.Name == "RunExecuteReader" && m.GetParameters().Length == 4);
 
             if (currMethod != null)
             {
                 NativeHelperBase.Log(LogLevel.Information, "currMethod not null.");
-                result = currMethod.Invoke(__this, new object[] { cmdBehavior, runBehavior, returnStream, method });
+                try
+                {
+                    result = currMethod.Invoke(__this, new object[] { cmdBehavior, runBehavior, returnStream, method });
+                }
+                catch (TargetInvocationException tie)
+                {
+                    invokeError = tie.InnerException ?? tie;
+                }
             }
             else
             {
@@ -79,12 +88,18 @@ namespace Callouts
 
                 NativeHelperBase.Log(LogLevel.Information, "After getting tlsdata in Wrapper of RunExecuteReader.");
 
-                NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
+                if (callout != 0)
+                    NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
             }
             catch (Exception exp)
             {
                 int iLineNumber = new System.Diagnostics.StackTrace(exp, true).GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(LogLevel.Information, "Exception in : " + exp.Message + "------line no=" + iLineNumber);
+            }
+
+            if (invokeError != null)
+            {
+                ExceptionDispatchInfo.Capture(invokeError).Throw();
             }
 
             return result;
@@ -142,13 +157,21 @@ namespace Callouts
             NativeHelperBase.Log(LogLevel.Information, "Before target method call of ExecuteScalar");
 
             Object result = null;
+            Exception invokeError = null;
 
             MethodInfo currMethod = type.GetMethod("ExecuteScalar", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
 
             if (currMethod != null)
             {
                 NativeHelperBase.Log(LogLevel.Information, "currMethod not null.");
-                result = currMethod.Invoke(__this, new object[] { });
+                try
+                {
+                    result = currMethod.Invoke(__this, new object[] { });
+                }
+                catch (TargetInvocationException tie)
+                {
+                    invokeError = tie.InnerException ?? tie;
+                }
             }
             else
             {
@@ -163,12 +186,18 @@ namespace Callouts
 
                 NativeHelperBase.Log(LogLevel.Information, "After getting tlsdata in Wrapper of ExecuteScalar.");
 
-                NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
+                if (callout != 0)
+                    NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
             }
             catch (Exception exp)
             {
                 int iLineNumber = new System.Diagnostics.StackTrace(exp, true).GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(LogLevel.Information, "Exception in : " + exp.Message + "------line no=" + iLineNumber);
+            }
+
+            if (invokeError != null)
+            {
+                ExceptionDispatchInfo.Capture(invokeError).Throw();
             }
 
             return result;
@@ -215,12 +244,20 @@ namespace Callouts
             }
 
             Object result = null;
+            Exception invokeError = null;
 
             MethodInfo currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
 
             if (currMethod != null)
             {
-                result = currMethod.Invoke(__this, new object[] { });
+                try
+                {
+                    result = currMethod.Invoke(__this, new object[] { });
+                }
+                catch (TargetInvocationException tie)
+                {
+                    invokeError = tie.InnerException ?? tie;
+                }
             }
             else
             {
@@ -231,12 +268,18 @@ namespace Callouts
                 long jsonCallEndTime = (DateTime.UtcNow - jsonEpochTime).Ticks / TimeSpan.TicksPerMillisecond;
                 long jsonCallElapsedTime = (long)(jsonCallEndTime - jsonCallStartTime);
                 IntPtr SqlCommandEndTlsData = HelperThreadLocal.getTlsData();
-                NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
+                if (callout != 0)
+                    NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
             }
             catch (Exception exp)
             {
                 int iLineNumber = new System.Diagnostics.StackTrace(exp, true).GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(LogLevel.Information, "Exception in : " + exp.Message + "------line no=" + iLineNumber);
+            }
+
+            if (invokeError != null)
+            {
+                ExceptionDispatchInfo.Capture(invokeError).Throw();
             }
 
             return result;
@@ -284,20 +327,34 @@ namespace Callouts
             }
 
             Object result = null;
+            Exception invokeError = null;
             MethodInfo currMethod = type.GetMethod("ExecuteReader", BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(CommandBehavior) }, null);
-            result = currMethod.Invoke(__this, new object[] { (CommandBehavior)cmdBehavior });
+            try
+            {
+                result = currMethod.Invoke(__this, new object[] { (CommandBehavior)cmdBehavior });
+            }
+            catch (TargetInvocationException tie)
+            {
+                invokeError = tie.InnerException ?? tie;
+            }
 
             try
             {
                 long jsonCallEndTime = (DateTime.UtcNow - jsonEpochTime).Ticks / TimeSpan.TicksPerMillisecond;
                 long jsonCallElapsedTime = (long)(jsonCallEndTime - jsonCallStartTime);
                 IntPtr SqlCommandEndTlsData = HelperThreadLocal.getTlsData();
-                NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
+                if (callout != 0)
+                    NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
             }
             catch (Exception exp)
             {
                 int iLineNumber = new System.Diagnostics.StackTrace(exp, true).GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(LogLevel.Information, "Exception in : " + exp.Message + "------line no=" + iLineNumber);
+            }
+
+            if (invokeError != null)
+            {
+                ExceptionDispatchInfo.Capture(invokeError).Throw();
             }
 
             return result;
@@ -351,11 +408,19 @@ namespace Callouts
             NativeHelperBase.Log(LogLevel.Information, "Before target method call of ExecuteNonQuery");
 
             int result = 0;
+            Exception invokeError = null;
             MethodInfo currMethod = type.GetMethod("ExecuteNonQuery", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
             if (currMethod != null)
             {
                 NativeHelperBase.Log(LogLevel.Information, "currMethod not null.");
-                result = (int)currMethod.Invoke(__this, new object[] { });
+                try
+                {
+                    result = (int)currMethod.Invoke(__this, new object[] { });
+                }
+                catch (TargetInvocationException tie)
+                {
+                    invokeError = tie.InnerException ?? tie;
+                }
             }
             else
             {
@@ -370,7 +435,8 @@ namespace Callouts
 
                 NativeHelperBase.Log(LogLevel.Information, "After getting tlsdata in Wrapper of ExecuteNonQuery.");
 
-                NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
+                if (callout != 0)
+                    NativeMethods.SendToNDC_BridgeCore(SqlCommandEndTlsData, myFunctionInfo, (int)CallType.End, NativeHelperBase.ND_BE_NAME, -1, jsonCallElapsedTime, (ulong)System.Threading.Thread.CurrentThread.ManagedThreadId, 0, null, null, 0, (int)myBackendType.JSON);
             }
 
             catch (Exception exp)
@@ -378,6 +444,11 @@ namespace Callouts
                 int iLineNumber = new System.Diagnostics.StackTrace(exp, true).GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(LogLevel.Information, "Exception in : " + exp.Message + "------line no=" + iLineNumber);
             }
+            if (invokeError != null)
+            {
+                ExceptionDispatchInfo.Capture(invokeError).Throw();
+            }
+
             return result;
         }
     }
