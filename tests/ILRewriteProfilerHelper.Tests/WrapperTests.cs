@@ -74,6 +74,7 @@ namespace ILRewriteProfilerHelper.Tests
             using (var reader = (DbDataReader)DbCommandCallout.ExecuteDbDataReader(new NpgsqlCommand(query, connection), (int)CommandBehavior.Default, 0, 0, (int)Bridge.DbExecuteDbDataReader))
                 Assert.Equal(3, Count(reader));
             Assert.Equal(42, DbCommandCallout.ExecuteScalar(new NpgsqlCommand("select 42", connection), 0, 0, (int)Bridge.DbExecuteScalar));
+            Assert.Throws<PostgresException>(() => NpgsqlCallout.ExecuteReader(new NpgsqlCommand("select * from no_such_table", connection), 0, 0, (int)Bridge.NpgsqlExecuteReader));
 
             Bridge.InOrder(Bridge.LinesSince(mark),
                 new[] { "SendToNDC_BridgeCore", "ENTRY Npgsql.NpgsqlCommand.ExecuteReader" },
@@ -83,7 +84,9 @@ namespace ILRewriteProfilerHelper.Tests
                 new[] { "SendToNDC_BridgeCore", "ENTRY System.Data.Common.DbCommand.ExecuteDbDataReader" },
                 new[] { "SendToNDC_BridgeCore", "EXIT System.Data.Common.DbCommand.ExecuteDbDataReader" },
                 new[] { "SendToNDC_BridgeCore", "ENTRY System.Data.Common.DbCommand.ExecuteScalar", "url=select 42" },
-                new[] { "SendToNDC_BridgeCore", "EXIT System.Data.Common.DbCommand.ExecuteScalar" });
+                new[] { "SendToNDC_BridgeCore", "EXIT System.Data.Common.DbCommand.ExecuteScalar" },
+                new[] { "SendToNDC_BridgeCore", "ENTRY Npgsql.NpgsqlCommand.ExecuteReader" },
+                new[] { "SendToNDC_BridgeCore", "EXIT Npgsql.NpgsqlCommand.ExecuteReader" });
             NativeMethods.freeTLSData(tx);
         }
 
@@ -110,13 +113,28 @@ namespace ILRewriteProfilerHelper.Tests
             NativeMethods.freeTLSData(tx);
         }
 
+        [Fact]
+        public void CoreCalloutPassesTheCallersArguments()
+        {
+            IntPtr tx = Bridge.StartTransaction("/core");
+            var sample = new Sample();
+
+            CoreCallout.method2(sample, 7, 3, 0, 0, (long)Bridge.Plain);
+
+            Assert.Equal(7, sample.A);
+            NativeMethods.freeTLSData(NativeMethods.getTlsData_Bridge()); // the one method2 starts itself
+            NativeMethods.freeTLSData(tx);
+        }
+
+        private sealed class Sample
+        {
+            public int A;
+            public void method2(int a, int b) { A = a; }
+        }
+
         private static void ClientRefuses(Func<object> call)
         {
-            Exception error = Record.Exception(call);
-            Assert.NotNull(error);
-            while (error is TargetInvocationException)
-                error = error.InnerException;
-            Assert.IsType<InvalidOperationException>(error);
+            Assert.IsType<InvalidOperationException>(Record.Exception(call));
         }
 
         private static int Count(IDataReader reader)
