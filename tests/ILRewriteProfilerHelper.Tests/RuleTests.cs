@@ -66,6 +66,7 @@ namespace ILRewriteProfilerHelper.Tests
         public void UrlDecoding()
         {
             Assert.Equal("a b/c?d=é&e=%zz%4", HelperThreadLocal.UrlDecoder("a%20b%2Fc%3Fd=é&e=%zz%4"));
+            Assert.Equal("café", HelperThreadLocal.UrlDecoder("caf%C3%A9"));
             Assert.Null(HelperThreadLocal.UrlDecoder(null));
         }
 
