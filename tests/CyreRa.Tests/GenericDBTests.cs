@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -22,24 +23,69 @@ namespace CyreRa.Tests
                 + TalvaRen.CM_GENERIC_DB_MONITOR + " " + args);
         }
 
-        // A dynamic monitor: a row is a vector, its columns mapped to graphs (multiply / divide); a removed row is sent
-        // as NaN, then deleted (-s 1). -i is the interval in seconds.
+        // A dynamic monitor: a row is a vector, its columns mapped to graphs (multiply / divide); removed rows are sent
+        // as NaN, all in the same sample, then deleted (-s 1). -i is the interval in seconds.
         [Fact]
-        public void DynamicMonitorAgainstPostgreSQLMapsColumnsAndDeletesARemovedRow()
+        public void DynamicMonitorAgainstPostgreSQLMapsColumnsAndDeletesRemovedRows()
         {
             string db = TestDatabases.CreatePg("i12g");
             try
             {
-                TestDatabases.Pg(db, "CREATE TABLE t (name text, n int); INSERT INTO t VALUES ('a', 5), ('b', 7)");
+                TestDatabases.Pg(db, "CREATE TABLE t (name text, n int); INSERT INTO t VALUES ('a', 5), ('b', 7), ('c', 1)");
                 using (var client = start("1401", "-c org.postgresql.Driver --url jdbc:postgresql://127.0.0.1:5432/" + db + " -h 127.0.0.1 --port 5432 -a " + db
                     + " -U postgres -P postgres -T dynamic -I 1 -m c:2,i:1,m:3|c:3,i:2,d:2 -q 'SELECT name, n, n FROM t ORDER BY name' -i 1 -s 1"))
                 {
                     Assert.Equal("0:a|15 2.5", client.ReadLine(8000));
                     Assert.Equal("1:b|21 3.5", client.ReadLine());
-                    TestDatabases.Pg(db, "UPDATE t SET n = 9 WHERE name = 'a'; DELETE FROM t WHERE name = 'b'");
+                    Assert.Equal("2:c|3 0.5", client.ReadLine());
+                    TestDatabases.Pg(db, "UPDATE t SET n = 9 WHERE name = 'a'; DELETE FROM t WHERE name <> 'a'");
                     Assert.NotNull(ListenAgent.ReadUntil(client, l => l == "0|27 4.5"));
-                    Assert.NotNull(ListenAgent.ReadUntil(client, l => l.StartsWith("1:b|NaN")));
-                    Assert.Equal("DELETE_VECTOR|1:b", ListenAgent.ReadUntil(client, l => !l.StartsWith("0|")).Trim());
+                    string[] nan = { ListenAgent.ReadUntil(client, l => l.Contains("|NaN")), client.ReadLine() };
+                    Assert.Equal(new[] { "1:b|NaN NaN", "2:c|NaN NaN" }, nan.OrderBy(l => l));
+                    string[] deleted = ListenAgent.ReadUntil(client, l => !l.StartsWith("0|")).Split('|');
+                    Assert.Equal("DELETE_VECTOR", deleted[0]);
+                    Assert.Equal(new[] { "1:b", "2:c" }, deleted[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(v => v));
+                }
+            }
+            finally
+            {
+                TestDatabases.DropPg(db);
+            }
+        }
+
+        // -N: the vectors of the negative filter are not sent.
+        [Fact]
+        public void NegativeFilterDropsItsVectors()
+        {
+            string db = TestDatabases.CreatePg("i12n");
+            try
+            {
+                TestDatabases.Pg(db, "CREATE TABLE t (name text, n int); INSERT INTO t VALUES ('a', 5), ('b', 7)");
+                using (var client = start("1406", "-c org.postgresql.Driver --url jdbc:postgresql://127.0.0.1:5432/" + db + " -h 127.0.0.1 --port 5432 -a " + db
+                    + " -U postgres -P postgres -T dynamic -I 1 -N b -q 'SELECT name, n FROM t ORDER BY name' -i 1"))
+                {
+                    Assert.Equal("0:a|5", client.ReadLine(8000));
+                    Assert.Equal("0|5", client.ReadLine());
+                }
+            }
+            finally
+            {
+                TestDatabases.DropPg(db);
+            }
+        }
+
+        // PREV_TIMESTAMP and CURR_TIMESTAMP (the sample window, in ms) both become parameters of the query.
+        [Fact]
+        public void QueryWithPreviousAndCurrentTimestamp()
+        {
+            string db = TestDatabases.CreatePg("i12p");
+            try
+            {
+                TestDatabases.Pg(db, "CREATE TABLE t (a int); INSERT INTO t VALUES (1), (2), (3)");
+                using (var client = start("1407", "-c org.postgresql.Driver --url jdbc:postgresql://127.0.0.1:5432/" + db + " -h 127.0.0.1 --port 5432 -a " + db
+                    + " -U postgres -P postgres -q 'SELECT COUNT(*) FROM t WHERE PREV_TIMESTAMP < CURR_TIMESTAMP' -i 1"))
+                {
+                    Assert.Equal("3", client.ReadLine(8000));
                 }
             }
             finally
