@@ -2,9 +2,12 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Web;
 using commonConnections.api;
 using commonConnections.impl;
 using CyreRa.common;
+using CyreRa.tags;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CyreRa.Tests
@@ -30,6 +33,22 @@ namespace CyreRa.Tests
                     Assert.True(ndc.WaitForLog(@"ws#\d+ control < cmon_ctrl_msg_req:.*;requestType=2;"), ndc.ReadLog() + home.ReadLog());
                     Assert.True(ndc.WaitForLog(@"ws#\d+ control > cmon_get_config_msg_resp:type=0;", 2), ndc.ReadLog());
                 }
+            }
+        }
+
+        [Fact]
+        public void TagsResolveToJsonOfTheirExactValues()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "ZONEQ_OLD=wrong\nZONEQ=right\n");
+                JObject tags = JObject.Parse(new TagProcessor().processTags(@"dir=inline:C\logs,zone=nds:ZONEQ:" + HttpUtility.UrlEncode(file), 1));
+                Assert.Equal(new[] { @"C\logs", "right" }, new[] { (string)tags["dir"], (string)tags["zone"] });
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
@@ -125,7 +144,7 @@ namespace CyreRa.Tests
         }
 
         [Fact]
-        public void SocketConnectionTakesAQuietControllerAsATimeOutAndSendsOnlyTheGivenLength()
+        public void SocketConnectionTakesAQuietControllerAsATimeOutKeepsBytesAfterALineAndSendsOnlyTheGivenLength()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -141,6 +160,14 @@ namespace CyreRa.Tests
                     byte[] line = Encoding.ASCII.GetBytes("cmon_get_config_msg_resp:type=0;\n");
                     controller.GetStream().Write(line, 0, line.Length);
                     Assert.Equal("cmon_get_config_msg_resp:type=0;", connection.readResponseLine());
+
+                    // a file transfer: its command line and the file's bytes in one write, the bytes read raw after the line
+                    byte[] file = Encoding.ASCII.GetBytes("FTPFile:x:5\nhello");
+                    controller.GetStream().Write(file, 0, file.Length);
+                    Assert.Equal("FTPFile:x:5", connection.readResponseLine());
+                    byte[] data = new byte[5];
+                    Assert.Equal(5, connection.readResponse(data));
+                    Assert.Equal("hello", Encoding.ASCII.GetString(data));
 
                     connection.sendRequest(Encoding.ASCII.GetBytes("cmon_get_config_msg_req\nrest of the buffer"), 24);
                     connection.closeConnection();
