@@ -250,6 +250,34 @@ namespace CyreRa.Tests
         }
 
         [Fact]
+        public void DataContainerNeverSendsPartOfARecordLargerThanItsBuffersCanTake()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var (info, helper, observer) = Ndc(listener);
+                var container = new MonitorDataContainer(new DataConnectionManager(info, observer, helper, cmonUtils, "1001", 0), info, "1001", 0, 300);
+                Task<NetworkStream> controller = Controller(listener, "cmon_data_msg_rep:result=OK;testrun=1001;");
+                // the second record is larger than the rest of the first 256 KB buffer plus the next buffer
+                Dump(container, "1:a\n");
+                byte[] large = Encoding.ASCII.GetBytes("2:" + new string('x', 600000) + "\n");
+                Assert.NotEqual(0, container.dumpData(large, large.Length));
+                Dump(container, "3:c\n");
+                Task<int> sent = Task.Run(() => container.sendDataToNDC());
+                using (NetworkStream stream = controller.Result)
+                {
+                    Assert.Equal("1:a\n3:c\n", Read(stream, 8));
+                }
+                Assert.Equal(0, sent.Result);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void NotRunningReplyEndsTheRun()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
