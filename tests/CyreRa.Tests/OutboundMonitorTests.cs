@@ -99,6 +99,16 @@ namespace CyreRa.Tests
             }
         }
 
+        // ending the test run ends its window executor at once, not when the next sample of a long interval is due
+        [Fact]
+        public void EndingTheTestRunEndsItsWindowExecutor()
+        {
+            Push("7204", 75, "GartaRixCScript", "wmi_CPU_Load.vbs /interval:60000 /args:_Total");
+            Assert.True(agent.Home.WaitForLog("Monitor started. Mon ID = 75, Monitor = WindowInstanceCounter"), agent.Home.ReadLog());
+            End("7204");
+            Assert.True(agent.Home.WaitForLog("Window executor thread ended. Test Run = 7204_0", 15000), agent.Home.ReadLog());
+        }
+
         [Fact]
         public void JmxMonitorsOfFixedVectorsAndDeletedVectorsSendTheMonId()
         {
