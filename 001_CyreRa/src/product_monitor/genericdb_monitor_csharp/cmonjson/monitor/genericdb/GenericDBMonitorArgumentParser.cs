@@ -467,7 +467,7 @@ namespace CyreRa.genericdb
                             break;
                         case 'Y':
                             configOBJ.setMonConfig(HttpUtility.UrlDecode(g.Optarg));
-                            cmonLogger.monitorInfoLog(className, methodName, "Monitor Config = " + configOBJ.getMonConfig());
+                            cmonLogger.monitorInfoLog(className, methodName, "Monitor Config = " + (string.IsNullOrEmpty(configOBJ.getMonConfig()) ? "" : "****"));
                             break;
                         case 'R':
                             configOBJ.setTier(g.Optarg);
