@@ -12,7 +12,7 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // Issue 4: the agent's connection to its controller (NDC), against the stand-in controller stubs/FakeNdc.
+    // The agent's connection to its controller (NDC), against the stand-in controller stubs/FakeNdc.
     public class ControllerTests
     {
         private static readonly CmonConfig cmonConfig = new CmonConfig();

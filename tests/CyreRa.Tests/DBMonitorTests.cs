@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // Issue 13: the DB monitor, as a product monitor of an outbound test run (cm_db_monitor_stats) and as the db:
+    // The DB monitor, as a product monitor of an outbound test run (cm_db_monitor_stats) and as the db:
     // one-shot of a listen-mode session, against the local PostgreSQL and MariaDB.
     public class DBMonitorTests : IClassFixture<ListenAgent>
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // Issue 14: the generic DB monitor (cm_generic_db_monitor, init_monitor in listen mode) against the local PostgreSQL
+    // The generic DB monitor (cm_generic_db_monitor, init_monitor in listen mode) against the local PostgreSQL
     // and MariaDB.
     public class GenericDBTests : IClassFixture<ListenAgent>
     {

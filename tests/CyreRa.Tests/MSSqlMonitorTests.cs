@@ -15,7 +15,7 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // The MSSQL monitor (issue 17) against the SQL Server stand-in stubs/TdsStub
+    // The MSSQL monitor against the SQL Server stand-in stubs/TdsStub
     public class MSSqlMonitorTests
     {
         private static readonly CmonConfig cmonConfig = new CmonConfig();

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // Network usage (issue 10): the events TraceEvent would deliver, fed to NetworkEventController
+    // Network usage: the events TraceEvent would deliver, fed to NetworkEventController
     public class NetworkUsageTests
     {
         private sealed class Monitor : IDisposable

@@ -33,7 +33,7 @@ namespace CyreRa.Tests
         }
     }
 
-    // Issue 5: outbound test runs (TestRunController, data connection, MonitorExecutor, run-command session)
+    // Outbound test runs (TestRunController, data connection, MonitorExecutor, run-command session)
     public class OutboundTestRunTests : IClassFixture<OutboundAgent>
     {
         private static readonly CmonConfig cmonConfig = new CmonConfig();

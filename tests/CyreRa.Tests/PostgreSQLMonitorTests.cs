@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // Issue 12: the PostgreSQL stats monitor (cm_postgreSQL_db_stats, init_monitor in listen mode) and the access-log
+    // The PostgreSQL stats monitor (cm_postgreSQL_db_stats, init_monitor in listen mode) and the access-log
     // monitor (cm_postgres_accesslog, a product monitor of an outbound test run) against the local PostgreSQL.
     public class PostgreSQLMonitorTests : IClassFixture<ListenAgent>
     {

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // Window monitors (issue 6): WindowPerfMonExecutor, the perf counter monitor, ProcessExecutor, the ReadCategory replacement
+    // Window monitors: WindowPerfMonExecutor, the perf counter monitor, ProcessExecutor, the ReadCategory replacement
     public class WindowMonitorTests
     {
         internal static readonly CmonConfig Config = new CmonConfig();

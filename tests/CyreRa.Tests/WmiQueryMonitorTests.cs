@@ -11,7 +11,7 @@ using Xunit;
 
 namespace CyreRa.Tests
 {
-    // One agent in listen mode for the two jobs of issue 7
+    // One agent in listen mode for the WMI query monitor and the process vector renamed by its command line
     public sealed class WmiAgent : IDisposable
     {
         public readonly int Port = ListenClient.FreePort();
