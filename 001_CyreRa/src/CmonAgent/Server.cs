@@ -551,7 +551,7 @@ namespace CyreRa
         /// A StreamReader that reads the connection one byte at a time and never past the end of a line, so that
         /// what follows a line (file bytes, end_monitor) stays on the connection for whoever reads it next.
         /// </summary>
-        private class LineReader : StreamReader
+        internal class LineReader : StreamReader
         {
             private Stream input;
             private Decoder decoder = new UTF8Encoding(false).GetDecoder();

@@ -301,7 +301,7 @@ namespace CyreRa.commonConnections.impl
                     closeConnection();
                     throw new ConnectionException(ConnectionError.ConnectionErrorEnum.SOCKET_EXCEPTION, "Internal Socket Error ..");
                 }
-                line = readLineFromStream();
+                line = reader.ReadLine();
                 if (line == null)
                 {
                     throw new ConnectionException(ConnectionError.ConnectionErrorEnum.SOCKET_EXCEPTION, "Internal Socket Error ..");
@@ -414,7 +414,7 @@ namespace CyreRa.commonConnections.impl
                 IsConnected = true;
                 CmonLogger.infoLog(className, "createConnection", "CyreRa Connected with NDC [" + currentHost + ":" + currentPort + "]");
                 stream = clientSocket.GetStream();
-                reader = new StreamReader(stream);
+                reader = new Server.LineReader(stream);
                 return Constants.SUCCESS;
             }
             catch (Exception e)
@@ -427,31 +427,6 @@ namespace CyreRa.commonConnections.impl
         public override String tostring()
         {
             return "SocketConnection [" + connectionInfo.getHost() + ":" + connectionInfo.getPort() + "]";
-        }
-
-        private String readLineFromStream()
-        {
-            MemoryStream buffer = new MemoryStream();
-            int b;
-            while ((b = stream.ReadByte()) != -1)
-            {
-                if (b == '\n')
-                {
-                    break;
-                }
-                buffer.WriteByte((byte)b);
-            }
-            if (b == -1 && buffer.Length == 0)
-            {
-                return null;
-            }
-            byte[] bytes = buffer.ToArray();
-            int count = bytes.Length;
-            if (count > 0 && bytes[count - 1] == '\r')
-            {
-                count--;
-            }
-            return Encoding.UTF8.GetString(bytes, 0, count);
         }
 
         /// <summary>
