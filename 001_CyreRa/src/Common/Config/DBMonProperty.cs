@@ -647,15 +647,15 @@ namespace CyreRa
         public string getDatabaseURL(CmonLogger cmonLogger) {
             string methodName = "setDatabaseURL";
             try {
-                databaseUrl = databaseUrl.Replace("${Server}", host);
-                databaseUrl = databaseUrl.Replace("${Port}", port);
-                databaseUrl = databaseUrl.Replace("${dbName}", database);
+                string url = databaseUrl.Replace("${Server}", host);
+                url = url.Replace("${Port}", port);
+                url = url.Replace("${dbName}", database);
                 /**Added for Oracle DB since it doesn not have Database parameter */
-                databaseUrl = databaseUrl.Replace("${Sid}", sid);
+                url = url.Replace("${Sid}", sid);
 
 
                 if (SAToken != null)
-                    databaseUrl = databaseUrl.Replace("$TOKEN", SAToken);
+                    url = url.Replace("$TOKEN", SAToken);
 
                 if (otherParamsMap.Count > 0)
                 {
@@ -663,11 +663,11 @@ namespace CyreRa
                     {
                         string value = null;
                         otherParamsMap.TryGetValue(key, out value);
-                        databaseUrl = databaseUrl.Replace(key, value);
+                        url = url.Replace(key, value);
                     }
                 }
 
-                return databaseUrl;
+                return url;
             } catch (System.Exception e) {
                 cmonLogger.monitorErrorLog(className, methodName, monType, statsType, "Exception - " + e);
             }
@@ -740,7 +740,7 @@ namespace CyreRa
 
         public override string ToString()
         {
-           return "DBMonProperty [className=" + className + ", databaseUrl=" + databaseUrl + ", host=" + host + ", hostArr=" + (hostArr == null ? (int?) null : hostArr.Length) + ", sid=" + sid + ", sidArr=" + (sidArr == null ? (int?) null : sidArr.Length) + ", port=" + port + ", portArr=" + (portArr == null ? (int?) null : portArr.Length) + ", userName=" + userName + ", userNameArr=" + (userNameArr == null ? (int?) null : userNameArr.Length) + ", password=" + password + ", passwordArr=" + (passwordArr == null ? (int?) null : passwordArr.Length) + ", statsType=" + statsType + ", monType=" + monType + ", database=" + database + ", isPasswordEncrypted=" + isPasswordEncrypted + ", realTimeGraphList=" + (realTimeGraphList == null ? (int?) null : realTimeGraphList.Length) + ", connectionType=" + connectionType + ", connectionTypeArr=" + (connectionTypeArr == null ? (int?) null : connectionTypeArr.Length) + ", KBToBytes=" + KBToBytes + ", dataSize=" + dataSize + ", serverName=" + serverName + ", version=" + version + ", intervalInSec=" + intervalInSec + ", interval=" + interval + ", query=" + query + ", query2=" + query2 + ", encodeDataStatus=" + encodeDataStatus + ", serverNameFormat=" + serverNameFormat + ", vectorPrefix=" + vectorPrefix + ", seperator=" + seperator + ", vecCleanUpTime=" + vecCleanUpTime + ", prevMapDataInc=" + prevMapDataInc + ", execMaxStatTime=" + execMaxStatTime + ", maxStatmts=" + maxStatmts + ", tier=" + tier + ", server=" + server + ", tierServer=" + tierServer + ", monitorConfigRequest=" + monitorConfigRequest + ", extendedVer=" + extendedVer + ", disableDeleteVector=" + disableDeleteVector + ", isDbConnEverySample=" + isDbConnEverySample + ", timeZone=" + timeZone + ", sslType=" + sslType + ", trustStore=" + trustStore + ", trustStorePassword=" + trustStorePassword + ", keystore=" + keystore + ", keystorePassword=" + keystorePassword + ", delayInterval=" + delayInterval + ", SAJsonFilePath=" + SAJsonFilePath + ", SATokenFilePath=" + SATokenFilePath + ", SAToken=" + SAToken + ", otherParamsMap=" + otherParamsMap + ", qualatraEpocDiff=" + qualatraEpocDiff + ", currTime=" + currTime + ", prevTime=" + prevTime + ", testRunParamValue=" + testRunParamValue + ", queryDelayInMS=" + queryDelayInMS + ", limit=" + limit + ", databaseFlag=" + databaseFlag + ", isQueryPlanEnable=" + isQueryPlanEnable + ", connectTimeout=" + connectTimeout + ", readTimeout=" + readTimeout + ", threshold=" + threshold + ", runAsAsync=" + runAsAsync + ", tsSinceEpochTime=" + tsSinceEpochTime + "]";
+           return "DBMonProperty [className=" + className + ", databaseUrl=" + databaseUrl + ", host=" + host + ", hostArr=" + (hostArr == null ? (int?) null : hostArr.Length) + ", sid=" + sid + ", sidArr=" + (sidArr == null ? (int?) null : sidArr.Length) + ", port=" + port + ", portArr=" + (portArr == null ? (int?) null : portArr.Length) + ", userName=" + userName + ", userNameArr=" + (userNameArr == null ? (int?) null : userNameArr.Length) + ", password=******" + ", passwordArr=" + (passwordArr == null ? (int?) null : passwordArr.Length) + ", statsType=" + statsType + ", monType=" + monType + ", database=" + database + ", isPasswordEncrypted=" + isPasswordEncrypted + ", realTimeGraphList=" + (realTimeGraphList == null ? (int?) null : realTimeGraphList.Length) + ", connectionType=" + connectionType + ", connectionTypeArr=" + (connectionTypeArr == null ? (int?) null : connectionTypeArr.Length) + ", KBToBytes=" + KBToBytes + ", dataSize=" + dataSize + ", serverName=" + serverName + ", version=" + version + ", intervalInSec=" + intervalInSec + ", interval=" + interval + ", query=" + query + ", query2=" + query2 + ", encodeDataStatus=" + encodeDataStatus + ", serverNameFormat=" + serverNameFormat + ", vectorPrefix=" + vectorPrefix + ", seperator=" + seperator + ", vecCleanUpTime=" + vecCleanUpTime + ", prevMapDataInc=" + prevMapDataInc + ", execMaxStatTime=" + execMaxStatTime + ", maxStatmts=" + maxStatmts + ", tier=" + tier + ", server=" + server + ", tierServer=" + tierServer + ", monitorConfigRequest=" + monitorConfigRequest + ", extendedVer=" + extendedVer + ", disableDeleteVector=" + disableDeleteVector + ", isDbConnEverySample=" + isDbConnEverySample + ", timeZone=" + timeZone + ", sslType=" + sslType + ", trustStore=" + trustStore + ", trustStorePassword=******" + ", keystore=" + keystore + ", keystorePassword=******" + ", delayInterval=" + delayInterval + ", SAJsonFilePath=" + SAJsonFilePath + ", SATokenFilePath=" + SATokenFilePath + ", SAToken=******" + ", otherParamsMap=" + otherParamsMap + ", qualatraEpocDiff=" + qualatraEpocDiff + ", currTime=" + currTime + ", prevTime=" + prevTime + ", testRunParamValue=" + testRunParamValue + ", queryDelayInMS=" + queryDelayInMS + ", limit=" + limit + ", databaseFlag=" + databaseFlag + ", isQueryPlanEnable=" + isQueryPlanEnable + ", connectTimeout=" + connectTimeout + ", readTimeout=" + readTimeout + ", threshold=" + threshold + ", runAsAsync=" + runAsAsync + ", tsSinceEpochTime=" + tsSinceEpochTime + "]";
         }
     }
 }
