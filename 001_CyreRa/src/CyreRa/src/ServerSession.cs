@@ -934,7 +934,8 @@ namespace CyreRa
 								Regex regex = new Regex ("(.*)cmon(.*)tar(.*)");
 								Boolean isFilePath = regex.IsMatch (fileName);
 								//FTPFile:../bin/nsu_cmon_upgrade.zip; ora allow us.
-								if (fileName.Contains ("nsu_cmon_upgrade") ||  (isFilePath && fileName.Contains ("secure"))) {
+								Boolean isUpgradeFile = Path.GetFileName (fileName).Contains ("nsu_cmon_upgrade") && Path.GetFullPath (fileName).StartsWith (Path.GetFullPath (CmonUtils.getCurrentMsiPath ()) + Path.DirectorySeparatorChar);
+								if (isUpgradeFile ||  (isFilePath && fileName.Contains ("secure"))) {
 									if (ftpFile(fileName, fileSize) != Server.SUCCESS)
 									{
 										return Server.FAIL;
