@@ -691,7 +691,7 @@ namespace CyreRa.mongodb
                             }
                             else
                             {
-                                sb = sb.Append("NaN" + this.dbConfig.getDataSeperator() + "NaN" + seperator);
+                                sb = sb.Append("NaN" + (this.dbConfig == null ? " " : this.dbConfig.getDataSeperator()) + "NaN" + seperator);
                             }
                         }
                         return sb.ToString().Substring(0, sb.ToString().LastIndexOf(seperator)) + "\n";

@@ -178,6 +178,8 @@ namespace CyreRa.Tests
             Assert.Equal(2, servers.Length);
             Assert.Equal(9, servers[0].Trim().Split(' ').Select(long.Parse).Count());
             Assert.Equal("NaN NaN\n", servers[1]);
+            // without a configuration no server can be read
+            Assert.Equal("NaN NaN\n", GetDataOnce("-h 127.0.0.1 -p " + mongo.Port + " -U admin -P secret -a admin -S ServerName"));
         }
 
         // the stats type's part of the shipped sys/MongoDBConfiguration.json, as -Y takes it
