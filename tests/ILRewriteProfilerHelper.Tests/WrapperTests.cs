@@ -75,6 +75,8 @@ namespace ILRewriteProfilerHelper.Tests
                 Assert.Equal(3, Count(reader));
             Assert.Equal(42, DbCommandCallout.ExecuteScalar(new NpgsqlCommand("select 42", connection), 0, 0, (int)Bridge.DbExecuteScalar));
             Assert.Throws<PostgresException>(() => NpgsqlCallout.ExecuteReader(new NpgsqlCommand("select * from no_such_table", connection), 0, 0, (int)Bridge.NpgsqlExecuteReader));
+            Assert.Throws<PostgresException>(() => IDbCommandCallout.ExecuteReader(new NpgsqlCommand("select * from no_such_table", connection), 0, 0, (int)Bridge.IDbExecuteReader));
+            Assert.Throws<PostgresException>(() => DbCommandCallout.ExecuteScalar(new NpgsqlCommand("select * from no_such_table", connection), 0, 0, (int)Bridge.DbExecuteScalar));
 
             Bridge.InOrder(Bridge.LinesSince(mark),
                 new[] { "SendToNDC_BridgeCore", "ENTRY Npgsql.NpgsqlCommand.ExecuteReader" },
@@ -86,7 +88,11 @@ namespace ILRewriteProfilerHelper.Tests
                 new[] { "SendToNDC_BridgeCore", "ENTRY System.Data.Common.DbCommand.ExecuteScalar", "url=select 42" },
                 new[] { "SendToNDC_BridgeCore", "EXIT System.Data.Common.DbCommand.ExecuteScalar" },
                 new[] { "SendToNDC_BridgeCore", "ENTRY Npgsql.NpgsqlCommand.ExecuteReader" },
-                new[] { "SendToNDC_BridgeCore", "EXIT Npgsql.NpgsqlCommand.ExecuteReader" });
+                new[] { "SendToNDC_BridgeCore", "EXIT Npgsql.NpgsqlCommand.ExecuteReader" },
+                new[] { "SendToNDC_BridgeCore", "ENTRY System.Data.IDbCommand.ExecuteReader", "url=select * from no_such_table" },
+                new[] { "SendToNDC_BridgeCore", "EXIT System.Data.IDbCommand.ExecuteReader" },
+                new[] { "SendToNDC_BridgeCore", "ENTRY System.Data.Common.DbCommand.ExecuteScalar", "url=select * from no_such_table" },
+                new[] { "SendToNDC_BridgeCore", "EXIT System.Data.Common.DbCommand.ExecuteScalar" });
             NativeMethods.freeTLSData(tx);
         }
 

@@ -46,7 +46,16 @@ namespace Callouts
                 }
             }
 
-            object r = typeof(DbCommand).GetMethod("ExecuteDbDataReader", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cmd, BindingFlags.DoNotWrapExceptions, null, new object[] { (System.Data.CommandBehavior)behavior }, null);
+            object r = null;
+            Exception targetError = null;
+            try
+            {
+                r = typeof(DbCommand).GetMethod("ExecuteDbDataReader", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cmd, BindingFlags.DoNotWrapExceptions, null, new object[] { (System.Data.CommandBehavior)behavior }, null);
+            }
+            catch (Exception e)
+            {
+                targetError = e;
+            }
 
             // Call exit
             try
@@ -67,6 +76,12 @@ namespace Callouts
                 var st = new StackTrace(ex, true);
                 var line = st.GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "------line no=" + line);
+            }
+            finally
+            {
+                // also when the exit is skipped above
+                if (targetError != null)
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetError).Throw();
             }
             return r;
         }
@@ -110,7 +125,15 @@ namespace Callouts
             }
 
             int r = default(int);
-            r = ((DbCommand)@this).ExecuteNonQuery();
+            Exception targetError = null;
+            try
+            {
+                r = ((DbCommand)@this).ExecuteNonQuery();
+            }
+            catch (Exception e)
+            {
+                targetError = e;
+            }
 
             try
             {
@@ -118,7 +141,8 @@ namespace Callouts
                 Int64 entryCPuTime = (DateTime.UtcNow - beginTime).Ticks / 10000 - t;
 
                 IntPtr perThreadData = HelperThreadLocal.getTlsData();
-                NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_EXIT,NativeHelperBase.ND_BE_NAME, -1, entryCPuTime, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
+                if (t != 0)
+                    NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_EXIT,NativeHelperBase.ND_BE_NAME, -1, entryCPuTime, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
             }
             catch (Exception ex)
             {
@@ -126,6 +150,8 @@ namespace Callouts
                 var line = st.GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "------line no=" + line);
             }
+            if (targetError != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetError).Throw();
             return r;
         }
 
@@ -167,14 +193,23 @@ namespace Callouts
             }
 
             object r = default(object);
-            r = ((DbCommand)@this).ExecuteScalar();
+            Exception targetError = null;
+            try
+            {
+                r = ((DbCommand)@this).ExecuteScalar();
+            }
+            catch (Exception e)
+            {
+                targetError = e;
+            }
 
             try
             {
                 // Runtime for entry callout
                 Int64 entryCPuTime = (DateTime.UtcNow - beginTime).Ticks / 10000 - t;
                 IntPtr perThreadData = HelperThreadLocal.getTlsData();
-                NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_EXIT, NativeHelperBase.ND_BE_NAME, -1, entryCPuTime, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
+                if (t != 0)
+                    NativeMethods.SendToNDC_BridgeCore(perThreadData, correlationId, NativeMethods.PD_CALLOUT_METHOD_EXIT, NativeHelperBase.ND_BE_NAME, -1, entryCPuTime, (UInt64)Thread.CurrentThread.ManagedThreadId, 0/* No CPU time */, null, null, 0, 0);
             }
             catch (Exception ex)
             {
@@ -182,6 +217,8 @@ namespace Callouts
                 var line = st.GetFrame(0).GetFileLineNumber();
                 NativeHelperBase.Log(NativeHelperBase.LL_Error, "Exception in : " + ex.Message + "------line no=" + line);
             }
+            if (targetError != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetError).Throw();
             return r;
         }
     }

@@ -69,8 +69,16 @@ namespace Callouts
 
             Log(0, "Before target method call of ExecuteReader");
             object rs = default(Object);
+            Exception targetError = null;
 
-            rs = ((System.Data.IDbCommand)@this).ExecuteReader();
+            try
+            {
+                rs = ((System.Data.IDbCommand)@this).ExecuteReader();
+            }
+            catch (Exception e)
+            {
+                targetError = e;
+            }
 
             Log(0, "After target method call of ExecuteReader");
 
@@ -91,6 +99,8 @@ namespace Callouts
                 Log(0, "Exception in : " + e.Message + "------line no=" + nLines);
             }
 
+            if (targetError != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetError).Throw();
             return rs;
 
 
@@ -153,8 +163,16 @@ namespace Callouts
             Log(0, "Before target method call of ExecuteNonQuery");
 
             int count = 0;
+            Exception targetError = null;
 
-            count = ((System.Data.IDbCommand)@this).ExecuteNonQuery();
+            try
+            {
+                count = ((System.Data.IDbCommand)@this).ExecuteNonQuery();
+            }
+            catch (Exception e)
+            {
+                targetError = e;
+            }
 
 
             try
@@ -175,6 +193,8 @@ namespace Callouts
                 Log(0, "Exception in : " + e.Message + "------line no=" + nLines);
             }
 
+            if (targetError != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(targetError).Throw();
             return count;
 
 
